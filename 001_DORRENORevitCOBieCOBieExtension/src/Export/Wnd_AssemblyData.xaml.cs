@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+
+namespace DORRENO.Revit.COBie.COBieExtension.Export
+{
+	/// <summary>
+	/// Interaction logic for Wnd_AssemblyData.xaml
+	/// </summary>
+	public partial class Wnd_AssemblyData : Window
+	{
+		private Dictionary<string, object> Properties { get; }
+
+		public Wnd_AssemblyData(Assembly a)
+		{
+			InitializeComponent();
+			// This reads the readable properties of the Assembly object itself, sorted by name.
+			// The values are captured once, when the window is built.
+			Properties = a.GetType().GetProperties().Where(x => x.CanRead).OrderBy(x => x.Name)
+				.ToDictionary(x => x.Name, x => x.GetValue(a, null));
+			DataContext = Properties;
+		}
+
+
+	}
+}
