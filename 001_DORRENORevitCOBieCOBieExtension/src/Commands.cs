@@ -1,0 +1,102 @@
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using DORRENO.Revit.COBie.COBieExtension.Modify;
+using DORRENO.Revit.COBie.COBieExtension.Settings;
+
+namespace DORRENO.Revit.COBie.COBieExtension
+{
+	/// <summary>
+	/// Opens the setup window (contacts, settings wizard, mappings, zones) on the active document.
+	/// </summary>
+	[Transaction(TransactionMode.Manual)]
+	public class SetupCommand : IExternalCommand
+	{
+		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+		{
+			if (!StartupChecks(commandData, out Document doc)) return Result.Cancelled;
+			new Wnd_Landing(doc).ShowDialog();
+			return Result.Succeeded;
+		}
+
+		/// <summary>
+		/// Begins each command as DomainExporter.Execute does: registration and update checks,
+		/// then the document's readiness.
+		/// </summary>
+		internal static bool StartupChecks(ExternalCommandData commandData, out Document doc)
+		{
+			var app = commandData.Application.Application;
+			doc = commandData.Application.ActiveUIDocument.Document;
+			return SharedData.RunStartupChecks(app.VersionName, app.VersionBuild, app.Language.ToString())
+			       && SharedData.ValidateDocument(doc);
+		}
+	}
+
+	/// <summary>
+	/// Opens the modify window on the active document.
+	/// </summary>
+	[Transaction(TransactionMode.Manual)]
+	public class ModifyCommand : IExternalCommand
+	{
+		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+		{
+			if (!SetupCommand.StartupChecks(commandData, out Document doc)) return Result.Cancelled;
+			new Wnd_Modify(doc).ShowDialog();
+			return Result.Succeeded;
+		}
+	}
+
+	/// <summary>
+	/// Lets the user clear the COBie storage of the active document or read what it holds.
+	/// </summary>
+	[Transaction(TransactionMode.Manual)]
+	public class StoredDataCommand : IExternalCommand
+	{
+		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+		{
+			if (!SetupCommand.StartupChecks(commandData, out Document doc)) return Result.Cancelled;
+
+			TaskDialog td = new TaskDialog("COBie Extension | Stored Data");
+			td.MainInstruction = "Select the stored COBie data to clear or show.";
+			td.AddCommandLink(TaskDialogCommandLinkId.CommandLink1, "Clear Storage");
+			td.AddCommandLink(TaskDialogCommandLinkId.CommandLink2, "Show Raw Settings");
+			td.AddCommandLink(TaskDialogCommandLinkId.CommandLink3, "Show Raw References");
+			td.AddCommandLink(TaskDialogCommandLinkId.CommandLink4, "Show Raw Zones");
+			string result;
+			switch (td.Show())
+			{
+				case TaskDialogResult.CommandLink1:
+					result = COBieXS.ClearStorage(doc);
+					SharedData.myXS = null;
+					break;
+				case TaskDialogResult.CommandLink2:
+					result = COBieXS.GetRawSettings(doc);
+					break;
+				case TaskDialogResult.CommandLink3:
+					result = COBieXS.GetRawReferences(doc);
+					break;
+				case TaskDialogResult.CommandLink4:
+					result = COBieXS.GetRawZones(doc);
+					break;
+				default:
+					return Result.Cancelled;
+			}
+			TaskDialog.Show("COBie Extension | Stored Data", result);
+			return Result.Succeeded;
+		}
+	}
+
+	/// <summary>
+	/// Shows the about dialog with the host's version, build and language.
+	/// </summary>
+	[Transaction(TransactionMode.Manual)]
+	public class AboutCommand : IExternalCommand
+	{
+		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+		{
+			var app = commandData.Application.Application;
+			SharedData.ShowAbout(app.VersionName, app.VersionBuild, app.Language.ToString());
+			return Result.Succeeded;
+		}
+	}
+}
