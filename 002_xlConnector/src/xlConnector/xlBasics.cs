@@ -106,7 +106,7 @@ namespace xlConnector
                     // Only untyped cells are parsed. Dates are stored as OLE Automation serial
                     // numbers, so 45000.5 becomes noon on the matching day. Text that does not
                     // parse, or a number outside the OA range, returns null.
-                    double d = double.Parse(c.InnerText);
+                    double d = double.Parse(c.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                     DateTime DT = DateTime.FromOADate(d);
                     return DT;
                 }
