@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Runtime.Remoting;
 using DocumentFormat.OpenXml.Spreadsheet;
 using DORRENO.Common.Excel;
-using xlConnector;
 using Xunit;
 
 namespace xlConnector.Tests
@@ -21,7 +20,7 @@ namespace xlConnector.Tests
 		string NewPath() { return Path.Combine(dir, Guid.NewGuid().ToString("N") + ".xlsx"); }
 
 		// Sheet "S": headers in row 1, a style row 2 (A2 style 3, B2 style 4), an untyped
-		// number in B3 and values in column A down to row 4.
+		// number in B3, a String-typed number in A3 and values in column A down to row 4.
 		string MakeWorkbook()
 		{
 			string path = NewPath();
@@ -34,7 +33,7 @@ namespace xlConnector.Tests
 			s.SetCellValue("B", 2, "", false);
 			s.GetCell("A", s.GetRow(2)).StyleIndex = 3;
 			s.GetCell("B", s.GetRow(2)).StyleIndex = 4;
-			s.SetCellValue("A", 3, "x", false);
+			s.SetCellValue("A", 3, "7", false);
 			s.SetCellValue("B", 3, "45000.5", false);
 			s.GetCell("B", s.GetRow(3)).DataType = null;
 			s.SetCellValue("A", 4, "y", false);
@@ -58,7 +57,7 @@ namespace xlConnector.Tests
 			string path = NewPath();
 			var f = new xlFile(path, "Data");
 			Assert.Equal("Data", f.Sheets[0].SheetName);
-			Assert.Equal("Extra", f.AddNewSheet("Extra").SheetName);
+			Assert.Same(f.AddNewSheet("Extra"), f.GetSheet("Extra"));
 			Assert.Equal("Sheet3", f.AddNewSheet().SheetName);
 			f.Close();
 
@@ -77,21 +76,23 @@ namespace xlConnector.Tests
 			FileWrapper w = Open(path);
 			Assert.Null(w.CacheAllColumnStyles(2));
 			Assert.Null(w.SetCellValue("S", "AA", 5, "plain", true));
-			Assert.Null(w.SetCellValue("S", "Z", 5, "shared", true, true));
+			Assert.Null(w.SetCellValue("S", "Z", 5, "one", true, true));
 			Assert.Null(w.SetCellValue("S", "B", 5, "styled", false, false, true));
-			Assert.Null(w.SetCellValue("S", "AB", 5, "shared", false, true));
+			Assert.Null(w.SetCellValue("S", "AB", 5, "two", false, true));
+			Assert.Null(w.SetCellValue("S", "AC", 5, "one", false, true));
 			w.Close();
 
 			var f = new xlFile(path, false);
 			xlSheet s = f.GetSheet("S");
-			Assert.Equal(new[] { "B5", "Z5", "AA5", "AB5" }, s.GetRow(5).Elements<Cell>().Select(c => c.CellReference.Value));
+			Assert.Equal(new[] { "B5", "Z5", "AA5", "AB5", "AC5" }, s.GetRow(5).Elements<Cell>().Select(c => c.CellReference.Value));
 			Assert.Equal(4u, CellAt(s, "B", 5).StyleIndex.Value);
 			Assert.Equal(CellValues.SharedString, CellAt(s, "Z", 5).DataType.Value);
-			Assert.Equal(CellAt(s, "Z", 5).CellValue.Text, CellAt(s, "AB", 5).CellValue.Text);
+			Assert.Equal(CellAt(s, "Z", 5).CellValue.Text, CellAt(s, "AC", 5).CellValue.Text);
 			foreach (bool cached in new[] { false, true })
 			{
 				Assert.Equal("plain", s.GetCellValue("AA", 5, cached));
-				Assert.Equal("shared", s.GetCellValue("Z", 5, cached));
+				Assert.Equal("one", s.GetCellValue("Z", 5, cached));
+				Assert.Equal("two", s.GetCellValue("AB", 5, cached));
 				Assert.Equal("styled", s.GetCellValue("B", 5, cached));
 			}
 			f.Close();
