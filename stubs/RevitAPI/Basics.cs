@@ -1,0 +1,166 @@
+// Stand-in for the Revit API, not the real thing: ids, points, boxes, locations and curves held
+// as plain values. There is no geometry engine: what the add-in reads is what was put in.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB
+{
+	public class ElementId : IEquatable<ElementId>, IComparable<ElementId>
+	{
+		public static readonly ElementId InvalidElementId = new ElementId(-1);
+
+		public ElementId(int id) { IntegerValue = id; }
+		public ElementId(BuiltInCategory bic) { IntegerValue = (int)bic; }
+		public ElementId(BuiltInParameter bip) { IntegerValue = (int)bip; }
+
+		public int IntegerValue { get; }
+
+		public bool Equals(ElementId other) => !(other is null) && other.IntegerValue == IntegerValue;
+		public override bool Equals(object obj) => Equals(obj as ElementId);
+		public override int GetHashCode() => IntegerValue;
+		public int CompareTo(ElementId other) => IntegerValue.CompareTo(other.IntegerValue);
+		public override string ToString() => IntegerValue.ToString();
+
+		public static bool operator ==(ElementId a, ElementId b) => a is null ? b is null : a.Equals(b);
+		public static bool operator !=(ElementId a, ElementId b) => !(a == b);
+	}
+
+	public class XYZ
+	{
+		public static readonly XYZ Zero = new XYZ(0, 0, 0);
+
+		public XYZ() { }
+		public XYZ(double x, double y, double z) { X = x; Y = y; Z = z; }
+
+		public double X { get; }
+		public double Y { get; }
+		public double Z { get; }
+
+		public double DistanceTo(XYZ p) => Math.Sqrt((X - p.X) * (X - p.X) + (Y - p.Y) * (Y - p.Y) + (Z - p.Z) * (Z - p.Z));
+		public static XYZ operator +(XYZ a, XYZ b) => new XYZ(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
+		public static XYZ operator -(XYZ a, XYZ b) => new XYZ(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
+		public override string ToString() => "(" + X + ", " + Y + ", " + Z + ")";
+	}
+
+	public class BoundingBoxXYZ
+	{
+		public BoundingBoxXYZ() { }
+		public BoundingBoxXYZ(XYZ min, XYZ max) { Min = min; Max = max; }
+
+		public XYZ Min { get; set; }
+		public XYZ Max { get; set; }
+		public bool Enabled { get; set; } = true;
+
+		internal bool Intersects(BoundingBoxXYZ o) =>
+			Min.X <= o.Max.X && o.Min.X <= Max.X && Min.Y <= o.Max.Y && o.Min.Y <= Max.Y && Min.Z <= o.Max.Z && o.Min.Z <= Max.Z;
+	}
+
+	public abstract class Location { }
+
+	public class LocationPoint : Location
+	{
+		public LocationPoint(XYZ point, double rotation = 0) { Point = point; Rotation = rotation; }
+		public XYZ Point { get; set; }
+		/// <summary>Radians, as put in.</summary>
+		public double Rotation { get; set; }
+	}
+
+	public class LocationCurve : Location
+	{
+		public LocationCurve(Curve curve) { Curve = curve; }
+		public Curve Curve { get; set; }
+	}
+
+	public abstract class GeometryObject { }
+
+	public abstract class Curve : GeometryObject
+	{
+		public abstract XYZ GetEndPoint(int index);
+	}
+
+	public class Line : Curve
+	{
+		private readonly XYZ _start, _end;
+		private Line(XYZ start, XYZ end) { _start = start; _end = end; }
+		public static Line CreateBound(XYZ start, XYZ end) => new Line(start, end);
+		public override XYZ GetEndPoint(int index)
+		{
+			if(index == 0) return _start;
+			if(index == 1) return _end;
+			throw new ArgumentOutOfRangeException(nameof(index));
+		}
+		public double Length => _start.DistanceTo(_end);
+	}
+
+	public class CurveArray : IEnumerable<Curve>
+	{
+		private readonly List<Curve> _curves = new List<Curve>();
+		public void Append(Curve c) => _curves.Add(c);
+		public int Size => _curves.Count;
+		public bool IsEmpty => _curves.Count == 0;
+		public Curve get_Item(int index) => _curves[index];
+		public IEnumerator<Curve> GetEnumerator() => _curves.GetEnumerator();
+		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+	}
+
+	/// <summary>A solid is held as the box it fills; ElementIntersectsSolidFilter tests boxes.</summary>
+	public class Solid : GeometryObject
+	{
+		public Solid(BoundingBoxXYZ box) { Box = box; }
+		public BoundingBoxXYZ Box { get; }
+		public BoundingBoxXYZ GetBoundingBox() => Box;
+	}
+
+	/// <summary>The geometry objects that were put in, with the box they report.</summary>
+	public class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
+	{
+		private readonly List<GeometryObject> _objects;
+		private readonly BoundingBoxXYZ _box;
+
+		public GeometryElement(BoundingBoxXYZ box, IEnumerable<GeometryObject> objects = null)
+		{
+			_box = box;
+			_objects = objects == null ? new List<GeometryObject>() : objects.ToList();
+		}
+
+		public BoundingBoxXYZ GetBoundingBox() => _box;
+		public IEnumerator<GeometryObject> GetEnumerator() => _objects.GetEnumerator();
+		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+	}
+
+	public class Options
+	{
+		public bool IncludeNonVisibleObjects { get; set; }
+		public bool ComputeReferences { get; set; }
+		public ViewDetailLevel DetailLevel { get; set; }
+		public View View { get; set; }
+	}
+
+	public class Color
+	{
+		public Color(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; }
+		public byte Red { get; }
+		public byte Green { get; }
+		public byte Blue { get; }
+		public bool IsValid => true;
+	}
+
+	public class ElementSet : IEnumerable
+	{
+		private readonly List<Element> _items = new List<Element>();
+		public bool Insert(Element e)
+		{
+			if(_items.Contains(e)) return false;
+			_items.Add(e);
+			return true;
+		}
+		public bool Erase(Element e) => _items.Remove(e);
+		public bool Contains(Element e) => _items.Contains(e);
+		public void Clear() => _items.Clear();
+		public int Size => _items.Count;
+		public bool IsEmpty => _items.Count == 0;
+		public IEnumerator GetEnumerator() => _items.GetEnumerator();
+	}
+}

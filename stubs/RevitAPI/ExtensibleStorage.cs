@@ -1,0 +1,167 @@
+// Stand-in for the Revit API, not the real thing: extensible storage. Schemas are registered for
+// the session by GUID; entities are values kept per element (GetEntity hands out a copy, SetEntity
+// stores one, inside a transaction).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB.ExtensibleStorage
+{
+	public enum AccessLevel { Public = 1, Vendor = 2, Application = 3 }
+
+	public class Schema
+	{
+		private static readonly Dictionary<Guid, Schema> Registered = new Dictionary<Guid, Schema>();
+		private readonly List<Field> _fields = new List<Field>();
+
+		internal Schema(SchemaBuilder b)
+		{
+			GUID = b.Guid;
+			SchemaName = b.Name;
+			Documentation = b.Doc;
+			VendorId = b.Vendor;
+			ReadAccessLevel = b.Read;
+			WriteAccessLevel = b.Write;
+			foreach(FieldBuilder f in b.Fields) _fields.Add(new Field(this, f.Name, f.Type, f.Documentation));
+		}
+
+		public Guid GUID { get; }
+		public string SchemaName { get; }
+		public string Documentation { get; }
+		public string VendorId { get; }
+		public AccessLevel ReadAccessLevel { get; }
+		public AccessLevel WriteAccessLevel { get; }
+		public bool IsValidObject => Registered.ContainsKey(GUID);
+
+		public static Schema Lookup(Guid guid) => Registered.TryGetValue(guid, out Schema s) ? s : null;
+		public static IList<Schema> ListSchemas() => Registered.Values.ToList();
+
+		public Field GetField(string fieldName) => _fields.FirstOrDefault(f => f.FieldName == fieldName);
+		public IList<Field> ListFields() => _fields.ToList();
+
+		public bool ReadAccessGranted() => true;
+		public bool WriteAccessGranted() => true;
+
+		/// <summary>Removes the schema and every entity of it from all documents.</summary>
+		public static void EraseSchemaAndAllEntities(Schema schema, bool overrideWriteAccessWithUserPermission)
+		{
+			foreach(Document doc in Document.OpenDocuments)
+				foreach(Element e in doc.AllElements.Where(x => x.Entities.ContainsKey(schema.GUID)).ToList())
+					e.DeleteEntity(schema);
+			Registered.Remove(schema.GUID);
+		}
+
+		internal static void Register(Schema s)
+		{
+			if(Registered.ContainsKey(s.GUID)) throw new InvalidOperationException("A schema with this GUID is already registered.");
+			Registered.Add(s.GUID, s);
+		}
+	}
+
+	public class SchemaBuilder
+	{
+		internal readonly Guid Guid;
+		internal string Name, Doc, Vendor;
+		internal AccessLevel Read = AccessLevel.Public, Write = AccessLevel.Public;
+		internal readonly List<FieldBuilder> Fields = new List<FieldBuilder>();
+
+		public SchemaBuilder(Guid guid) { Guid = guid; }
+
+		public SchemaBuilder SetSchemaName(string name) { Name = name; return this; }
+		public SchemaBuilder SetDocumentation(string documentation) { Doc = documentation; return this; }
+		public SchemaBuilder SetVendorId(string vendorId) { Vendor = vendorId; return this; }
+		public SchemaBuilder SetReadAccessLevel(AccessLevel level) { Read = level; return this; }
+		public SchemaBuilder SetWriteAccessLevel(AccessLevel level) { Write = level; return this; }
+
+		public FieldBuilder AddSimpleField(string fieldName, Type fieldType)
+		{
+			if(Fields.Any(f => f.Name == fieldName)) throw new ArgumentException("A field with this name already exists.", nameof(fieldName));
+			var fb = new FieldBuilder(fieldName, fieldType);
+			Fields.Add(fb);
+			return fb;
+		}
+
+		/// <summary>Registers the schema; a GUID already registered throws.</summary>
+		public Schema Finish()
+		{
+			if(string.IsNullOrEmpty(Name)) throw new InvalidOperationException("The schema has no name.");
+			if((Read == AccessLevel.Vendor || Write == AccessLevel.Vendor) && string.IsNullOrEmpty(Vendor))
+				throw new InvalidOperationException("A vendor access level needs a vendor id.");
+			var s = new Schema(this);
+			Schema.Register(s);
+			return s;
+		}
+	}
+
+	public class FieldBuilder
+	{
+		internal readonly string Name;
+		internal readonly Type Type;
+		internal string Documentation;
+		internal FieldBuilder(string name, Type type) { Name = name; Type = type; }
+		public FieldBuilder SetDocumentation(string documentation) { Documentation = documentation; return this; }
+	}
+
+	public class Field
+	{
+		internal Field(Schema schema, string name, Type valueType, string documentation)
+		{
+			Schema = schema;
+			FieldName = name;
+			ValueType = valueType;
+			Documentation = documentation;
+		}
+		public Schema Schema { get; }
+		public string FieldName { get; }
+		public Type ValueType { get; }
+		public string Documentation { get; }
+		public Guid SchemaGUID => Schema.GUID;
+	}
+
+	public class Entity
+	{
+		private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+		/// <summary>An invalid entity, as GetEntity returns when nothing is attached.</summary>
+		public Entity() { }
+
+		public Entity(Schema schema) { Schema = schema ?? throw new ArgumentNullException(nameof(schema)); }
+		public Entity(Guid schemaGuid) : this(Schema.Lookup(schemaGuid)) { }
+
+		public Schema Schema { get; }
+		public Guid SchemaGUID => Schema?.GUID ?? Guid.Empty;
+
+		public bool IsValid() => Schema != null;
+
+		public T Get<T>(Field field)
+		{
+			CheckField(field, typeof(T));
+			if(_values.TryGetValue(field.FieldName, out object v)) return (T)v;
+			return typeof(T) == typeof(string) ? (T)(object)string.Empty : default(T);
+		}
+
+		public T Get<T>(string fieldName) => Get<T>(Schema?.GetField(fieldName));
+
+		public void Set<T>(Field field, T value)
+		{
+			CheckField(field, typeof(T));
+			_values[field.FieldName] = value;
+		}
+
+		public void Set<T>(string fieldName, T value) => Set(Schema?.GetField(fieldName), value);
+
+		private void CheckField(Field field, Type t)
+		{
+			if(!IsValid()) throw new InvalidOperationException("The entity is not valid.");
+			if(field == null || field.Schema != Schema) throw new ArgumentException("The field does not belong to the entity's schema.", nameof(field));
+			if(field.ValueType != t) throw new ArgumentException("The value type does not match the field.", nameof(field));
+		}
+
+		internal Entity Copy()
+		{
+			var e = Schema == null ? new Entity() : new Entity(Schema);
+			foreach(KeyValuePair<string, object> kv in _values) e._values[kv.Key] = kv.Value;
+			return e;
+		}
+	}
+}

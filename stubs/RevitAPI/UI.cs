@@ -1,0 +1,272 @@
+// Stand-in for the Revit API, not the real thing: the UI side. Nothing opens a window: a
+// TaskDialog returns TaskDialog.NextResult (Close unless the caller set it), the ribbon is a list
+// of tabs, panels and buttons, and PreviewControl is an empty WPF control.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Media;
+using Autodesk.Revit.DB;
+
+namespace Autodesk.Revit.UI
+{
+	public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
+
+	public interface IExternalCommand
+	{
+		Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements);
+	}
+
+	public interface IExternalApplication
+	{
+		Result OnStartup(UIControlledApplication application);
+		Result OnShutdown(UIControlledApplication application);
+	}
+
+	public class ExternalCommandData
+	{
+		public ExternalCommandData(UIApplication application) { Application = application; }
+		public UIApplication Application { get; }
+		public IDictionary<string, string> JournalData { get; set; } = new Dictionary<string, string>();
+		public View View => null;
+	}
+
+	public class UIApplication
+	{
+		public UIApplication(ApplicationServices.Application application) { Application = application; }
+		public ApplicationServices.Application Application { get; }
+
+		/// <summary>The application's active document (Application.ActiveDocument), or null.</summary>
+		public UIDocument ActiveUIDocument => Application.ActiveDocument == null ? null : new UIDocument(Application.ActiveDocument);
+	}
+
+	public class UIDocument
+	{
+		private static readonly Dictionary<Document, Selection.Selection> Selections = new Dictionary<Document, Selection.Selection>();
+
+		public UIDocument(Document document) { Document = document; }
+		public Document Document { get; }
+		public UIApplication Application => new UIApplication(Document.Application);
+
+		/// <summary>One selection per document, kept across UIDocument objects.</summary>
+		public Selection.Selection Selection
+		{
+			get
+			{
+				if(!Selections.TryGetValue(Document, out Selection.Selection s)) Selections[Document] = s = new Selection.Selection();
+				return s;
+			}
+		}
+
+		/// <summary>The ids last asked to be shown (nothing is drawn).</summary>
+		public ICollection<ElementId> ShownElementIds { get; private set; } = new List<ElementId>();
+		public void ShowElements(ICollection<ElementId> elementIds) => ShownElementIds = elementIds.ToList();
+		public void ShowElements(ElementId elementId) => ShownElementIds = new List<ElementId> { elementId };
+		public void ShowElements(Element element) => ShownElementIds = new List<ElementId> { element.Id };
+		public void RefreshActiveView() { }
+	}
+
+	public enum TaskDialogResult
+	{
+		None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8,
+		CommandLink1 = 1001, CommandLink2 = 1002, CommandLink3 = 1003, CommandLink4 = 1004
+	}
+
+	[Flags]
+	public enum TaskDialogCommonButtons { None = 0, Ok = 1, Yes = 2, No = 4, Cancel = 8, Retry = 16, Close = 32 }
+
+	public enum TaskDialogIcon { TaskDialogIconNone = 0, TaskDialogIconWarning = 1, TaskDialogIconError = 2, TaskDialogIconInformation = 3, TaskDialogIconShield = 4 }
+
+	public enum TaskDialogCommandLinkId { CommandLink1 = 1001, CommandLink2 = 1002, CommandLink3 = 1003, CommandLink4 = 1004 }
+
+	/// <summary>No window: Show returns NextResult, which callers may set beforehand (Close by default).</summary>
+	public class TaskDialog
+	{
+		/// <summary>What every Show returns until changed.</summary>
+		public static TaskDialogResult NextResult { get; set; } = TaskDialogResult.Close;
+		/// <summary>The last dialog shown, for a caller to read.</summary>
+		public static TaskDialog LastShown { get; private set; }
+
+		private readonly Dictionary<TaskDialogCommandLinkId, string> _links = new Dictionary<TaskDialogCommandLinkId, string>();
+
+		public TaskDialog(string title) { Title = title; }
+
+		public string Title { get; set; }
+		public string MainInstruction { get; set; }
+		public string MainContent { get; set; }
+		public string ExpandedContent { get; set; }
+		public string FooterText { get; set; }
+		public string VerificationText { get; set; }
+		public TaskDialogIcon MainIcon { get; set; }
+		public bool TitleAutoPrefix { get; set; } = true;
+		public bool AllowCancellation { get; set; } = true;
+		public TaskDialogCommonButtons CommonButtons { get; set; }
+		public TaskDialogResult DefaultButton { get; set; }
+		public IDictionary<TaskDialogCommandLinkId, string> CommandLinks => _links;
+
+		public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent) => _links[id] = mainContent;
+		public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent, string supportingContent) => _links[id] = mainContent;
+		public bool WasVerificationChecked() => false;
+
+		public TaskDialogResult Show()
+		{
+			LastShown = this;
+			return NextResult;
+		}
+
+		public static TaskDialogResult Show(string title, string mainInstruction) => new TaskDialog(title) { MainInstruction = mainInstruction }.Show();
+
+		public static TaskDialogResult Show(string title, string mainInstruction, TaskDialogCommonButtons buttons) =>
+			new TaskDialog(title) { MainInstruction = mainInstruction, CommonButtons = buttons }.Show();
+	}
+
+	/// <summary>An empty WPF control standing for the view preview.</summary>
+	public class PreviewControl : System.Windows.Controls.Grid, IDisposable
+	{
+		public PreviewControl(Document document, ElementId viewId)
+		{
+			Document = document;
+			ViewId = viewId;
+		}
+		public Document Document { get; }
+		public ElementId ViewId { get; }
+		public void Dispose() { }
+	}
+
+	public class UIControlledApplication
+	{
+		private readonly List<string> _tabs = new List<string>();
+		private readonly List<RibbonPanel> _panels = new List<RibbonPanel>();
+
+		public UIControlledApplication(ApplicationServices.Application application)
+		{
+			ControlledApplication = new ApplicationServices.ControlledApplication(application);
+		}
+
+		public ApplicationServices.ControlledApplication ControlledApplication { get; }
+
+		public void CreateRibbonTab(string tabName)
+		{
+			if(_tabs.Contains(tabName)) throw new ArgumentException("A tab with this name already exists.", nameof(tabName));
+			_tabs.Add(tabName);
+		}
+
+		public RibbonPanel CreateRibbonPanel(string panelName) => CreateRibbonPanel("Add-Ins", panelName);
+
+		public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
+		{
+			if(tabName != "Add-Ins" && !_tabs.Contains(tabName)) throw new ArgumentException("The tab does not exist.", nameof(tabName));
+			if(_panels.Any(p => p.Tab == tabName && p.Name == panelName)) throw new ArgumentException("A panel with this name already exists.", nameof(panelName));
+			var panel = new RibbonPanel(tabName, panelName);
+			_panels.Add(panel);
+			return panel;
+		}
+
+		public List<RibbonPanel> GetRibbonPanels() => GetRibbonPanels("Add-Ins");
+		public List<RibbonPanel> GetRibbonPanels(string tabName) => _panels.Where(p => p.Tab == tabName).ToList();
+		public IList<string> GetRibbonTabs() => _tabs.ToList();
+	}
+
+	public class RibbonPanel
+	{
+		private readonly List<RibbonItem> _items = new List<RibbonItem>();
+		internal RibbonPanel(string tab, string name) { Tab = tab; Name = name; }
+		internal string Tab { get; }
+		public string Name { get; set; }
+		public string Title { get { return Name; } set { Name = value; } }
+		public bool Enabled { get; set; } = true;
+		public bool Visible { get; set; } = true;
+
+		public RibbonItem AddItem(RibbonItemData itemData)
+		{
+			if(_items.Any(i => i.Name == itemData.Name)) throw new ArgumentException("An item with this name already exists.", nameof(itemData));
+			RibbonItem item = itemData is PushButtonData pbd ? new PushButton(pbd) : new RibbonItem(itemData);
+			_items.Add(item);
+			return item;
+		}
+
+		public void AddSeparator() { }
+		public IList<RibbonItem> GetItems() => _items.ToList();
+	}
+
+	public class RibbonItemData
+	{
+		protected RibbonItemData(string name) { Name = name; }
+		public string Name { get; }
+		public string ToolTip { get; set; }
+		public string LongDescription { get; set; }
+		public ImageSource ToolTipImage { get; set; }
+	}
+
+	public class ButtonData : RibbonItemData
+	{
+		protected ButtonData(string name, string text) : base(name) { Text = text; }
+		public string Text { get; set; }
+		public ImageSource Image { get; set; }
+		public ImageSource LargeImage { get; set; }
+	}
+
+	public class PushButtonData : ButtonData
+	{
+		public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text)
+		{
+			AssemblyName = assemblyName;
+			ClassName = className;
+		}
+		public string AssemblyName { get; set; }
+		public string ClassName { get; set; }
+		public string AvailabilityClassName { get; set; }
+	}
+
+	public class RibbonItem
+	{
+		internal RibbonItem(RibbonItemData data)
+		{
+			Name = data.Name;
+			ToolTip = data.ToolTip;
+			LongDescription = data.LongDescription;
+			ToolTipImage = data.ToolTipImage;
+		}
+		public string Name { get; }
+		public string ItemText { get; set; }
+		public string ToolTip { get; set; }
+		public string LongDescription { get; set; }
+		public ImageSource ToolTipImage { get; set; }
+		public bool Enabled { get; set; } = true;
+		public bool Visible { get; set; } = true;
+	}
+
+	public class RibbonButton : RibbonItem
+	{
+		internal RibbonButton(ButtonData data) : base(data)
+		{
+			ItemText = data.Text;
+			Image = data.Image;
+			LargeImage = data.LargeImage;
+		}
+		public ImageSource Image { get; set; }
+		public ImageSource LargeImage { get; set; }
+	}
+
+	public class PushButton : RibbonButton
+	{
+		internal PushButton(PushButtonData data) : base(data)
+		{
+			AssemblyName = data.AssemblyName;
+			ClassName = data.ClassName;
+			AvailabilityClassName = data.AvailabilityClassName;
+		}
+		public string AssemblyName { get; set; }
+		public string ClassName { get; set; }
+		public string AvailabilityClassName { get; set; }
+	}
+}
+
+namespace Autodesk.Revit.UI.Selection
+{
+	public class Selection
+	{
+		private List<ElementId> _ids = new List<ElementId>();
+		public ICollection<ElementId> GetElementIds() => _ids.ToList();
+		public void SetElementIds(ICollection<ElementId> elementIds) => _ids = elementIds.ToList();
+	}
+}
