@@ -241,6 +241,8 @@ namespace Autodesk.Revit.DB
 		public ElementId Id { get; }
 		public string Name { get; set; }
 		public bool AllowsBoundParameters { get; set; } = true;
+		/// <summary>The parent of a subcategory; null for a top-level category.</summary>
+		public Category Parent { get; set; }
 		public bool IsTagCategory => false;
 
 		public static Category GetCategory(Document document, BuiltInCategory categoryId) => document.Settings.Categories.get_Item(categoryId);

@@ -248,7 +248,21 @@ namespace Autodesk.Revit.DB
 
 	public class FloorType : HostObjAttributes { }
 	public class RoofType : HostObjAttributes { }
-	public class WallType : HostObjAttributes { }
+	public enum WallKind { Unknown = -1, Basic = 0, Curtain = 1, Stacked = 2 }
+
+	public class WallType : HostObjAttributes
+	{
+		public WallKind Kind { get; set; } = WallKind.Basic;
+		protected override void CopyExtra(ElementType copy)
+		{
+			base.CopyExtra(copy);
+			((WallType)copy).Kind = Kind;
+		}
+	}
+
+	public class PanelType : FamilySymbol { }
+
+	public class FabricationPartType : ElementType { }
 
 	public class MEPSystem : Element
 	{
