@@ -63,7 +63,8 @@ namespace Autodesk.Revit.DB
 
 		/// <summary>
 		/// Puts an element into the document when building it (no transaction needed): assigns its
-		/// id and unique id and, if given, its category.
+		/// id and unique id and its category (the one given, else the one Revit gives its kind, if
+		/// any).
 		/// </summary>
 		public T AddElement<T>(T element, BuiltInCategory category = BuiltInCategory.INVALID) where T : Element
 		{
@@ -71,11 +72,34 @@ namespace Autodesk.Revit.DB
 			element.Document = this;
 			element.Id = new ElementId(_nextId++);
 			element.UniqueId = _episode.ToString() + "-" + element.Id.IntegerValue.ToString("x8");
+			if(category == BuiltInCategory.INVALID) category = DefaultCategory(element);
 			if(category != BuiltInCategory.INVALID) element.Category = Settings.Categories.get_Item(category);
 			if(element is ProjectInfo pi) ProjectInformation = pi;
 			_elements.Add(element);
 			_byId.Add(element.Id.IntegerValue, element);
 			return element;
+		}
+
+		/// <summary>The category Revit gives elements of these kinds.</summary>
+		private static BuiltInCategory DefaultCategory(Element e)
+		{
+			switch(e) {
+				case ProjectInfo _: return BuiltInCategory.OST_ProjectInformation;
+				case Level _: return BuiltInCategory.OST_Levels;
+				case Architecture.Room _: return BuiltInCategory.OST_Rooms;
+				case Mechanical.Space _: return BuiltInCategory.OST_MEPSpaces;
+				case Material _: return BuiltInCategory.OST_Materials;
+				case Phase _: return BuiltInCategory.OST_Phases;
+				case View _: return BuiltInCategory.OST_Views;
+				case Group _: return BuiltInCategory.OST_IOSModelGroups;
+				case RevitLinkInstance _: return BuiltInCategory.OST_RvtLinks;
+				case Mechanical.MechanicalSystem _: return BuiltInCategory.OST_DuctSystem;
+				case Plumbing.PipingSystem _: return BuiltInCategory.OST_PipingSystem;
+				case Floor _: case FloorType _: return BuiltInCategory.OST_Floors;
+				case Wall _: case WallType _: return BuiltInCategory.OST_Walls;
+				case RoofType _: return BuiltInCategory.OST_Roofs;
+				default: return BuiltInCategory.INVALID;
+			}
 		}
 
 		/// <summary>Adds an element through the API: needs an open transaction and is undone by a roll-back.</summary>

@@ -171,6 +171,7 @@ namespace Autodesk.Revit.DB
 				case StorageType.Double: Value = value == null ? 0d : Convert.ToDouble(value); break;
 				case StorageType.Integer: Value = value == null ? 0 : Convert.ToInt32(value); break;
 				case StorageType.ElementId: Value = value ?? ElementId.InvalidElementId; break;
+				case StorageType.String: Value = value == null ? null : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture); break;
 				default: Value = value; break;
 			}
 		}

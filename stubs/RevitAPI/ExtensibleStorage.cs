@@ -42,12 +42,12 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		public bool ReadAccessGranted() => true;
 		public bool WriteAccessGranted() => true;
 
-		/// <summary>Removes the schema and every entity of it from all documents.</summary>
+		/// <summary>Removes the schema and every entity of it from all documents; this is not undone by a roll-back.</summary>
 		public static void EraseSchemaAndAllEntities(Schema schema, bool overrideWriteAccessWithUserPermission)
 		{
 			foreach(Document doc in Document.OpenDocuments)
-				foreach(Element e in doc.AllElements.Where(x => x.Entities.ContainsKey(schema.GUID)).ToList())
-					e.DeleteEntity(schema);
+				foreach(Element e in doc.AllElements)
+					e.Entities.Remove(schema.GUID);
 			Registered.Remove(schema.GUID);
 		}
 
