@@ -77,6 +77,11 @@ namespace Autodesk.Revit.DB
 			if(element is ProjectInfo pi) ProjectInformation = pi;
 			_elements.Add(element);
 			_byId.Add(element.Id.IntegerValue, element);
+			if(element is FamilySymbol fs && fs.Family == null) {
+				string famName = string.IsNullOrEmpty(fs.FamilyName) ? "Family" : fs.FamilyName;
+				fs.Family = _elements.OfType<Family>().FirstOrDefault(f => f.Name == famName && f.FamilyCategory == fs.Category)
+				            ?? AddElement(new Family { Name = famName, FamilyCategory = fs.Category });
+			}
 			return element;
 		}
 

@@ -73,7 +73,12 @@ namespace Autodesk.Revit.DB
 	public class FamilySymbol : ElementType
 	{
 		public ElementId FamilyId { get; set; } = ElementId.InvalidElementId;
-		public Family Family => Document?.GetElement(FamilyId) as Family;
+		/// <summary>Document.AddElement gives a symbol without one a family named after FamilyName.</summary>
+		public Family Family
+		{
+			get { return Document?.GetElement(FamilyId) as Family; }
+			set { FamilyId = value?.Id ?? ElementId.InvalidElementId; }
+		}
 		public bool IsActive { get; set; } = true;
 		public override string FamilyName
 		{
