@@ -8,25 +8,25 @@ namespace AcCOBie
 	[Serializable]
 	public class StoredCOBieContacts
 	{
-		public Dictionary<string, COBieContact> DictContacts { get; set; } = new Dictionary<string, COBieContact>();
+		public Dictionary<string, COBieContact> DictContacts = new Dictionary<string, COBieContact>();
 	}
 
 	[Serializable]
 	public class COBieContact
 	{
-		public string Email { get; set; }
-		public string Company { get; set; }
-		public string Phone { get; set; }
-		public string GivenName { get; set; }
-		public string FamilyName { get; set; }
-		public string Department { get; set; }
-		public string OrganizationCode { get; set; }
-		public string Street { get; set; }
-		public string PostalBox { get; set; }
-		public string Town { get; set; }
-		public string StateRegion { get; set; }
-		public string PostalCode { get; set; }
-		public string Country { get; set; }
-		public string Category { get; set; }
+		public string Email;
+		public string Company;
+		public string Phone;
+		public string GivenName;
+		public string FamilyName;
+		public string Department;
+		public string OrganizationCode;
+		public string Street;
+		public string PostalBox;
+		public string Town;
+		public string StateRegion;
+		public string PostalCode;
+		public string Country;
+		public string Category;
 	}
 }
