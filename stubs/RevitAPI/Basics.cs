@@ -13,7 +13,6 @@ namespace Autodesk.Revit.DB
 
 		public ElementId(int id) { IntegerValue = id; }
 		public ElementId(BuiltInCategory bic) { IntegerValue = (int)bic; }
-		public ElementId(BuiltInParameter bip) { IntegerValue = (int)bip; }
 
 		public int IntegerValue { get; }
 
@@ -29,19 +28,11 @@ namespace Autodesk.Revit.DB
 
 	public class XYZ
 	{
-		public static readonly XYZ Zero = new XYZ(0, 0, 0);
-
-		public XYZ() { }
 		public XYZ(double x, double y, double z) { X = x; Y = y; Z = z; }
 
 		public double X { get; }
 		public double Y { get; }
 		public double Z { get; }
-
-		public double DistanceTo(XYZ p) => Math.Sqrt((X - p.X) * (X - p.X) + (Y - p.Y) * (Y - p.Y) + (Z - p.Z) * (Z - p.Z));
-		public static XYZ operator +(XYZ a, XYZ b) => new XYZ(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
-		public static XYZ operator -(XYZ a, XYZ b) => new XYZ(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
-		public override string ToString() => "(" + X + ", " + Y + ", " + Z + ")";
 	}
 
 	public class BoundingBoxXYZ
@@ -51,7 +42,6 @@ namespace Autodesk.Revit.DB
 
 		public XYZ Min { get; set; }
 		public XYZ Max { get; set; }
-		public bool Enabled { get; set; } = true;
 
 		internal bool Intersects(BoundingBoxXYZ o) =>
 			Min.X <= o.Max.X && o.Min.X <= Max.X && Min.Y <= o.Max.Y && o.Min.Y <= Max.Y && Min.Z <= o.Max.Z && o.Min.Z <= Max.Z;
@@ -91,7 +81,6 @@ namespace Autodesk.Revit.DB
 			if(index == 1) return _end;
 			throw new ArgumentOutOfRangeException(nameof(index));
 		}
-		public double Length => _start.DistanceTo(_end);
 	}
 
 	public class CurveArray : IEnumerable<Curve>
@@ -99,8 +88,6 @@ namespace Autodesk.Revit.DB
 		private readonly List<Curve> _curves = new List<Curve>();
 		public void Append(Curve c) => _curves.Add(c);
 		public int Size => _curves.Count;
-		public bool IsEmpty => _curves.Count == 0;
-		public Curve get_Item(int index) => _curves[index];
 		public IEnumerator<Curve> GetEnumerator() => _curves.GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	}
@@ -109,8 +96,7 @@ namespace Autodesk.Revit.DB
 	public class Solid : GeometryObject
 	{
 		public Solid(BoundingBoxXYZ box) { Box = box; }
-		public BoundingBoxXYZ Box { get; }
-		public BoundingBoxXYZ GetBoundingBox() => Box;
+		internal BoundingBoxXYZ Box { get; }
 	}
 
 	/// <summary>The geometry objects that were put in, with the box they report.</summary>
@@ -133,9 +119,6 @@ namespace Autodesk.Revit.DB
 	public class Options
 	{
 		public bool IncludeNonVisibleObjects { get; set; }
-		public bool ComputeReferences { get; set; }
-		public ViewDetailLevel DetailLevel { get; set; }
-		public View View { get; set; }
 	}
 
 	public class Color
@@ -144,7 +127,6 @@ namespace Autodesk.Revit.DB
 		public byte Red { get; }
 		public byte Green { get; }
 		public byte Blue { get; }
-		public bool IsValid => true;
 	}
 
 	public class ElementSet : IEnumerable
@@ -156,11 +138,7 @@ namespace Autodesk.Revit.DB
 			_items.Add(e);
 			return true;
 		}
-		public bool Erase(Element e) => _items.Remove(e);
-		public bool Contains(Element e) => _items.Contains(e);
-		public void Clear() => _items.Clear();
 		public int Size => _items.Count;
-		public bool IsEmpty => _items.Count == 0;
 		public IEnumerator GetEnumerator() => _items.GetEnumerator();
 	}
 }

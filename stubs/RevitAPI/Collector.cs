@@ -23,11 +23,6 @@ namespace Autodesk.Revit.DB
 			_items = document.AllElements.Where(e => !(e is ElementType) && !(e is View) && e.Category != null).ToList();
 		}
 
-		public FilteredElementCollector(Document document, ICollection<ElementId> elementIds)
-		{
-			_items = elementIds.Select(document.GetElement).Where(e => e != null).ToList();
-		}
-
 		public FilteredElementCollector OfClass(Type type)
 		{
 			_items = _items.Where(type.IsInstanceOfType);
@@ -61,10 +56,6 @@ namespace Autodesk.Revit.DB
 		}
 
 		public IList<Element> ToElements() => _items.ToList();
-		public ICollection<ElementId> ToElementIds() => _items.Select(e => e.Id).ToList();
-		public Element FirstElement() => _items.FirstOrDefault();
-		public ElementId FirstElementId() => _items.FirstOrDefault()?.Id ?? ElementId.InvalidElementId;
-		public int GetElementCount() => _items.Count();
 
 		public IEnumerator<Element> GetEnumerator() => _items.ToList().GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -73,43 +64,14 @@ namespace Autodesk.Revit.DB
 
 	public abstract class ElementFilter
 	{
-		public abstract bool PassesFilter(Element element);
-		public bool PassesFilter(Document document, ElementId elementId) => PassesFilter(document.GetElement(elementId));
+		internal abstract bool PassesFilter(Element element);
 	}
 
 	public class ElementLevelFilter : ElementFilter
 	{
 		private readonly ElementId _levelId;
-		private readonly bool _inverted;
-		public ElementLevelFilter(ElementId levelId) : this(levelId, false) { }
-		public ElementLevelFilter(ElementId levelId, bool inverted) { _levelId = levelId; _inverted = inverted; }
-		public override bool PassesFilter(Element element) => (element.LevelId == _levelId) != _inverted;
-	}
-
-	public class ElementCategoryFilter : ElementFilter
-	{
-		private readonly ElementId _categoryId;
-		private readonly bool _inverted;
-		public ElementCategoryFilter(BuiltInCategory category) : this(new ElementId(category), false) { }
-		public ElementCategoryFilter(BuiltInCategory category, bool inverted) : this(new ElementId(category), inverted) { }
-		public ElementCategoryFilter(ElementId categoryId) : this(categoryId, false) { }
-		public ElementCategoryFilter(ElementId categoryId, bool inverted) { _categoryId = categoryId; _inverted = inverted; }
-		public override bool PassesFilter(Element element) => (element.Category != null && element.Category.Id == _categoryId) != _inverted;
-	}
-
-	public class ElementMulticategoryFilter : ElementFilter
-	{
-		private readonly HashSet<int> _ids;
-		public ElementMulticategoryFilter(ICollection<BuiltInCategory> categories) { _ids = new HashSet<int>(categories.Select(c => (int)c)); }
-		public ElementMulticategoryFilter(ICollection<ElementId> categoryIds) { _ids = new HashSet<int>(categoryIds.Select(c => c.IntegerValue)); }
-		public override bool PassesFilter(Element element) => element.Category != null && _ids.Contains(element.Category.Id.IntegerValue);
-	}
-
-	public class ElementClassFilter : ElementFilter
-	{
-		private readonly Type _type;
-		public ElementClassFilter(Type type) { _type = type; }
-		public override bool PassesFilter(Element element) => _type.IsInstanceOfType(element);
+		public ElementLevelFilter(ElementId levelId) { _levelId = levelId; }
+		internal override bool PassesFilter(Element element) => element.LevelId == _levelId;
 	}
 
 	/// <summary>Passes elements whose bounding box meets the solid's box.</summary>
@@ -117,7 +79,7 @@ namespace Autodesk.Revit.DB
 	{
 		private readonly Solid _solid;
 		public ElementIntersectsSolidFilter(Solid solid) { _solid = solid; }
-		public override bool PassesFilter(Element element)
+		internal override bool PassesFilter(Element element)
 		{
 			BoundingBoxXYZ bb = element.get_BoundingBox(null);
 			return bb != null && _solid.Box != null && bb.Intersects(_solid.Box);

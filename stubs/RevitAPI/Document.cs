@@ -40,8 +40,7 @@ namespace Autodesk.Revit.DB
 		public bool IsFamilyDocument { get; set; }
 		/// <summary>Set when a RevitLinkInstance is made for this document.</summary>
 		public bool IsLinked { get; internal set; }
-		public bool IsReadOnly { get; set; }
-		public bool IsModifiable => OpenTransaction != null;
+		internal bool IsModifiable => OpenTransaction != null;
 		public Family OwnerFamily { get; set; }
 		/// <summary>The ProjectInfo element once one is added.</summary>
 		public ProjectInfo ProjectInformation { get; private set; }
@@ -142,6 +141,15 @@ namespace Autodesk.Revit.DB
 
 		internal IEnumerable<Element> AllElements => _elements;
 
+		private readonly Dictionary<string, ElementId> _parameterIds = new Dictionary<string, ElementId>();
+
+		/// <summary>The id of the project parameter with this name, given out on first use.</summary>
+		internal ElementId ParameterId(string name)
+		{
+			if(!_parameterIds.TryGetValue(name, out ElementId id)) _parameterIds[name] = id = new ElementId(_nextId++);
+			return id;
+		}
+
 		internal void CheckModifiable()
 		{
 			if(!IsModifiable)
@@ -178,7 +186,7 @@ namespace Autodesk.Revit.Creation
 		/// <summary>Adds a floor of the given type on the level, with the outline as its box.</summary>
 		public Floor NewFloor(CurveArray profile, FloorType floorType, Level level, bool structural)
 		{
-			if(profile == null || profile.IsEmpty) throw new ArgumentException("The profile is empty.", nameof(profile));
+			if(profile == null || profile.Size == 0) throw new ArgumentException("The profile is empty.", nameof(profile));
 			var pts = profile.SelectMany(c => new[] { c.GetEndPoint(0), c.GetEndPoint(1) }).ToList();
 			double z = level?.Elevation ?? 0;
 			var floor = new Floor
@@ -186,7 +194,6 @@ namespace Autodesk.Revit.Creation
 				Name = floorType?.Name ?? "Floor",
 				TypeId = floorType?.Id ?? ElementId.InvalidElementId,
 				LevelId = level?.Id ?? ElementId.InvalidElementId,
-				Profile = profile,
 				BoundingBox = new BoundingBoxXYZ(new XYZ(pts.Min(p => p.X), pts.Min(p => p.Y), z), new XYZ(pts.Max(p => p.X), pts.Max(p => p.Y), z)),
 			};
 			floor.AddParameter(BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, StorageType.Double, 0d, UnitType.UT_Length);

@@ -43,16 +43,7 @@ namespace Autodesk.Revit.DB
 		/// <summary>What get_Geometry returns.</summary>
 		public GeometryElement Geometry { get; set; }
 
-		public bool IsValidObject => Document != null;
-
 		public ElementId GetTypeId() => TypeId;
-
-		public void ChangeTypeId(ElementId typeId)
-		{
-			ElementId old = TypeId;
-			Document?.Modify(() => TypeId = old);
-			TypeId = typeId;
-		}
 
 		public BoundingBoxXYZ get_BoundingBox(View view) => BoundingBox;
 
@@ -60,14 +51,10 @@ namespace Autodesk.Revit.DB
 
 		public ParameterSet Parameters => new ParameterSet(_parameters);
 
-		public IList<Parameter> GetOrderedParameters() => _parameters.ToList();
-
 		public Parameter LookupParameter(string name) => _parameters.FirstOrDefault(p => p.Definition.Name == name);
 
 		public Parameter get_Parameter(BuiltInParameter parameterId) =>
 			_parameters.FirstOrDefault(p => p.Definition is InternalDefinition d && d.BuiltInParameter == parameterId);
-
-		public IList<Parameter> GetParameters(string name) => _parameters.Where(p => p.Definition.Name == name).ToList();
 
 		/// <summary>Adds a parameter when building a document (no transaction needed).</summary>
 		public Parameter AddParameter(Parameter p)
@@ -101,15 +88,6 @@ namespace Autodesk.Revit.DB
 			RequireDocument().Modify(() => { if(had) Entities[g] = old; else Entities.Remove(g); });
 			Entities[g] = entity.Copy();
 		}
-
-		public bool DeleteEntity(Schema schema)
-		{
-			if(!Entities.TryGetValue(schema.GUID, out Entity old)) return false;
-			RequireDocument().Modify(() => Entities[schema.GUID] = old);
-			return Entities.Remove(schema.GUID);
-		}
-
-		public IList<Guid> GetEntitySchemaGuids() => Entities.Keys.ToList();
 
 		internal Document RequireDocument()
 		{
@@ -155,7 +133,6 @@ namespace Autodesk.Revit.DB
 	public class ExternalDefinition : Definition
 	{
 		public ExternalDefinition(string name, UnitType unitType = UnitType.UT_Undefined) : base(name, unitType) { }
-		public Guid GUID { get; set; } = Guid.NewGuid();
 	}
 
 	public class Parameter
@@ -180,28 +157,14 @@ namespace Autodesk.Revit.DB
 		public StorageType StorageType { get; }
 		public bool IsReadOnly { get; set; }
 		public Element Element { get; internal set; }
-		public bool IsShared => Definition is ExternalDefinition;
-		public Guid GUID => Definition is ExternalDefinition d ? d.GUID : throw new InvalidOperationException("Not a shared parameter.");
-		public ElementId Id => Definition is InternalDefinition d ? new ElementId(d.BuiltInParameter) : ElementId.InvalidElementId;
-		public bool HasValue => Value != null;
+		/// <summary>A built-in parameter's id is its BuiltInParameter value; a project parameter's id is one its document gives its name.</summary>
+		public ElementId Id => Definition is InternalDefinition d ? new ElementId((int)d.BuiltInParameter)
+			: Element?.Document?.ParameterId(Definition.Name) ?? ElementId.InvalidElementId;
 
 		public string AsString() => StorageType == StorageType.String ? (string)Value : null;
 		public double AsDouble() => StorageType == StorageType.Double ? (double)Value : 0d;
 		public int AsInteger() => StorageType == StorageType.Integer ? (int)Value : 0;
 		public ElementId AsElementId() => StorageType == StorageType.ElementId ? (ElementId)Value : ElementId.InvalidElementId;
-
-		/// <summary>The value as the project displays it (doubles in the document's display units).</summary>
-		public string AsValueString()
-		{
-			switch(StorageType) {
-				case StorageType.Double:
-					if(Definition.UnitType == UnitType.UT_Undefined || Element?.Document == null) return AsDouble().ToString();
-					return UnitUtils.ConvertFromInternalUnits(AsDouble(), Element.Document.GetUnits().GetFormatOptions(Definition.UnitType).DisplayUnits).ToString();
-				case StorageType.Integer: return AsInteger().ToString();
-				case StorageType.ElementId: return Element?.Document?.GetElement(AsElementId())?.Name;
-				default: return AsString();
-			}
-		}
 
 		public bool Set(string value) => SetValue(StorageType.String, value);
 		public bool Set(double value) => SetValue(StorageType.Double, value);
@@ -222,12 +185,8 @@ namespace Autodesk.Revit.DB
 	public class ParameterSet : IEnumerable
 	{
 		private readonly List<Parameter> _items;
-		public ParameterSet() { _items = new List<Parameter>(); }
 		internal ParameterSet(IEnumerable<Parameter> items) { _items = items.ToList(); }
 		public int Size => _items.Count;
-		public bool IsEmpty => _items.Count == 0;
-		public bool Insert(Parameter p) { if(_items.Contains(p)) return false; _items.Add(p); return true; }
-		public bool Contains(Parameter p) => _items.Contains(p);
 		public IEnumerator GetEnumerator() => _items.GetEnumerator();
 	}
 
@@ -244,9 +203,6 @@ namespace Autodesk.Revit.DB
 		public bool AllowsBoundParameters { get; set; } = true;
 		/// <summary>The parent of a subcategory; null for a top-level category.</summary>
 		public Category Parent { get; set; }
-		public bool IsTagCategory => false;
-
-		public static Category GetCategory(Document document, BuiltInCategory categoryId) => document.Settings.Categories.get_Item(categoryId);
 	}
 
 	/// <summary>The document's categories; each BuiltInCategory's category is made when first asked for.</summary>
@@ -353,8 +309,6 @@ namespace Autodesk.Revit.DB
 			{ BuiltInCategory.OST_Windows, "Windows" },
 		};
 
-		public int Size => _cats.Count;
-
 		public Category get_Item(BuiltInCategory bic)
 		{
 			if(bic == BuiltInCategory.INVALID || !Enum.IsDefined(typeof(BuiltInCategory), bic)) return null;
@@ -365,13 +319,9 @@ namespace Autodesk.Revit.DB
 			return c;
 		}
 
-		public Category get_Item(string name) => _cats.Values.FirstOrDefault(c => c.Name == name);
-
 		// Revit offers both get_Item and an indexer; C# needs the indexer under another metadata name.
 		[System.Runtime.CompilerServices.IndexerName("ItemOf")]
 		public Category this[BuiltInCategory bic] => get_Item(bic);
-		[System.Runtime.CompilerServices.IndexerName("ItemOf")]
-		public Category this[string name] => get_Item(name);
 
 		/// <summary>"OST_PlumbingFixtures" gives "Plumbing Fixtures".</summary>
 		private static string NameOf(BuiltInCategory bic)

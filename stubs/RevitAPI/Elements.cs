@@ -11,22 +11,13 @@ namespace Autodesk.Revit.DB
 {
 	public class ProjectInfo : Element
 	{
-		public string Number { get; set; }
 		public string BuildingName { get; set; }
-		public string Address { get; set; }
-		public string Author { get; set; }
-		public string ClientName { get; set; }
-		public string IssueDate { get; set; }
-		public string OrganizationName { get; set; }
-		public string OrganizationDescription { get; set; }
-		public string Status { get; set; }
 	}
 
 	public class Level : Element
 	{
 		/// <summary>Feet.</summary>
 		public double Elevation { get; set; }
-		public double ProjectElevation => Elevation;
 	}
 
 	public class Phase : Element { }
@@ -66,8 +57,6 @@ namespace Autodesk.Revit.DB
 	public class Family : Element
 	{
 		public Category FamilyCategory { get; set; }
-		public ISet<ElementId> GetFamilySymbolIds() =>
-			new HashSet<ElementId>(RequireDocument().AllElements.OfType<FamilySymbol>().Where(s => s.FamilyId == Id).Select(s => s.Id));
 	}
 
 	public class FamilySymbol : ElementType
@@ -79,7 +68,6 @@ namespace Autodesk.Revit.DB
 			get { return Document?.GetElement(FamilyId) as Family; }
 			set { FamilyId = value?.Id ?? ElementId.InvalidElementId; }
 		}
-		public bool IsActive { get; set; } = true;
 		public override string FamilyName
 		{
 			get { return Family?.Name ?? base.FamilyName; }
@@ -93,32 +81,20 @@ namespace Autodesk.Revit.DB
 	public class FamilyInstance : Instance
 	{
 		public FamilySymbol Symbol => Document?.GetElement(TypeId) as FamilySymbol;
-		public Element Host { get; set; }
 		public Room Room { get; set; }
 		public Room ToRoom { get; set; }
 		public Room FromRoom { get; set; }
 		public Space Space { get; set; }
-		public Room get_Room(Phase phase) => Room;
 		public Room get_ToRoom(Phase phase) => ToRoom;
 		public Room get_FromRoom(Phase phase) => FromRoom;
-		public Space get_Space(Phase phase) => Space;
 	}
 
-	public class SpatialElementBoundaryOptions
-	{
-		public SpatialElementBoundaryLocation SpatialElementBoundaryLocation { get; set; } = SpatialElementBoundaryLocation.Finish;
-		public bool StoreFreeBoundaryFaces { get; set; }
-	}
+	public class SpatialElementBoundaryOptions { }
 
 	public class BoundarySegment
 	{
 		private readonly Curve _curve;
-		public BoundarySegment(Curve curve, ElementId elementId = null)
-		{
-			_curve = curve;
-			ElementId = elementId ?? ElementId.InvalidElementId;
-		}
-		public ElementId ElementId { get; }
+		public BoundarySegment(Curve curve) { _curve = curve; }
 		public Curve GetCurve() => _curve;
 	}
 
@@ -127,7 +103,6 @@ namespace Autodesk.Revit.DB
 		public string Number { get; set; } = string.Empty;
 		/// <summary>Square feet, as put in.</summary>
 		public double Area { get; set; }
-		public double Perimeter { get; set; }
 		public Level Level => Document?.GetElement(LevelId) as Level;
 		/// <summary>The boundary loops GetBoundarySegments returns.</summary>
 		public List<IList<BoundarySegment>> Boundary { get; } = new List<IList<BoundarySegment>>();
@@ -158,9 +133,6 @@ namespace Autodesk.Revit.DB
 
 	public class Group : Element
 	{
-		public IList<ElementId> GetMemberIds() =>
-			RequireDocument().AllElements.Where(e => e.GroupId == Id).Select(e => e.Id).ToList();
-
 		/// <summary>Frees the members and deletes the group.</summary>
 		public ICollection<ElementId> UngroupMembers()
 		{
@@ -192,10 +164,7 @@ namespace Autodesk.Revit.DB
 
 	public class Wall : HostObject { }
 
-	public class Floor : HostObject
-	{
-		public CurveArray Profile { get; set; }
-	}
+	public class Floor : HostObject { }
 
 	public class CompoundStructureLayer
 	{
@@ -214,15 +183,10 @@ namespace Autodesk.Revit.DB
 			_layers = layers.Select(l => new CompoundStructureLayer(l.Width, l.MaterialId)).ToList();
 		}
 
-		public static CompoundStructure CreateSimpleCompoundStructure(IList<CompoundStructureLayer> layers) => new CompoundStructure(layers);
-
 		public int LayerCount => _layers.Count;
-		public IList<CompoundStructureLayer> GetLayers() => new CompoundStructure(_layers)._layers;
 		public double GetLayerWidth(int index) => _layers[index].Width;
 		public void SetLayerWidth(int index, double width) => _layers[index].Width = width;
-		public ElementId GetMaterialId(int index) => _layers[index].MaterialId;
 		public void SetMaterialId(int index, ElementId materialId) => _layers[index].MaterialId = materialId;
-		public double GetWidth() => _layers.Sum(l => l.Width);
 
 		public bool DeleteLayer(int index)
 		{
@@ -273,7 +237,6 @@ namespace Autodesk.Revit.DB
 	{
 		/// <summary>The system's terminals and equipment, as put in.</summary>
 		public ElementSet Elements { get; } = new ElementSet();
-		public FamilyInstance BaseEquipment { get; set; }
 	}
 }
 
@@ -283,8 +246,6 @@ namespace Autodesk.Revit.DB.Architecture
 	{
 		/// <summary>What ClosedShell returns.</summary>
 		public GeometryElement ClosedShell { get; set; }
-		public double UnboundedHeight { get; set; }
-		public double Volume { get; set; }
 		public bool IsPointInRoom(XYZ point) => Contains(point);
 	}
 }
@@ -295,9 +256,6 @@ namespace Autodesk.Revit.DB.Mechanical
 	{
 		/// <summary>What ClosedShell returns.</summary>
 		public GeometryElement ClosedShell { get; set; }
-		public double UnboundedHeight { get; set; }
-		public double Volume { get; set; }
-		public Room Room { get; set; }
 		public bool IsPointInSpace(XYZ point) => Contains(point);
 	}
 

@@ -111,7 +111,6 @@ namespace Autodesk.Revit.DB
 		ALL_MODEL_COST = -1001136,
 		ALL_MODEL_MARK = -1001203,
 		ALL_MODEL_TYPE_MARK = -1001204,
-		ALL_MODEL_DESCRIPTION = -1010106,
 		FAMILY_LEVEL_PARAM = -1001352,
 		FAMILY_BASE_LEVEL_PARAM = -1001107,
 		INSTANCE_SCHEDULE_ONLY_LEVEL_PARAM = -1001364,
@@ -123,17 +122,9 @@ namespace Autodesk.Revit.DB
 		OMNICLASS_CODE = -1002500,
 		OMNICLASS_DESCRIPTION = -1002501,
 		UNIFORMAT_CODE = -1002502,
-		UNIFORMAT_DESCRIPTION = -1002503,
 		RBS_SYSTEM_CLASSIFICATION_PARAM = -1140325,
 		ROOM_HEIGHT = -1006916,
 		ROOM_PHASE = -1006909,
-		ROOM_NAME = -1006921,
-		ROOM_NUMBER = -1006922,
-		ROOM_AREA = -1006902,
-		PHASE_CREATED = -1012101,
-		ELEM_TYPE_PARAM = -1002052,
-		SYMBOL_NAME_PARAM = -1002001,
-		ALL_MODEL_FAMILY_NAME = -1002000,
 	}
 
 	public enum StorageType { None = 0, Integer = 1, Double = 2, String = 3, ElementId = 4 }
@@ -231,6 +222,4 @@ namespace Autodesk.Revit.DB
 	public enum FailureSeverity { None = 0, Warning = 1, Error = 2, DocumentCorruption = 3 }
 
 	public enum FailureProcessingResult { Continue = 0, ProceedWithCommit = 1, WaitForUserInput = 2, ProceedWithRollBack = 3 }
-
-	public enum SpatialElementBoundaryLocation { Finish = 0, Center = 1, CoreBoundary = 2, CoreCenter = 3 }
 }

@@ -31,16 +31,10 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		public string VendorId { get; }
 		public AccessLevel ReadAccessLevel { get; }
 		public AccessLevel WriteAccessLevel { get; }
-		public bool IsValidObject => Registered.ContainsKey(GUID);
 
 		public static Schema Lookup(Guid guid) => Registered.TryGetValue(guid, out Schema s) ? s : null;
-		public static IList<Schema> ListSchemas() => Registered.Values.ToList();
 
 		public Field GetField(string fieldName) => _fields.FirstOrDefault(f => f.FieldName == fieldName);
-		public IList<Field> ListFields() => _fields.ToList();
-
-		public bool ReadAccessGranted() => true;
-		public bool WriteAccessGranted() => true;
 
 		/// <summary>Removes the schema and every entity of it from all documents; this is not undone by a roll-back.</summary>
 		public static void EraseSchemaAndAllEntities(Schema schema, bool overrideWriteAccessWithUserPermission)
@@ -115,7 +109,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		public string FieldName { get; }
 		public Type ValueType { get; }
 		public string Documentation { get; }
-		public Guid SchemaGUID => Schema.GUID;
 	}
 
 	public class Entity
@@ -126,10 +119,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		public Entity() { }
 
 		public Entity(Schema schema) { Schema = schema ?? throw new ArgumentNullException(nameof(schema)); }
-		public Entity(Guid schemaGuid) : this(Schema.Lookup(schemaGuid)) { }
 
 		public Schema Schema { get; }
-		public Guid SchemaGUID => Schema?.GUID ?? Guid.Empty;
 
 		public bool IsValid() => Schema != null;
 
@@ -140,7 +131,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 			return typeof(T) == typeof(string) ? (T)(object)string.Empty : default(T);
 		}
 
-		public T Get<T>(string fieldName) => Get<T>(Schema?.GetField(fieldName));
 
 		public void Set<T>(Field field, T value)
 		{
@@ -148,7 +138,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 			_values[field.FieldName] = value;
 		}
 
-		public void Set<T>(string fieldName, T value) => Set(Schema?.GetField(fieldName), value);
 
 		private void CheckField(Field field, Type t)
 		{

@@ -20,15 +20,8 @@ namespace Autodesk.Revit.DB
 			Name = name;
 		}
 
-		public string GetName() => Name;
 		public void SetName(string name) => Name = name;
 		internal string Name { get; private set; }
-
-		public TransactionStatus Start(string name)
-		{
-			Name = name;
-			return Start();
-		}
 
 		public TransactionStatus Start()
 		{
@@ -36,8 +29,8 @@ namespace Autodesk.Revit.DB
 			if(string.IsNullOrEmpty(Name)) throw new InvalidOperationException("The transaction has no name.");
 			if(_doc.OpenTransaction != null)
 				throw new InvalidOperationException("Starting a new transaction is not permitted. It could be because another transaction already started and has not been completed yet, or the document is in a state in which it cannot start a new transaction.");
-			if(_doc.IsLinked || _doc.IsReadOnly)
-				throw new InvalidOperationException("The document is read-only or a linked file; a transaction cannot be started.");
+			if(_doc.IsLinked)
+				throw new InvalidOperationException("The document is a linked file; a transaction cannot be started.");
 			_doc.OpenTransaction = this;
 			_mark = _doc.UndoLog.Count;
 			_status = TransactionStatus.Started;
@@ -64,11 +57,6 @@ namespace Autodesk.Revit.DB
 			_status = TransactionStatus.RolledBack;
 			return _status;
 		}
-
-		public TransactionStatus GetStatus() => _status;
-		public bool HasStarted() => _status == TransactionStatus.Started;
-		public bool HasEnded() => _status == TransactionStatus.Committed || _status == TransactionStatus.RolledBack;
-		public bool IsValidObject => true;
 
 		public FailureHandlingOptions GetFailureHandlingOptions() => _failureOptions;
 		public void SetFailureHandlingOptions(FailureHandlingOptions options) => _failureOptions = options;
@@ -122,10 +110,6 @@ namespace Autodesk.Revit.DB
 
 		internal void Abandon() => _status = TransactionStatus.RolledBack;
 
-		public TransactionStatus GetStatus() => _status;
-		public bool HasStarted() => _status == TransactionStatus.Started;
-		public bool HasEnded() => _status == TransactionStatus.Committed || _status == TransactionStatus.RolledBack;
-
 		private void CheckInnermost()
 		{
 			if(_status != TransactionStatus.Started) throw new InvalidOperationException("The sub-transaction has not been started.");
@@ -151,23 +135,15 @@ namespace Autodesk.Revit.DB
 			Name = name;
 		}
 
-		internal string Name { get; private set; }
-		public void SetName(string name) => Name = name;
-		public string GetName() => Name;
-
-		public TransactionStatus Start(string name)
-		{
-			Name = name;
-			return Start();
-		}
+		internal string Name { get; }
 
 		public TransactionStatus Start()
 		{
 			if(_status == TransactionStatus.Started) throw new InvalidOperationException("The transaction group has already been started.");
 			if(_doc.OpenTransaction != null)
 				throw new InvalidOperationException("A transaction group cannot be started while a transaction is open.");
-			if(_doc.IsLinked || _doc.IsReadOnly)
-				throw new InvalidOperationException("The document is read-only or a linked file; a transaction group cannot be started.");
+			if(_doc.IsLinked)
+				throw new InvalidOperationException("The document is a linked file; a transaction group cannot be started.");
 			_mark = _doc.UndoLog.Count;
 			_doc.OpenGroups.Push(this);
 			_status = TransactionStatus.Started;
@@ -175,7 +151,6 @@ namespace Autodesk.Revit.DB
 		}
 
 		public TransactionStatus Commit() => End(TransactionStatus.Committed);
-		public TransactionStatus Assimilate() => End(TransactionStatus.Committed);
 
 		public TransactionStatus RollBack()
 		{
@@ -192,10 +167,6 @@ namespace Autodesk.Revit.DB
 			_status = status;
 			return _status;
 		}
-
-		public TransactionStatus GetStatus() => _status;
-		public bool HasStarted() => _status == TransactionStatus.Started;
-		public bool HasEnded() => _status == TransactionStatus.Committed || _status == TransactionStatus.RolledBack;
 
 		private void CheckInnermost()
 		{
@@ -218,9 +189,6 @@ namespace Autodesk.Revit.DB
 			Preprocessor = preprocessor;
 			return this;
 		}
-		public IFailuresPreprocessor GetFailuresPreprocessor() => Preprocessor;
-		public FailureHandlingOptions SetClearAfterRollback(bool clear) => this;
-		public FailureHandlingOptions SetForcedModalHandling(bool modal) => this;
 	}
 
 	public interface IFailuresPreprocessor
@@ -234,18 +202,12 @@ namespace Autodesk.Revit.DB
 		private readonly System.Collections.Generic.List<FailureMessageAccessor> _messages = new System.Collections.Generic.List<FailureMessageAccessor>();
 		public System.Collections.Generic.IList<FailureMessageAccessor> GetFailureMessages() => _messages;
 		public void DeleteWarning(FailureMessageAccessor message) => _messages.Remove(message);
-		public void DeleteAllWarnings() => _messages.RemoveAll(m => m.GetSeverity() == FailureSeverity.Warning);
-		public void ResolveFailure(FailureMessageAccessor message) => _messages.Remove(message);
-		public FailureSeverity GetSeverity() => _messages.Count == 0 ? FailureSeverity.None : FailureSeverity.Warning;
 	}
 
 	public class FailureMessageAccessor
 	{
 		private readonly FailureSeverity _severity;
-		private readonly string _text;
-		public FailureMessageAccessor(FailureSeverity severity, string text) { _severity = severity; _text = text; }
+		internal FailureMessageAccessor(FailureSeverity severity) { _severity = severity; }
 		public FailureSeverity GetSeverity() => _severity;
-		public string GetDescriptionText() => _text;
-		public bool HasResolutions() => false;
 	}
 }

@@ -26,8 +26,6 @@ namespace Autodesk.Revit.UI
 	{
 		public ExternalCommandData(UIApplication application) { Application = application; }
 		public UIApplication Application { get; }
-		public IDictionary<string, string> JournalData { get; set; } = new Dictionary<string, string>();
-		public View View => null;
 	}
 
 	public class UIApplication
@@ -45,7 +43,6 @@ namespace Autodesk.Revit.UI
 
 		public UIDocument(Document document) { Document = document; }
 		public Document Document { get; }
-		public UIApplication Application => new UIApplication(Document.Application);
 
 		/// <summary>One selection per document, kept across UIDocument objects.</summary>
 		public Selection.Selection Selection
@@ -57,12 +54,8 @@ namespace Autodesk.Revit.UI
 			}
 		}
 
-		/// <summary>The ids last asked to be shown (nothing is drawn).</summary>
-		public ICollection<ElementId> ShownElementIds { get; private set; } = new List<ElementId>();
-		public void ShowElements(ICollection<ElementId> elementIds) => ShownElementIds = elementIds.ToList();
-		public void ShowElements(ElementId elementId) => ShownElementIds = new List<ElementId> { elementId };
-		public void ShowElements(Element element) => ShownElementIds = new List<ElementId> { element.Id };
-		public void RefreshActiveView() { }
+		/// <summary>Nothing is drawn, so there is nothing to zoom to.</summary>
+		public void ShowElements(ICollection<ElementId> elementIds) { }
 	}
 
 	public enum TaskDialogResult
@@ -94,8 +87,6 @@ namespace Autodesk.Revit.UI
 		public string MainInstruction { get; set; }
 		public string MainContent { get; set; }
 		public string ExpandedContent { get; set; }
-		public string FooterText { get; set; }
-		public string VerificationText { get; set; }
 		public TaskDialogIcon MainIcon { get; set; }
 		public bool TitleAutoPrefix { get; set; } = true;
 		public bool AllowCancellation { get; set; } = true;
@@ -105,7 +96,6 @@ namespace Autodesk.Revit.UI
 
 		public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent) => _links[id] = mainContent;
 		public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent, string supportingContent) => _links[id] = mainContent;
-		public bool WasVerificationChecked() => false;
 
 		public TaskDialogResult Show()
 		{
@@ -137,13 +127,6 @@ namespace Autodesk.Revit.UI
 		private readonly List<string> _tabs = new List<string>();
 		private readonly List<RibbonPanel> _panels = new List<RibbonPanel>();
 
-		public UIControlledApplication(ApplicationServices.Application application)
-		{
-			ControlledApplication = new ApplicationServices.ControlledApplication(application);
-		}
-
-		public ApplicationServices.ControlledApplication ControlledApplication { get; }
-
 		public void CreateRibbonTab(string tabName)
 		{
 			if(_tabs.Contains(tabName)) throw new ArgumentException("A tab with this name already exists.", nameof(tabName));
@@ -161,9 +144,7 @@ namespace Autodesk.Revit.UI
 			return panel;
 		}
 
-		public List<RibbonPanel> GetRibbonPanels() => GetRibbonPanels("Add-Ins");
 		public List<RibbonPanel> GetRibbonPanels(string tabName) => _panels.Where(p => p.Tab == tabName).ToList();
-		public IList<string> GetRibbonTabs() => _tabs.ToList();
 	}
 
 	public class RibbonPanel
@@ -171,10 +152,7 @@ namespace Autodesk.Revit.UI
 		private readonly List<RibbonItem> _items = new List<RibbonItem>();
 		internal RibbonPanel(string tab, string name) { Tab = tab; Name = name; }
 		internal string Tab { get; }
-		public string Name { get; set; }
-		public string Title { get { return Name; } set { Name = value; } }
-		public bool Enabled { get; set; } = true;
-		public bool Visible { get; set; } = true;
+		public string Name { get; }
 
 		public RibbonItem AddItem(RibbonItemData itemData)
 		{
@@ -184,7 +162,6 @@ namespace Autodesk.Revit.UI
 			return item;
 		}
 
-		public void AddSeparator() { }
 		public IList<RibbonItem> GetItems() => _items.ToList();
 	}
 
@@ -193,15 +170,12 @@ namespace Autodesk.Revit.UI
 		protected RibbonItemData(string name) { Name = name; }
 		public string Name { get; }
 		public string ToolTip { get; set; }
-		public string LongDescription { get; set; }
-		public ImageSource ToolTipImage { get; set; }
 	}
 
 	public class ButtonData : RibbonItemData
 	{
 		protected ButtonData(string name, string text) : base(name) { Text = text; }
 		public string Text { get; set; }
-		public ImageSource Image { get; set; }
 		public ImageSource LargeImage { get; set; }
 	}
 
@@ -214,7 +188,6 @@ namespace Autodesk.Revit.UI
 		}
 		public string AssemblyName { get; set; }
 		public string ClassName { get; set; }
-		public string AvailabilityClassName { get; set; }
 	}
 
 	public class RibbonItem
@@ -223,16 +196,10 @@ namespace Autodesk.Revit.UI
 		{
 			Name = data.Name;
 			ToolTip = data.ToolTip;
-			LongDescription = data.LongDescription;
-			ToolTipImage = data.ToolTipImage;
 		}
 		public string Name { get; }
 		public string ItemText { get; set; }
 		public string ToolTip { get; set; }
-		public string LongDescription { get; set; }
-		public ImageSource ToolTipImage { get; set; }
-		public bool Enabled { get; set; } = true;
-		public bool Visible { get; set; } = true;
 	}
 
 	public class RibbonButton : RibbonItem
@@ -240,10 +207,8 @@ namespace Autodesk.Revit.UI
 		internal RibbonButton(ButtonData data) : base(data)
 		{
 			ItemText = data.Text;
-			Image = data.Image;
 			LargeImage = data.LargeImage;
 		}
-		public ImageSource Image { get; set; }
 		public ImageSource LargeImage { get; set; }
 	}
 
@@ -253,11 +218,9 @@ namespace Autodesk.Revit.UI
 		{
 			AssemblyName = data.AssemblyName;
 			ClassName = data.ClassName;
-			AvailabilityClassName = data.AvailabilityClassName;
 		}
 		public string AssemblyName { get; set; }
 		public string ClassName { get; set; }
-		public string AvailabilityClassName { get; set; }
 	}
 }
 

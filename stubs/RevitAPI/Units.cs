@@ -25,19 +25,18 @@ namespace Autodesk.Revit.DB
 		{
 			if(!_options.TryGetValue(unitType, out FormatOptions fo))
 				throw new ArgumentException("The unit type has no format options.", nameof(unitType));
-			return new FormatOptions(fo.DisplayUnits, fo.UnitSymbol) { Accuracy = fo.Accuracy };
+			return new FormatOptions(fo.DisplayUnits, fo.UnitSymbol);
 		}
 
 		public void SetFormatOptions(UnitType unitType, FormatOptions options)
 		{
 			if(!_options.ContainsKey(unitType)) throw new ArgumentException("The unit type has no format options.", nameof(unitType));
-			_options[unitType] = new FormatOptions(options.DisplayUnits, options.UnitSymbol) { Accuracy = options.Accuracy };
+			_options[unitType] = new FormatOptions(options.DisplayUnits, options.UnitSymbol);
 		}
 	}
 
 	public class FormatOptions
 	{
-		public FormatOptions() : this(DisplayUnitType.DUT_GENERAL) { }
 		public FormatOptions(DisplayUnitType displayUnits) : this(displayUnits, UnitSymbolType.UST_NONE) { }
 		public FormatOptions(DisplayUnitType displayUnits, UnitSymbolType unitSymbol)
 		{
@@ -47,8 +46,6 @@ namespace Autodesk.Revit.DB
 
 		public DisplayUnitType DisplayUnits { get; set; }
 		public UnitSymbolType UnitSymbol { get; set; }
-		public double Accuracy { get; set; } = 0.01;
-		public bool UseDefault { get; set; }
 
 		public bool CanHaveUnitSymbol() => CanHaveUnitSymbol(DisplayUnits);
 
@@ -113,9 +110,6 @@ namespace Autodesk.Revit.DB
 		}
 
 		public static double ConvertFromInternalUnits(double value, DisplayUnitType displayUnit) => value * Factor(displayUnit);
-		public static double ConvertToInternalUnits(double value, DisplayUnitType displayUnit) => value / Factor(displayUnit);
-		public static double Convert(double value, DisplayUnitType currentDisplayUnit, DisplayUnitType desiredDisplayUnit) =>
-			value / Factor(currentDisplayUnit) * Factor(desiredDisplayUnit);
 	}
 
 	public static class LabelUtils
@@ -148,7 +142,5 @@ namespace Autodesk.Revit.DB
 				default: return string.Empty;
 			}
 		}
-
-		public static string GetLabelFor(BuiltInParameter parameter) => parameter.ToString();
 	}
 }
