@@ -118,11 +118,35 @@ namespace Autodesk.Revit.DB
 		public UnitType UnitType { get; }
 	}
 
-	/// <summary>A built-in parameter's definition.</summary>
+	/// <summary>A built-in parameter's definition, named as Revit labels it (in English).</summary>
 	public class InternalDefinition : Definition
 	{
-		public InternalDefinition(BuiltInParameter parameterId, UnitType unitType = UnitType.UT_Undefined, string name = null)
-			: base(name ?? parameterId.ToString(), unitType)
+		private static readonly Dictionary<BuiltInParameter, string> Labels = new Dictionary<BuiltInParameter, string>
+		{
+			{ BuiltInParameter.ALL_MODEL_TYPE_DESCRIPTION, "Description" },
+			{ BuiltInParameter.ALL_MODEL_MANUFACTURER, "Manufacturer" },
+			{ BuiltInParameter.ALL_MODEL_MODEL, "Model" },
+			{ BuiltInParameter.ALL_MODEL_COST, "Cost" },
+			{ BuiltInParameter.ALL_MODEL_MARK, "Mark" },
+			{ BuiltInParameter.ALL_MODEL_TYPE_MARK, "Type Mark" },
+			{ BuiltInParameter.FAMILY_LEVEL_PARAM, "Level" },
+			{ BuiltInParameter.FAMILY_BASE_LEVEL_PARAM, "Base Level" },
+			{ BuiltInParameter.INSTANCE_SCHEDULE_ONLY_LEVEL_PARAM, "Level" },
+			{ BuiltInParameter.RBS_START_LEVEL_PARAM, "Reference Level" },
+			{ BuiltInParameter.ROOF_BASE_LEVEL_PARAM, "Base Level" },
+			{ BuiltInParameter.SCHEDULE_LEVEL_PARAM, "Level" },
+			{ BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, "Height Offset From Level" },
+			{ BuiltInParameter.KEYNOTE_PARAM, "Keynote" },
+			{ BuiltInParameter.OMNICLASS_CODE, "OmniClass Number" },
+			{ BuiltInParameter.OMNICLASS_DESCRIPTION, "OmniClass Title" },
+			{ BuiltInParameter.UNIFORMAT_CODE, "Assembly Code" },
+			{ BuiltInParameter.RBS_SYSTEM_CLASSIFICATION_PARAM, "System Classification" },
+			{ BuiltInParameter.ROOM_HEIGHT, "Unbounded Height" },
+			{ BuiltInParameter.ROOM_PHASE, "Phase" },
+		};
+
+		public InternalDefinition(BuiltInParameter parameterId, UnitType unitType = UnitType.UT_Undefined)
+			: base(Labels.TryGetValue(parameterId, out string label) ? label : parameterId.ToString(), unitType)
 		{
 			BuiltInParameter = parameterId;
 		}
