@@ -1,0 +1,37 @@
+// Stand-in for the Revit API, not the real thing: the host application's version, user and open
+// documents.
+using System.Collections.Generic;
+using Autodesk.Revit.DB;
+
+namespace Autodesk.Revit.ApplicationServices
+{
+	public class Application
+	{
+		public string VersionName { get; set; } = "Autodesk Revit 2020";
+		public string VersionBuild { get; set; } = "20190327_2315(x64)";
+		public LanguageType Language { get; set; } = LanguageType.English_USA;
+		public string Username { get; set; } = "user";
+
+		/// <summary>The document UIApplication.ActiveUIDocument shows: the first one made with this application, unless set.</summary>
+		public Document ActiveDocument { get; set; }
+
+		internal void AddDocument(Document doc)
+		{
+			if(ActiveDocument == null) ActiveDocument = doc;
+		}
+	}
+}
+
+namespace Autodesk.Revit.Attributes
+{
+	using System;
+
+	public enum TransactionMode { Automatic = 0, Manual = 1, ReadOnly = 2 }
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public class TransactionAttribute : Attribute
+	{
+		public TransactionAttribute(TransactionMode mode) { Mode = mode; }
+		public TransactionMode Mode { get; }
+	}
+}
