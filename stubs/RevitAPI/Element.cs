@@ -43,16 +43,7 @@ namespace Autodesk.Revit.DB
 		/// <summary>What get_Geometry returns.</summary>
 		public GeometryElement Geometry { get; set; }
 
-		public bool IsValidObject => Document != null;
-
 		public ElementId GetTypeId() => TypeId;
-
-		public void ChangeTypeId(ElementId typeId)
-		{
-			ElementId old = TypeId;
-			Document?.Modify(() => TypeId = old);
-			TypeId = typeId;
-		}
 
 		public BoundingBoxXYZ get_BoundingBox(View view) => BoundingBox;
 
@@ -60,14 +51,10 @@ namespace Autodesk.Revit.DB
 
 		public ParameterSet Parameters => new ParameterSet(_parameters);
 
-		public IList<Parameter> GetOrderedParameters() => _parameters.ToList();
-
 		public Parameter LookupParameter(string name) => _parameters.FirstOrDefault(p => p.Definition.Name == name);
 
 		public Parameter get_Parameter(BuiltInParameter parameterId) =>
 			_parameters.FirstOrDefault(p => p.Definition is InternalDefinition d && d.BuiltInParameter == parameterId);
-
-		public IList<Parameter> GetParameters(string name) => _parameters.Where(p => p.Definition.Name == name).ToList();
 
 		/// <summary>Adds a parameter when building a document (no transaction needed).</summary>
 		public Parameter AddParameter(Parameter p)
@@ -102,15 +89,6 @@ namespace Autodesk.Revit.DB
 			Entities[g] = entity.Copy();
 		}
 
-		public bool DeleteEntity(Schema schema)
-		{
-			if(!Entities.TryGetValue(schema.GUID, out Entity old)) return false;
-			RequireDocument().Modify(() => Entities[schema.GUID] = old);
-			return Entities.Remove(schema.GUID);
-		}
-
-		public IList<Guid> GetEntitySchemaGuids() => Entities.Keys.ToList();
-
 		internal Document RequireDocument()
 		{
 			if(Document == null) throw new InvalidOperationException("The element is not in a document.");
@@ -140,11 +118,35 @@ namespace Autodesk.Revit.DB
 		public UnitType UnitType { get; }
 	}
 
-	/// <summary>A built-in parameter's definition.</summary>
+	/// <summary>A built-in parameter's definition, named as Revit labels it (in English).</summary>
 	public class InternalDefinition : Definition
 	{
-		public InternalDefinition(BuiltInParameter parameterId, UnitType unitType = UnitType.UT_Undefined, string name = null)
-			: base(name ?? parameterId.ToString(), unitType)
+		private static readonly Dictionary<BuiltInParameter, string> Labels = new Dictionary<BuiltInParameter, string>
+		{
+			{ BuiltInParameter.ALL_MODEL_TYPE_DESCRIPTION, "Description" },
+			{ BuiltInParameter.ALL_MODEL_MANUFACTURER, "Manufacturer" },
+			{ BuiltInParameter.ALL_MODEL_MODEL, "Model" },
+			{ BuiltInParameter.ALL_MODEL_COST, "Cost" },
+			{ BuiltInParameter.ALL_MODEL_MARK, "Mark" },
+			{ BuiltInParameter.ALL_MODEL_TYPE_MARK, "Type Mark" },
+			{ BuiltInParameter.FAMILY_LEVEL_PARAM, "Level" },
+			{ BuiltInParameter.FAMILY_BASE_LEVEL_PARAM, "Base Level" },
+			{ BuiltInParameter.INSTANCE_SCHEDULE_ONLY_LEVEL_PARAM, "Level" },
+			{ BuiltInParameter.RBS_START_LEVEL_PARAM, "Reference Level" },
+			{ BuiltInParameter.ROOF_BASE_LEVEL_PARAM, "Base Level" },
+			{ BuiltInParameter.SCHEDULE_LEVEL_PARAM, "Level" },
+			{ BuiltInParameter.FLOOR_HEIGHTABOVELEVEL_PARAM, "Height Offset From Level" },
+			{ BuiltInParameter.KEYNOTE_PARAM, "Keynote" },
+			{ BuiltInParameter.OMNICLASS_CODE, "OmniClass Number" },
+			{ BuiltInParameter.OMNICLASS_DESCRIPTION, "OmniClass Title" },
+			{ BuiltInParameter.UNIFORMAT_CODE, "Assembly Code" },
+			{ BuiltInParameter.RBS_SYSTEM_CLASSIFICATION_PARAM, "System Classification" },
+			{ BuiltInParameter.ROOM_HEIGHT, "Unbounded Height" },
+			{ BuiltInParameter.ROOM_PHASE, "Phase" },
+		};
+
+		public InternalDefinition(BuiltInParameter parameterId, UnitType unitType = UnitType.UT_Undefined)
+			: base(Labels.TryGetValue(parameterId, out string label) ? label : parameterId.ToString(), unitType)
 		{
 			BuiltInParameter = parameterId;
 		}
@@ -155,7 +157,6 @@ namespace Autodesk.Revit.DB
 	public class ExternalDefinition : Definition
 	{
 		public ExternalDefinition(string name, UnitType unitType = UnitType.UT_Undefined) : base(name, unitType) { }
-		public Guid GUID { get; set; } = Guid.NewGuid();
 	}
 
 	public class Parameter
@@ -180,28 +181,14 @@ namespace Autodesk.Revit.DB
 		public StorageType StorageType { get; }
 		public bool IsReadOnly { get; set; }
 		public Element Element { get; internal set; }
-		public bool IsShared => Definition is ExternalDefinition;
-		public Guid GUID => Definition is ExternalDefinition d ? d.GUID : throw new InvalidOperationException("Not a shared parameter.");
-		public ElementId Id => Definition is InternalDefinition d ? new ElementId(d.BuiltInParameter) : ElementId.InvalidElementId;
-		public bool HasValue => Value != null;
+		/// <summary>A built-in parameter's id is its BuiltInParameter value; a project parameter's id is one its document gives its name.</summary>
+		public ElementId Id => Definition is InternalDefinition d ? new ElementId((int)d.BuiltInParameter)
+			: Element?.Document?.ParameterId(Definition.Name) ?? ElementId.InvalidElementId;
 
 		public string AsString() => StorageType == StorageType.String ? (string)Value : null;
 		public double AsDouble() => StorageType == StorageType.Double ? (double)Value : 0d;
 		public int AsInteger() => StorageType == StorageType.Integer ? (int)Value : 0;
 		public ElementId AsElementId() => StorageType == StorageType.ElementId ? (ElementId)Value : ElementId.InvalidElementId;
-
-		/// <summary>The value as the project displays it (doubles in the document's display units).</summary>
-		public string AsValueString()
-		{
-			switch(StorageType) {
-				case StorageType.Double:
-					if(Definition.UnitType == UnitType.UT_Undefined || Element?.Document == null) return AsDouble().ToString();
-					return UnitUtils.ConvertFromInternalUnits(AsDouble(), Element.Document.GetUnits().GetFormatOptions(Definition.UnitType).DisplayUnits).ToString();
-				case StorageType.Integer: return AsInteger().ToString();
-				case StorageType.ElementId: return Element?.Document?.GetElement(AsElementId())?.Name;
-				default: return AsString();
-			}
-		}
 
 		public bool Set(string value) => SetValue(StorageType.String, value);
 		public bool Set(double value) => SetValue(StorageType.Double, value);
@@ -222,12 +209,8 @@ namespace Autodesk.Revit.DB
 	public class ParameterSet : IEnumerable
 	{
 		private readonly List<Parameter> _items;
-		public ParameterSet() { _items = new List<Parameter>(); }
 		internal ParameterSet(IEnumerable<Parameter> items) { _items = items.ToList(); }
 		public int Size => _items.Count;
-		public bool IsEmpty => _items.Count == 0;
-		public bool Insert(Parameter p) { if(_items.Contains(p)) return false; _items.Add(p); return true; }
-		public bool Contains(Parameter p) => _items.Contains(p);
 		public IEnumerator GetEnumerator() => _items.GetEnumerator();
 	}
 
@@ -244,9 +227,6 @@ namespace Autodesk.Revit.DB
 		public bool AllowsBoundParameters { get; set; } = true;
 		/// <summary>The parent of a subcategory; null for a top-level category.</summary>
 		public Category Parent { get; set; }
-		public bool IsTagCategory => false;
-
-		public static Category GetCategory(Document document, BuiltInCategory categoryId) => document.Settings.Categories.get_Item(categoryId);
 	}
 
 	/// <summary>The document's categories; each BuiltInCategory's category is made when first asked for.</summary>
@@ -353,8 +333,6 @@ namespace Autodesk.Revit.DB
 			{ BuiltInCategory.OST_Windows, "Windows" },
 		};
 
-		public int Size => _cats.Count;
-
 		public Category get_Item(BuiltInCategory bic)
 		{
 			if(bic == BuiltInCategory.INVALID || !Enum.IsDefined(typeof(BuiltInCategory), bic)) return null;
@@ -365,13 +343,9 @@ namespace Autodesk.Revit.DB
 			return c;
 		}
 
-		public Category get_Item(string name) => _cats.Values.FirstOrDefault(c => c.Name == name);
-
 		// Revit offers both get_Item and an indexer; C# needs the indexer under another metadata name.
 		[System.Runtime.CompilerServices.IndexerName("ItemOf")]
 		public Category this[BuiltInCategory bic] => get_Item(bic);
-		[System.Runtime.CompilerServices.IndexerName("ItemOf")]
-		public Category this[string name] => get_Item(name);
 
 		/// <summary>"OST_PlumbingFixtures" gives "Plumbing Fixtures".</summary>
 		private static string NameOf(BuiltInCategory bic)
