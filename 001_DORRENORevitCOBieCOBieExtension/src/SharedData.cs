@@ -14,7 +14,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.UI;
-using Lumberjack;
+using DORRENO.Common.Lumberjack;
 using Microsoft.Win32;
 using DORRENO.Common.CMI.StartupTools;
 using DORRENO.Revit.COBie.COBieExtension.Contacts;

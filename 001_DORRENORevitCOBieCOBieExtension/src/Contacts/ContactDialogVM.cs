@@ -219,7 +219,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
 
             // Date fields are left out of the required check. All other required fields must be
             // non-empty before the email is checked.
-            var reqFields = EditingContact.AllFields.Where(x => x.Required == true && string.IsNullOrEmpty(x.Value) && x.DataType != ContactFields.date).ToList();
+            var reqFields = EditingContact.AllFields.Where(x => x.Required == true && string.IsNullOrEmpty(x.Value) && x.DataType != ContactField.FieldType.CreatedOn).ToList();
 
             if (reqFields.Count > 0)
             {

@@ -8,8 +8,8 @@ using System.Windows.Input;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 
-using DORRENO.Revit.COBie.COBieExtension.COBieXlConnector;
-using StartupTools;
+using xlConnector;
+using DORRENO.Common.CMI.StartupTools;
 
 namespace DORRENO.Revit.COBie.COBieExtension.Contacts
 {

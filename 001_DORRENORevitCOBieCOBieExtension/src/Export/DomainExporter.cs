@@ -602,7 +602,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 
 			var usedNames = new Dictionary<string, List<ElementId>>();
 
-			IEnumerable<Level> exportLevels = new FilteredElementCollector(revDoc).OfClass(typeof(Level)).Cast<Level>().Where(x => SharedData.ShouldElementExport(x, docXS, docParameterMap, createParameters: false));
+			IEnumerable<Level> exportLevels = new FilteredElementCollector(revDoc).OfClass(typeof(Level)).Cast<Level>().Where(x => SharedData.ShouldElementExport(x, docXS, docParameterMap, ignoreSystemComponentState: false));
 
 			foreach (Level lvl in exportLevels)
 			{
@@ -687,7 +687,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 			int quantity = 0;
 
 			var usedNames = new Dictionary<string, List<ElementId>>();
-			IEnumerable<Element> exportRooms = new FilteredElementCollector(revDoc).OfClass(typeof(SpatialElement)).Where(x => (x is Autodesk.Revit.DB.Architecture.Room || x is Autodesk.Revit.DB.Mechanical.Space) && SharedData.ShouldElementExport(x, docXS, docParameterMap, createParameters: false));
+			IEnumerable<Element> exportRooms = new FilteredElementCollector(revDoc).OfClass(typeof(SpatialElement)).Where(x => (x is Autodesk.Revit.DB.Architecture.Room || x is Autodesk.Revit.DB.Mechanical.Space) && SharedData.ShouldElementExport(x, docXS, docParameterMap, ignoreSystemComponentState: false));
 
 			foreach (Element e in exportRooms)
 			{
@@ -785,7 +785,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 			int quantity = 0;
 
 			var usedNames = new Dictionary<string, List<ElementId>>();
-			IEnumerable<Element> exportSystems = new FilteredElementCollector(revDoc).OfClass(typeof(MEPSystem)).Where(x => SharedData.ShouldElementExport(x, docXS, docParameterMap, createParameters: false));
+			IEnumerable<Element> exportSystems = new FilteredElementCollector(revDoc).OfClass(typeof(MEPSystem)).Where(x => SharedData.ShouldElementExport(x, docXS, docParameterMap, ignoreSystemComponentState: false));
 
 			foreach (MEPSystem es in exportSystems)
 			{
@@ -889,11 +889,11 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 						// queued here, so the Component and Type sheets still list them. Those
 						// sheets only pick them up if System is exported before them, which the
 						// order in Execute ensures.
-						if (!SharedData.ShouldElementExport(e, docXS, docParameterMap, createParameters: false) && _extraComponents.FirstOrDefault(x => x.Id.IntegerValue == e.Id.IntegerValue) == null) _extraComponents.Add(e);
+						if (!SharedData.ShouldElementExport(e, docXS, docParameterMap, ignoreSystemComponentState: false) && _extraComponents.FirstOrDefault(x => x.Id.IntegerValue == e.Id.IntegerValue) == null) _extraComponents.Add(e);
 						Element eTy = revDoc.GetElement(e.GetTypeId());
 						// Duplicates are checked by integer id, because the same type is usually
 						// shared by many system members.
-						if (eTy != null && !SharedData.ShouldElementExport(eTy, docXS, docParameterMap, createParameters: false) && _extraTypes.FirstOrDefault(x => x.Id.IntegerValue == eTy.Id.IntegerValue) == null) _extraTypes.Add(eTy);
+						if (eTy != null && !SharedData.ShouldElementExport(eTy, docXS, docParameterMap, ignoreSystemComponentState: false) && _extraTypes.FirstOrDefault(x => x.Id.IntegerValue == eTy.Id.IntegerValue) == null) _extraTypes.Add(eTy);
 					}
 				}
 
@@ -957,7 +957,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 			// decide which types and components are exported.
 			foreach (BuiltInCategory bic in docParameterMap.Mappings.FirstOrDefault(x => x.RootParameterName == "COBie.Type.AssetType").BICategories)
 			{
-				IEnumerable<Element> exportTypes = new FilteredElementCollector(revDoc).OfCategory(bic).WhereElementIsElementType().Where(x => SharedData.ShouldElementExport(x, docXS, docParameterMap, createParameters: false));
+				IEnumerable<Element> exportTypes = new FilteredElementCollector(revDoc).OfCategory(bic).WhereElementIsElementType().Where(x => SharedData.ShouldElementExport(x, docXS, docParameterMap, ignoreSystemComponentState: false));
 				// Extra types from the System sheet are merged into the first category pass only.
 				// The list is cleared after that pass, so they are written once.
 				exportTypes = exportTypes.Union(_extraTypes);
@@ -1063,7 +1063,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 
 			foreach (BuiltInCategory bic in docParameterMap.Mappings.FirstOrDefault(x => x.RootParameterName == "COBie.Type.AssetType").BICategories)
 			{
-				IEnumerable<Element> exportComponents = new FilteredElementCollector(revDoc).OfCategory(bic).WhereElementIsNotElementType().Where(x => SharedData.ShouldElementExport(x, docXS, docParameterMap, createParameters: false));
+				IEnumerable<Element> exportComponents = new FilteredElementCollector(revDoc).OfCategory(bic).WhereElementIsNotElementType().Where(x => SharedData.ShouldElementExport(x, docXS, docParameterMap, ignoreSystemComponentState: false));
 				// Extra components from the System sheet are merged into the first category pass,
 				// then cleared below.
 				exportComponents = exportComponents.Union(_extraComponents);
@@ -1291,14 +1291,14 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 			{
 				// An empty or null value is written as "n/a", so a found column never receives a
 				// blank cell. Callers that pass string.Empty therefore get "n/a".
-				if (string.IsNullOrEmpty(cellValue)) fw.SetCellValue(sht, cellRef, row, "n/a", transformCellValue: false, ignoreMaxMinFromXML: false, suppressValidation: false);
+				if (string.IsNullOrEmpty(cellValue)) fw.SetCellValue(sht, cellRef, row, "n/a", SaveNow: false);
 				else
 				{
 					// Properly handle underscore
 					if (cellValue.StartsWith("_")) cellValue = cellValue.Substring(1, cellValue.Length - 1);
 					if (cellValue.EndsWith("_")) cellValue = cellValue.Substring(0, cellValue.Length - 1);
 
-					fw.SetCellValue(sht, cellRef, row, cellValue, transformCellValue: false, ignoreMaxMinFromXML: false, suppressValidation: false);
+					fw.SetCellValue(sht, cellRef, row, cellValue, SaveNow: false);
 				}
 				// Row 2 is the styled template row. Every later row copies its cell style from
 				// there, so a template without a styled row 2 gives unstyled output.
@@ -1389,7 +1389,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 					else if (e is ElementType) SetCellValue(fw, "Attribute", "RowName", _attCurrentRow, SharedData.GetExportParameterValue(e, "COBie.Type.Name", docParameterMap, docXS, ref errorParams), ref errorColumns);
 					else SetCellValue(fw, "Attribute", "RowName", _attCurrentRow, SharedData.GetExportParameterValue(e, "COBie.Component.Name", docParameterMap, docXS, ref errorParams), ref errorColumns);
 
-					SetCellValue(fw, "Attribute", "Value", _attCurrentRow, SharedData.GetParamValue(docXS, docParameterMap, p, transformValue: true, onlyRound: false, errorOverride: string.Empty, errorParamList: ref errorParams), ref errorColumns);
+					SetCellValue(fw, "Attribute", "Value", _attCurrentRow, SharedData.GetParamValue(docXS, docParameterMap, p, overrideZero: false, overrideNegative: false, overrideValue: string.Empty, errorParams: ref errorParams), ref errorColumns);
 					SetCellValue(fw, "Attribute", "Unit", _attCurrentRow, GetUnitString(p, docXS, docParameterMap), ref errorColumns);
 
 					SetCellValue(fw, "Attribute", "ExtSystem", _attCurrentRow, this._revitInfo, ref errorColumns);
