@@ -24,6 +24,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
         /// </summary>
         public enum FieldType
         {
+            Unknown,
             CreatedBy,
             CreatedOn,
             Email,
