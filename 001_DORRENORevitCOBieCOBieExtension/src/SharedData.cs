@@ -19,7 +19,7 @@ using Microsoft.Win32;
 using DORRENO.Common.CMI.StartupTools;
 using DORRENO.Revit.COBie.COBieExtension.Contacts;
 using DORRENO.Revit.COBie.COBieExtension.Settings;
-using DORRENO.Revit.COBie.COBieExtension.Settings.Enums;
+using static DORRENO.Revit.COBie.COBieExtension.Settings.Enums;
 using Element = Autodesk.Revit.DB.Element;
 namespace DORRENO.Revit.COBie.COBieExtension {
 	public static class SharedData

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using System.Security.Principal;
-using DORRENO.Revit.COBie.COBieExtension.Settings.Enums;
+using static DORRENO.Revit.COBie.COBieExtension.Settings.Enums;
 using System.Collections.Specialized;
 
 namespace DORRENO.Revit.COBie.COBieExtension.Contacts

@@ -1650,11 +1650,11 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 				case UnitType.UT_Area:
 					// A fixed area setting returns the enum name unchanged. Volume and length pass
 					// theirs through ExpandByCapitals.
-					return (docXS.GetSettingVM(docParameterMap).SettingMgr.General.Area == Settings.Enums.AreaUnit.AsProject) ? GetDefaultUnitDisplay(UnitType.UT_Area, u) : docXS.GetSettingVM(docParameterMap).SettingMgr.General.Area.ToString();
+					return (docXS.GetSettingVM(docParameterMap).SettingMgr.General.Area == Settings.Enums.AreaUnit.Default) ? GetDefaultUnitDisplay(UnitType.UT_Area, u) : docXS.GetSettingVM(docParameterMap).SettingMgr.General.Area.ToString();
 				case UnitType.UT_Volume:
-					return (docXS.GetSettingVM(docParameterMap).SettingMgr.General.Volume == Settings.Enums.VolumeUnit.AsProject) ? GetDefaultUnitDisplay(UnitType.UT_Volume, u) : SharedData.ExpandByCapitals(docXS.GetSettingVM(docParameterMap).SettingMgr.General.Volume.ToString());
+					return (docXS.GetSettingVM(docParameterMap).SettingMgr.General.Volume == Settings.Enums.VolumeUnit.Default) ? GetDefaultUnitDisplay(UnitType.UT_Volume, u) : SharedData.ExpandByCapitals(docXS.GetSettingVM(docParameterMap).SettingMgr.General.Volume.ToString());
 				case UnitType.UT_Length:
-					return (docXS.GetSettingVM(docParameterMap).SettingMgr.General.Linear == Settings.Enums.LinearUnit.AsProject) ? GetDefaultUnitDisplay(UnitType.UT_Length, u) : SharedData.ExpandByCapitals(docXS.GetSettingVM(docParameterMap).SettingMgr.General.Linear.ToString());
+					return (docXS.GetSettingVM(docParameterMap).SettingMgr.General.Linear == Settings.Enums.LinearUnit.Default) ? GetDefaultUnitDisplay(UnitType.UT_Length, u) : SharedData.ExpandByCapitals(docXS.GetSettingVM(docParameterMap).SettingMgr.General.Linear.ToString());
 				default:
 					string defRes;// default return result
 					try

@@ -7,7 +7,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using DORRENO.Revit.COBie.COBieExtension.Contacts;
 using DORRENO.Revit.COBie.COBieExtension.Modify;
-using DORRENO.Revit.COBie.COBieExtension.Settings.Enums;
+using static DORRENO.Revit.COBie.COBieExtension.Settings.Enums;
 using DORRENO.Revit.COBie.COBieExtension.ZoneManager;
 
 namespace DORRENO.Revit.COBie.COBieExtension.Modify

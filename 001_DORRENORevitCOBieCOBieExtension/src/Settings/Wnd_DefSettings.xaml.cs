@@ -6,7 +6,7 @@ using System.ComponentModel;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using DORRENO.Revit.COBie.COBieExtension.Contacts;
-using DORRENO.Revit.COBie.COBieExtension.Shared;
+using Shared = DORRENO.Revit.COBie.COBieExtension;
 using Microsoft.Win32;
 
 namespace DORRENO.Revit.COBie.COBieExtension.Settings

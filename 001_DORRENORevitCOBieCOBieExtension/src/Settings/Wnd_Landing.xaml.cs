@@ -6,7 +6,7 @@ using Autodesk.Revit.UI;
 using DORRENO.Revit.COBie.COBieExtension.Contacts;
 using Microsoft.Win32;
 using System.IO;
-using DORRENO.Revit.COBie.COBieExtension.Shared;
+using Shared = DORRENO.Revit.COBie.COBieExtension;
 
 namespace DORRENO.Revit.COBie.COBieExtension.Settings
 {
