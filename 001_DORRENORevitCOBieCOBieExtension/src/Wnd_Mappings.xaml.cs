@@ -41,7 +41,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
         {
             InitializeComponent();
             myMap = map;
-            DataContext = myMap;
+            dg_Mappings.ItemsSource = myMap.Mappings;
 
             foreach (BuiltInCategory bic in myMap.Mappings.SelectMany(x => x.BICategories).Distinct())
             {
