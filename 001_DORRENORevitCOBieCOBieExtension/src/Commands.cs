@@ -15,6 +15,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
 		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
 		{
 			if (!StartupChecks(commandData, out Document doc)) return Result.Cancelled;
+			LoadDocumentData(doc);
 			new Wnd_Landing(doc).ShowDialog();
 			return Result.Succeeded;
 		}
@@ -30,6 +31,23 @@ namespace DORRENO.Revit.COBie.COBieExtension
 			return SharedData.RunStartupChecks(app.VersionName, app.VersionBuild, app.Language.ToString())
 			       && SharedData.ValidateDocument(doc);
 		}
+
+		/// <summary>
+		/// Loads the document's stored data and parameter map as DomainExporter.Execute does; the
+		/// windows read both through SharedData.
+		/// </summary>
+		internal static void LoadDocumentData(Document doc)
+		{
+			if (SharedData.myXS == null || SharedData.myXS.DocumentPath != doc.PathName || SharedData.myXS.DocumentTitle != doc.Title)
+			{
+				SharedData.myXS = new COBieXS(doc);
+				SharedData.ParamMap = null;
+			}
+			if (SharedData.ParamMap == null)
+			{
+				SharedData.ParamMap = new ParameterMap(doc, SharedData.myXS);
+			}
+		}
 	}
 
 	/// <summary>
@@ -41,6 +59,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
 		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
 		{
 			if (!SetupCommand.StartupChecks(commandData, out Document doc)) return Result.Cancelled;
+			SetupCommand.LoadDocumentData(doc);
 			new Wnd_Modify(doc).ShowDialog();
 			return Result.Succeeded;
 		}

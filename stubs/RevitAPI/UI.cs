@@ -176,7 +176,6 @@ namespace Autodesk.Revit.UI
 	{
 		protected ButtonData(string name, string text) : base(name) { Text = text; }
 		public string Text { get; set; }
-		public ImageSource LargeImage { get; set; }
 	}
 
 	public class PushButtonData : ButtonData
@@ -207,9 +206,7 @@ namespace Autodesk.Revit.UI
 		internal RibbonButton(ButtonData data) : base(data)
 		{
 			ItemText = data.Text;
-			LargeImage = data.LargeImage;
 		}
-		public ImageSource LargeImage { get; set; }
 	}
 
 	public class PushButton : RibbonButton
