@@ -50,7 +50,8 @@ namespace DORRENO.Revit.Common.XSMgr
                 try
                 {
                     // A top-level transaction cannot start while another is open; the catch then
-                    // retries as a SubTransaction inside the caller's open transaction.
+                    // retries as a SubTransaction inside the caller's open transaction; when that cannot
+                    // start either (no transaction is open), StartupError is set.
                     using (Transaction trans = new Transaction(RevitDoc, "Add Extensible Storage"))
                     {
                         TransactionStatus tRes = trans.Start();
@@ -73,7 +74,8 @@ namespace DORRENO.Revit.Common.XSMgr
                 {
                     using (SubTransaction subtrans = new SubTransaction(RevitDoc))
                     {
-                        TransactionStatus tRes = subtrans.Start();
+                        TransactionStatus tRes;
+                        try { tRes = subtrans.Start(); } catch { tRes = TransactionStatus.Error; }
                         if (tRes != TransactionStatus.Started)
                         {
                             _startupError = true;
