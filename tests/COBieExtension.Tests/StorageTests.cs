@@ -161,6 +161,16 @@ namespace COBieExtension.Tests
 			Assert.Same(back.AllSpaces.Single(s => s.ID == s1.UniqueId), b1.Spaces[0]);
 			Assert.Empty(back.Zones[1].Spaces);
 			Assert.False(back.Dirty);
+
+			// The host's storage reads a linked document's zones (as the export does) without attaching to it.
+			Document linked = NewDoc();
+			new COBieXS(linked).XSMgrZones.setFieldData("Zones", "<Zones><Zone Name=\"LZ\" ID=\"9\" Category=\"\" Description=\"\" CreatedBy=\"\" CreatedOn=\"\" /></Zones>", "t");
+			Document bare = NewDoc();
+			doc.AddElement(new RevitLinkInstance(linked));
+			doc.AddElement(new RevitLinkInstance(bare));
+			Assert.Equal(new[] { "LZ" }, new ZoneManagerVM(linked, xs).Zones.Select(z => z.Name));
+			Assert.Empty(new ZoneManagerVM(bare, xs).Zones);
+			Assert.False(bare.ProjectInformation.GetEntity(xs.XSMgrZones.mySchema).IsValid());
 		}
 
 		[Fact]
