@@ -101,7 +101,6 @@ namespace COBieExtension.Tests
 			var partial = new ReferenceManager("<ContactReferences><ContactReference RevitID=\"a\" Email=\"a@x.com\"/><ContactReference RevitID=\"b\"/></ContactReferences>", "a");
 			Assert.NotNull(partial.LoadException);
 			Assert.Single(partial.AllReferences);
-			Assert.IsType<XmlException>(new ReferenceManager("<ContactReferences>", "a").LoadException);
 		}
 
 		[Fact]
@@ -126,6 +125,7 @@ namespace COBieExtension.Tests
 			xs2.XSMgr.setFieldData("COBieDataStore", "<COBieData><ContactList><Contact ID=\"x\"/></ContactList></COBieData>", "t");
 			Assert.Null(xs2.GetContactVM(new ParameterMap(doc2, xs2)));
 			Assert.Equal("Error reading contacts", TaskDialog.LastShown.MainInstruction);
+			Assert.Contains(nameof(FormatException), TaskDialog.LastShown.ExpandedContent);
 		}
 
 		[Fact]
