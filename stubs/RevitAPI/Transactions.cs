@@ -29,8 +29,8 @@ namespace Autodesk.Revit.DB
 			if(string.IsNullOrEmpty(Name)) throw new InvalidOperationException("The transaction has no name.");
 			if(_doc.OpenTransaction != null)
 				throw new InvalidOperationException("Starting a new transaction is not permitted. It could be because another transaction already started and has not been completed yet, or the document is in a state in which it cannot start a new transaction.");
-			if(_doc.IsLinked)
-				throw new InvalidOperationException("The document is a linked file; a transaction cannot be started.");
+			// A linked document is read-only: the transaction does not start and says so.
+			if(_doc.IsLinked) return _status = TransactionStatus.Error;
 			_doc.OpenTransaction = this;
 			_mark = _doc.UndoLog.Count;
 			_status = TransactionStatus.Started;

@@ -50,8 +50,7 @@ namespace DORRENO.Revit.Common.XSMgr
                 try
                 {
                     // A top-level transaction cannot start while another is open; the catch then
-                    // retries as a SubTransaction inside the caller's open transaction; when that cannot
-                    // start either (no transaction is open), StartupError is set.
+                    // retries as a SubTransaction inside the caller's open transaction.
                     using (Transaction trans = new Transaction(RevitDoc, "Add Extensible Storage"))
                     {
                         TransactionStatus tRes = trans.Start();
@@ -74,8 +73,7 @@ namespace DORRENO.Revit.Common.XSMgr
                 {
                     using (SubTransaction subtrans = new SubTransaction(RevitDoc))
                     {
-                        TransactionStatus tRes;
-                        try { tRes = subtrans.Start(); } catch { tRes = TransactionStatus.Error; }
+                        TransactionStatus tRes = subtrans.Start();
                         if (tRes != TransactionStatus.Started)
                         {
                             _startupError = true;
