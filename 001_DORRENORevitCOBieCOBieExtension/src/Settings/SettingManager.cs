@@ -59,7 +59,9 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
             foreach (CategoryData data in this.General.CategorySettings)
             {
                 XmlElement ndCategorySetting = xDoc.CreateElement("CategorySetting");
-                SharedData.AddXmlAttribute(ndCategorySetting, "BIC", data.BICValue.ToString());
+                // a custom category has no BIC and is read back by its name
+                if (data.BICValue == BuiltInCategory.INVALID) SharedData.AddXmlAttribute(ndCategorySetting, "Name", data.Name);
+                else SharedData.AddXmlAttribute(ndCategorySetting, "BIC", data.BICValue.ToString());
                 SharedData.AddXmlAttribute(ndCategorySetting, "Value", data.RoomOption.ToString());
                 SharedData.AddXmlAttribute(ndCategorySetting, "Default", data.DefaultOption.ToString());
                 SharedData.AddXmlAttribute(ndCategorySetting, "AllMEP", data.AllMepOption.ToString());
