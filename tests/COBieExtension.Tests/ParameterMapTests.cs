@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Xml;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using DORRENO.Revit.COBie.COBieExtension;
@@ -24,7 +23,10 @@ namespace COBieExtension.Tests
             return (doc, new COBieXS(doc));
         }
 
-        private static string Saved(ParameterMap map) => map.GetSaveNode(new XmlDocument()).OuterXml;
+        /// <summary>What a map holds, read without GetSaveNode.</summary>
+        private static string Content(ParameterMap map) => map.System + string.Concat(map.Mappings.Select(m =>
+            "|" + m.RootParameterName + "," + m.COBieSheet + "," + m.COBieColumn + "," + string.Join(",", m.BICategories)
+            + "," + string.Concat(m.Fields.Select(f => f.IsPlainText + ":" + f.Text + ";"))));
 
         private static string MapXml(string inner, string system = "Custom") =>
             "<COBieData Version='2.0'><ParameterMap System='" + system + "'>" + inner + "</ParameterMap></COBieData>";
@@ -36,7 +38,7 @@ namespace COBieExtension.Tests
             var map = new ParameterMap(doc, xs);
             Assert.Equal(ParameterMap.ParameterSystems.Default, map.System);
             Assert.Empty(map.LoadErrors);
-            // the roots the exporter and the modify tools look up by parameter
+            // roots the exporter and modify tools look up
             Assert.NotEqual(string.Empty, map.GetSingleParamName("COBie"));
             Assert.NotEqual(string.Empty, map.GetSingleParamName("COBie.Type"));
             Assert.False(map.IsDirty);
@@ -67,13 +69,13 @@ namespace COBieExtension.Tests
             string xml = SharedData.GetSaveData(null, null, map).OuterXml;
             var fromFile = new ParameterMap(xml, xs);
             Assert.Empty(fromFile.LoadErrors);
-            Assert.Equal(Saved(map), Saved(fromFile));
+            Assert.Equal(Content(map), Content(fromFile));
             Assert.Equal(ParameterMap.ParameterSystems.Custom, fromFile.System);
             Assert.Equal("Own Type Flag", fromFile.GetSingleParamName("COBie.Type"));
 
             // as SharedData.SaveData stores it and the next command reads it
             xs.XSMgr.setFieldData(SharedData.XSDataName, xml, "Save");
-            Assert.Equal(Saved(map), Saved(new ParameterMap(doc, new COBieXS(doc))));
+            Assert.Equal(Content(map), Content(new ParameterMap(doc, new COBieXS(doc))));
         }
 
         [Fact]
@@ -109,7 +111,7 @@ namespace COBieExtension.Tests
             // unreadable XML: one error, and the document's default map
             var unreadable = new ParameterMap("<COBieData><ParameterMap", xs);
             Assert.Single(unreadable.LoadErrors);
-            Assert.Equal(Saved(new ParameterMap(doc, xs)), Saved(unreadable));
+            Assert.Equal(Content(new ParameterMap(doc, xs)), Content(unreadable));
         }
     }
 }

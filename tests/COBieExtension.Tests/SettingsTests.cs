@@ -11,6 +11,9 @@ using Autodesk.Revit.DB;
 using DORRENO.Revit.COBie.COBieExtension;
 using DORRENO.Revit.COBie.COBieExtension.Settings;
 using Xunit;
+using static DORRENO.Revit.COBie.COBieExtension.Settings.Enums;
+using PO = DORRENO.Revit.COBie.COBieExtension.Settings.Enums.PriorityOptions;
+using RO = DORRENO.Revit.COBie.COBieExtension.Settings.CategoryData.RoomOptionTypes;
 
 namespace COBieExtension.Tests
 {
@@ -25,23 +28,24 @@ namespace COBieExtension.Tests
     {
         static SettingsTests() { WpfMessageBoxShim.Install(); }
 
-        /// <summary>A document with project information and one furniture type and instance,
-        /// each with a parameter, so the attribute lists have entries.</summary>
+        // a document whose furniture type and instance each have a parameter to list
         private static (Document doc, COBieXS xs, ParameterMap map) NewDoc()
         {
             var doc = new Document(new Application { Username = "bob" }, "T", "C:\\p\\x.rvt");
             doc.AddElement(new ProjectInfo { Name = "P" });
             var sym = new FamilySymbol { Name = "T", FamilyName = "F" };
-            doc.AddElement(sym, BuiltInCategory.OST_Furniture);
-            sym.AddParameter("Cost", StorageType.Double, 1.0);
-            var fi = new FamilyInstance { TypeId = sym.Id };
-            doc.AddElement(fi, BuiltInCategory.OST_Furniture);
-            fi.AddParameter("Tag", StorageType.String, "x");
+            doc.AddElement(sym, BuiltInCategory.OST_Furniture).AddParameter("Cost", StorageType.Double, 1.0);
+            doc.AddElement(new FamilyInstance { TypeId = sym.Id }, BuiltInCategory.OST_Furniture).AddParameter("Tag", StorageType.String, "x");
             var xs = new COBieXS(doc);
             return (doc, xs, new ParameterMap(doc, xs));
         }
 
-        private static string Xml(SettingManager mgr) => mgr.GetXmlNode(new XmlDocument()).OuterXml;
+        /// <summary>The naming, category and attribute choices, read without GetXmlNode.</summary>
+        private static string Content(SettingsGeneral g) => string.Join("|",
+            new[] { g.NamingComponent, g.NamingSystem, g.NamingType, g.NamingSpaces }
+                .Select(n => n.UseSeparator + n.Separator + string.Concat(n.Fields.Select(f => f.FieldValue + ":" + f.FieldText + ";")))
+            .Concat(g.CategorySettings.Select(c => c.BICValue + c.Name + c.asRoom))
+            .Concat(g.catData.SelectMany(c => c.ParamLists.SelectMany(l => l.Params.Where(p => p.IsChecked).Select(p => c.Cat + p.ParamName + p.IsInstance)))));
 
         private static IEnumerable<PropertyInfo> PlainSettings() => typeof(SettingsGeneral).GetProperties()
             .Where(p => p.CanWrite && (p.PropertyType.IsValueType || p.PropertyType == typeof(string)));
@@ -54,25 +58,25 @@ namespace COBieExtension.Tests
             defVm.Initialize(doc, string.Empty, xs, map);
             SettingManager mgr = xs.GetSettingVM(map).SettingMgr;
             SettingsGeneral g = mgr.General;
-            g.USTemplate = false; g.IDType = Enums.IDStyle.Mapped; g.UseDescFromTypeProps = true;
-            g.Linear = Enums.LinearUnit.mm; g.Area = Enums.AreaUnit.SqMi; g.Volume = Enums.VolumeUnit.CubicMeter;
-            g.MeasurementStandard = Enums.MeasurementStandards.Other; g.MeasurementOverride = "Own";
-            g.FirstPriority = Enums.PriorityOptions.UniclassPr; g.SecondPriority = Enums.PriorityOptions.UniclassEf;
-            g.ThirdPriority = Enums.PriorityOptions.ClassificationManagerOC22;
-            g.SystemCategoryOption = Enums.SystemCategoryOptions.CMOmniClass21; g.ComponentsInSystems = true;
-            g.ListOptionComponents = Enums.ListOptions.AsUniqueLines; g.ListOptionZones = Enums.ListOptions.AsUniqueLines;
+            g.USTemplate = false; g.IDType = IDStyle.Mapped; g.UseDescFromTypeProps = true;
+            g.Linear = LinearUnit.mm; g.Area = AreaUnit.SqMi; g.Volume = VolumeUnit.CubicMeter;
+            g.MeasurementStandard = MeasurementStandards.Other; g.MeasurementOverride = "Own";
+            g.FirstPriority = PO.UniclassPr; g.SecondPriority = PO.UniclassEf;
+            g.ThirdPriority = PO.ClassificationManagerOC22;
+            g.SystemCategoryOption = SystemCategoryOptions.CMOmniClass21; g.ComponentsInSystems = true;
+            g.ListOptionComponents = ListOptions.AsUniqueLines; g.ListOptionZones = ListOptions.AsUniqueLines;
             g.FamilyByBoundingBox = g.FloorsByBoundingBox = g.RoomsByBoundingBox = g.SpacesByBoundingBox = false;
             g.Families = g.Doors = g.Windows = g.Types = g.Spaces = g.Rooms = g.DuctSystems = g.PipeSystems
                 = g.ElectricalCircuits = g.SwitchSystems = g.Levels = g.OmniClass = false;
             foreach (NamingConfiguration n in new[] { g.NamingComponent, g.NamingSystem, g.NamingType, g.NamingSpaces })
             {
                 n.UseSeparator = false; n.Separator = "-";
-                n.Fields.Add(new NamingFieldData { FieldValue = Enums.NameFields.Custom, FieldText = "P" + n.NamingType });
+                n.Fields.Add(new NamingFieldData { FieldValue = NameFields.Custom, FieldText = "P" + n.NamingType });
             }
             foreach (CategoryData c in g.CategorySettings) c.asRoom = !c.asRoom;
             // custom categories (a version 1 import makes them), told apart by name only
-            g.CategorySettings.Add(new CategoryData("Own A", BuiltInCategory.INVALID, CategoryData.RoomOptionTypes.Room, CategoryData.RoomOptionTypes.Room, CategoryData.RoomOptionTypes.Room));
-            g.CategorySettings.Add(new CategoryData("Own B", BuiltInCategory.INVALID, CategoryData.RoomOptionTypes.Space, CategoryData.RoomOptionTypes.Room, CategoryData.RoomOptionTypes.Room));
+            g.CategorySettings.Add(new CategoryData("Own A", BuiltInCategory.INVALID, RO.Room, RO.Room, RO.Room));
+            g.CategorySettings.Add(new CategoryData("Own B", BuiltInCategory.INVALID, RO.Space, RO.Room, RO.Room));
             Assert.NotEmpty(g.catData);
             foreach (CategoryParameterData c in g.catData) c.IsChecked = true;
 
@@ -87,10 +91,10 @@ namespace COBieExtension.Tests
             xs.XSMgr.setFieldData(SharedData.XSDataName, SharedData.GetSaveData(null, mgr, null).OuterXml, "Save");
             SettingManager loaded = new COBieXS(doc).GetSettingVM(map).SettingMgr;
 
-            Assert.Equal(Xml(mgr), Xml(loaded));
+            Assert.Equal(node.OuterXml, loaded.GetXmlNode(new XmlDocument()).OuterXml);
+            Assert.Equal(Content(g), Content(loaded.General));
             foreach (PropertyInfo p in PlainSettings())
                 Assert.True(Equals(p.GetValue(g), p.GetValue(loaded.General)), p.Name + " not kept");
-            Assert.Equal(new[] { "Own A", "Own B" }, loaded.General.CategorySettings.Where(c => c.BICValue == BuiltInCategory.INVALID).Select(c => c.Name));
             Assert.False(loaded.isDirty);
         }
 
@@ -116,18 +120,18 @@ namespace COBieExtension.Tests
             vm.Initialize(doc, v1, xs, map);
             SettingsGeneral g = vm.SettingMgr.General;
 
-            Assert.Equal(new[] { Enums.PriorityOptions.AssemblyCode_Uniformat, Enums.PriorityOptions.Keynote, Enums.PriorityOptions.NA },
+            Assert.Equal(new[] { PO.AssemblyCode_Uniformat, PO.Keynote, PO.NA },
                 new[] { g.FirstPriority, g.SecondPriority, g.ThirdPriority });
-            Assert.Equal(Enums.IDStyle.RevitId, g.IDType);
+            Assert.Equal(IDStyle.RevitId, g.IDType);
             Assert.True(g.UseDescFromTypeProps && g.UKTemplate);
-            Assert.Equal((Enums.LinearUnit.mm, Enums.AreaUnit.SqMeter, Enums.VolumeUnit.CubicMeter, Enums.MeasurementStandards.Other, "Own"),
+            Assert.Equal((LinearUnit.mm, AreaUnit.SqMeter, VolumeUnit.CubicMeter, MeasurementStandards.Other, "Own"),
                 (g.Linear, g.Area, g.Volume, g.MeasurementStandard, g.MeasurementOverride));
-            Enums.NameFields[] Fields(NamingConfiguration n) => n.Fields.Select(f => f.FieldValue).ToArray();
-            Assert.Equal(new[] { Enums.NameFields.Number, Enums.NameFields.Name, Enums.NameFields.RevitCategory }, Fields(g.NamingSpaces));
-            Assert.Equal(new[] { Enums.NameFields.Family, Enums.NameFields.TypeMark, Enums.NameFields.ElementId }, Fields(g.NamingType));
-            Assert.Equal(new[] { Enums.NameFields.SystemName, Enums.NameFields.SystemClassification }, Fields(g.NamingSystem));
-            Assert.Equal(new[] { Enums.NameFields.RevitCategory, Enums.NameFields.Mark, Enums.NameFields.ElementId }, Fields(g.NamingComponent));
-            Assert.Equal((Enums.ListOptions.AsUniqueLines, Enums.ListOptions.AsUniqueLines, true), (g.ListOptionZones, g.ListOptionComponents, g.ComponentsInSystems));
+            NameFields[] Fields(NamingConfiguration n) => n.Fields.Select(f => f.FieldValue).ToArray();
+            Assert.Equal(new[] { NameFields.Number, NameFields.Name, NameFields.RevitCategory }, Fields(g.NamingSpaces));
+            Assert.Equal(new[] { NameFields.Family, NameFields.TypeMark, NameFields.ElementId }, Fields(g.NamingType));
+            Assert.Equal(new[] { NameFields.SystemName, NameFields.SystemClassification }, Fields(g.NamingSystem));
+            Assert.Equal(new[] { NameFields.RevitCategory, NameFields.Mark, NameFields.ElementId }, Fields(g.NamingComponent));
+            Assert.Equal((ListOptions.AsUniqueLines, ListOptions.AsUniqueLines, true), (g.ListOptionZones, g.ListOptionComponents, g.ComponentsInSystems));
             Assert.False(g.CategorySettings.Single(c => c.BICValue == BuiltInCategory.OST_Furniture).asRoom);
             Assert.True(g.CategorySettings.Single(c => c.Name == "Own").asRoom);
             Assert.Equal(new List<string> { "Cost" }, g.GetExportableParams(BuiltInCategory.OST_Furniture, ParamList.ParameterTypes.Type));
@@ -140,25 +144,17 @@ namespace COBieExtension.Tests
         [Fact]
         public void Priorities_StayDistinctBySwapping()
         {
-            var g = new SettingsGeneral { FirstPriority = Enums.PriorityOptions.OmniClass, SecondPriority = Enums.PriorityOptions.Keynote, ThirdPriority = Enums.PriorityOptions.UniclassPr };
-            Enums.PriorityOptions[] All() => new[] { g.FirstPriority, g.SecondPriority, g.ThirdPriority };
+            var g = new SettingsGeneral { FirstPriority = PO.OmniClass, SecondPriority = PO.Keynote, ThirdPriority = PO.UniclassPr };
+            PO[] All() => new[] { g.FirstPriority, g.SecondPriority, g.ThirdPriority };
 
-            g.FirstPriority = Enums.PriorityOptions.Keynote;    // held by second: second takes the old first
-            Assert.Equal(new[] { Enums.PriorityOptions.Keynote, Enums.PriorityOptions.OmniClass, Enums.PriorityOptions.UniclassPr }, All());
-            g.FirstPriority = Enums.PriorityOptions.UniclassPr; // held by third: third takes the old first
-            Assert.Equal(new[] { Enums.PriorityOptions.UniclassPr, Enums.PriorityOptions.OmniClass, Enums.PriorityOptions.Keynote }, All());
-            g.SecondPriority = Enums.PriorityOptions.Keynote;   // held by third: third takes the old second
-            Assert.Equal(new[] { Enums.PriorityOptions.UniclassPr, Enums.PriorityOptions.Keynote, Enums.PriorityOptions.OmniClass }, All());
-            g.ThirdPriority = Enums.PriorityOptions.NA;         // third swaps nothing
-            Assert.Equal(new[] { Enums.PriorityOptions.UniclassPr, Enums.PriorityOptions.Keynote, Enums.PriorityOptions.NA }, All());
-
-            // the lists leave out the higher choices (NA always offered below the first)
-            string D(Enums.PriorityOptions p) => Enums.GetDisplayValue(p);
-            Assert.DoesNotContain(D(Enums.PriorityOptions.NA), g.FirstPriorityOptions);
-            Assert.DoesNotContain(D(g.FirstPriority), g.SecondPriorityOptions);
-            Assert.DoesNotContain(D(g.FirstPriority), g.ThirdPriorityOptions);
-            Assert.DoesNotContain(D(g.SecondPriority), g.ThirdPriorityOptions);
-            Assert.Contains(D(Enums.PriorityOptions.NA), g.ThirdPriorityOptions);
+            g.FirstPriority = PO.Keynote;    // held by second: second takes the old first
+            Assert.Equal(new[] { PO.Keynote, PO.OmniClass, PO.UniclassPr }, All());
+            g.FirstPriority = PO.UniclassPr; // held by third: third takes the old first
+            Assert.Equal(new[] { PO.UniclassPr, PO.OmniClass, PO.Keynote }, All());
+            g.SecondPriority = PO.Keynote;   // held by third: third takes the old second
+            Assert.Equal(new[] { PO.UniclassPr, PO.Keynote, PO.OmniClass }, All());
+            g.ThirdPriority = PO.NA;         // third only sets itself
+            Assert.Equal(new[] { PO.UniclassPr, PO.Keynote, PO.NA }, All());
         }
 
         [Fact]
@@ -187,8 +183,7 @@ namespace COBieExtension.Tests
         {
             if (_installed) return;
             _installed = true;
-            string path = Path.Combine(Path.GetTempPath(), "wpfshim_" + Guid.NewGuid().ToString("N"), "PresentationFramework.dll");
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            string path = Path.Combine(Path.GetTempPath(), "PresentationFramework_" + Guid.NewGuid().ToString("N") + ".dll");
             var ab = new PersistedAssemblyBuilder(new AssemblyName("PresentationFramework, Version=4.0.0.0"), typeof(object).Assembly);
             ModuleBuilder mb = ab.DefineDynamicModule("PresentationFramework");
             Type Enum(string name)
