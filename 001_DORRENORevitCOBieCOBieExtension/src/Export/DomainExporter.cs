@@ -1178,7 +1178,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 
 			int quantity = 0;
 
-			ZoneManager.ZoneManagerVM zman = new ZoneManager.ZoneManagerVM(revDoc, null);
+			ZoneManager.ZoneManagerVM zman = new ZoneManager.ZoneManagerVM(revDoc, docXS);
 			var allZones = zman.Zones.ToList();
 
 			foreach (var zone in allZones)
