@@ -50,11 +50,12 @@ namespace COBieExtension.Tests
 		{
 			P(e, isType ? "COBie.Type.CreatedBy" : "COBie.CreatedBy", "ann@x.com");
 			P(e, isType ? "COBie.Type.CreatedOn" : "COBie.CreatedOn", "2020-05-04T13:07:00");
+			P(e, isType ? "COBie.Type.ExternalIdentifier" : "COBie.ExternalIdentifier", "");
 			foreach (ParameterMapping m in map.Mappings.Where(x => sheets.Contains(x.COBieSheet)))
 				P(e, map.GetSingleParamName(m.RootParameterName), "");
 		}
 
-		private static Model Build(string tag, Enums.ListOptions listMode)
+		private static Model Build(string tag, Enums.ListOptions listMode, Enums.IDStyle ids = Enums.IDStyle.GlobalId)
 		{
 			var doc = new Document(App, tag, "C:\\p\\" + tag + ".rvt");
 			var pi = new ProjectInfo { Name = tag };
@@ -79,7 +80,7 @@ namespace COBieExtension.Tests
 			P(md.Type, "COBie.Type", 1);
 			md.Sys = new MEPSystem { Name = "SA-1" };
 			doc.AddElement(md.Sys, BuiltInCategory.OST_ElectricalCircuit);
-			P(md.Sys, "COBie", 1);
+			P(md.Sys, "COBie", 1); P(md.Sys, "COBie.ExternalIdentifier", "SYS-EXT");
 			for (int i = 0; i < 2; i++)
 			{
 				var fi = new FamilyInstance { TypeId = md.Type.Id, LevelId = levels[1].Id, Location = new LocationPoint(new XYZ(10, 20, 0), 0.5), Space = (Space)rooms[2] };
@@ -111,6 +112,7 @@ namespace COBieExtension.Tests
 			g.NamingSpaces.Separator = "-";
 			g.NamingType.Separator = " : ";
 			g.ListOptionComponents = listMode;
+			g.IDType = ids;
 			g.catData.First(x => x.Cat == BuiltInCategory.OST_MechanicalEquipment).ParamLists
 				.First(x => x.ParamType == ParamList.ParameterTypes.Instance).Params.First(x => x.ParamName == "Finish").IsChecked = true;
 			XmlDocument save = SharedData.GetSaveData(null, mgr, map);
@@ -220,6 +222,8 @@ namespace COBieExtension.Tests
 				Assert.Equal("101-Office,201-Plant", b["Zone", "SpaceNames", 2]);
 				Assert.Equal("SA-1", b["System", "Name", 2]);
 				Assert.Equal(c1 + "," + c2, b["System", "ComponentNames", 2]);
+				Assert.Equal(new[] { "IfcSystem", md.Sys.UniqueId }, new[] { b["System", "ExtObject", 2], b["System", "ExtIdentifier", 2] });
+				Assert.Equal("IfcEnergyConversionDevice", b["Component", "ExtObject", 2]); // from IfcClassMap.csv
 				Assert.Equal("AHU : AHU 500", b["Type", "Name", 2]);
 				Assert.Equal(md.Type.UniqueId, b["Type", "ExtIdentifier", 2]);
 				Assert.Equal(new[] { c1, c2 }, new[] { b["Component", "Name", 2], b["Component", "Name", 3] });
@@ -242,9 +246,9 @@ namespace COBieExtension.Tests
 		}
 
 		[Fact]
-		public void ExportSystem_AsUniqueLines_WritesOneRowPerComponent()
+		public void ExportSystem_AsUniqueLines_WritesOneRowPerComponent_WithTheSystemsIdentity()
 		{
-			Model md = Build("U", Enums.ListOptions.AsUniqueLines);
+			Model md = Build("U", Enums.ListOptions.AsUniqueLines, Enums.IDStyle.Mapped);
 			string path = NewWorkbook();
 			Export(path, (md, "Overwrite"));
 			using (var b = new Book(path))
@@ -254,6 +258,8 @@ namespace COBieExtension.Tests
 				{
 					Assert.Equal("SA-1", b["System", "Name", i + 2]);
 					Assert.Equal(md.Comps[i].LookupParameter("COBie.Component.Name").AsString(), b["System", "ComponentNames", i + 2]);
+					// The same class and (mapped) identifier as in the delimited list.
+					Assert.Equal(new[] { "IfcSystem", "SYS-EXT" }, new[] { b["System", "ExtObject", i + 2], b["System", "ExtIdentifier", i + 2] });
 				}
 			}
 			File.Delete(path);
