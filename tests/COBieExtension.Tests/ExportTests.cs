@@ -83,7 +83,8 @@ namespace COBieExtension.Tests
 			P(md.Sys, "COBie", 1); P(md.Sys, "COBie.ExternalIdentifier", "SYS-EXT");
 			for (int i = 0; i < 2; i++)
 			{
-				var fi = new FamilyInstance { TypeId = md.Type.Id, LevelId = levels[1].Id, Location = new LocationPoint(new XYZ(10, 20, 0), 0.5), Space = (Space)rooms[2] };
+				Location loc = i == 0 ? new LocationPoint(new XYZ(10, 20, 0), 0.5) : (Location)new LocationCurve(Line.CreateBound(new XYZ(0, 1, 0), new XYZ(10, 1, 0)));
+				var fi = new FamilyInstance { TypeId = md.Type.Id, LevelId = levels[1].Id, Location = loc, Space = (Space)rooms[2] };
 				doc.AddElement(fi, BuiltInCategory.OST_MechanicalEquipment);
 				P(fi, "COBie", 1); P(fi, "Finish", "Oak");
 				md.Sys.Elements.Insert(fi);
@@ -233,9 +234,13 @@ namespace COBieExtension.Tests
 				// One attribute row per component carrying the checked parameter.
 				Assert.Equal(3u, b.Last("Attribute"));
 				Assert.Equal(new[] { "Finish", "Component", c2, "Oak" }, new[] { b["Attribute", "Name", 3], b["Attribute", "SheetName", 3], b["Attribute", "RowName", 3], b["Attribute", "Value", 3] });
+				// A point-located component gives one point row, a curve-located one a row per end.
+				string[] Coord(int r) => new[] { b["Coordinate", "Name", r], b["Coordinate", "Category", r], b["Coordinate", "CoordinateXAxis", r], b["Coordinate", "CoordinateYAxis", r], b["Coordinate", "ClockwiseRotation", r] };
 				int row = Enumerable.Range(2, (int)b.Last("Coordinate")).First(r => b["Coordinate", "RowName", r] == c1);
-				Assert.Equal(new[] { c1 + "_Location", "Point", "3048", "6096", "0.5" }, new[] { b["Coordinate", "Name", row], b["Coordinate", "Category", row],
-					b["Coordinate", "CoordinateXAxis", row], b["Coordinate", "CoordinateYAxis", row], b["Coordinate", "ClockwiseRotation", row] });
+				Assert.Equal(new[] { c1 + "_Location", "Point", "3048", "6096", "0.5" }, Coord(row));
+				Assert.Equal(new[] { c2 + "_EndOne", "Line-end-one", "0", "304.8", "0" }, Coord(row + 1));
+				Assert.Equal(new[] { c2 + "_EndTwo", "Line-end-two", "3048", "304.8", "0" }, Coord(row + 2));
+				Assert.Equal((uint)row + 2, b.Last("Coordinate"));
 			}
 			Assert.Contains(v, x => x.COBieSheet == "Contact" && x.Message == "The email 'ann@x.com' is used more than once in the project.");
 			ValidationResult dup = Assert.Single(v, x => x.COBieSheet == "Space" && x.Message == "The name '101-Office' is used by multiple elements.");

@@ -1593,7 +1593,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 			// total.
 			if (expEndPoint != null)
 			{
-				ExportPoint(fw, e, elName, expPoint, elName + "_EndTwo", docParameterMap, docXS, "Line-end-two", expRot, refSheet, ref errorParams, ref errorColumns);
+				ExportPoint(fw, e, elName, expEndPoint, elName + "_EndTwo", docParameterMap, docXS, "Line-end-two", expRot, refSheet, ref errorParams, ref errorColumns);
 			}
 
 			// Box rows are written only when a box was chosen. Point and box output are exclusive
