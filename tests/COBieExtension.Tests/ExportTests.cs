@@ -55,7 +55,7 @@ namespace COBieExtension.Tests
 				P(e, map.GetSingleParamName(m.RootParameterName), "");
 		}
 
-		private static Model Build(string tag, Enums.ListOptions listMode, Enums.IDStyle ids = Enums.IDStyle.GlobalId)
+		private static Model Build(string tag, Action<SettingsGeneral> set = null)
 		{
 			var doc = new Document(App, tag, "C:\\p\\" + tag + ".rvt");
 			var pi = new ProjectInfo { Name = tag };
@@ -112,8 +112,7 @@ namespace COBieExtension.Tests
 			g.NamingSpaces.Fields.Add(new NamingFieldData { FieldValue = Enums.NameFields.Name });
 			g.NamingSpaces.Separator = "-";
 			g.NamingType.Separator = " : ";
-			g.ListOptionComponents = listMode;
-			g.IDType = ids;
+			set?.Invoke(g);
 			g.catData.First(x => x.Cat == BuiltInCategory.OST_MechanicalEquipment).ParamLists
 				.First(x => x.ParamType == ParamList.ParameterTypes.Instance).Params.First(x => x.ParamName == "Finish").IsChecked = true;
 			XmlDocument save = SharedData.GetSaveData(null, mgr, map);
@@ -202,7 +201,7 @@ namespace COBieExtension.Tests
 		[Fact]
 		public void Export_WritesEverySheetFromTheDocumentAndItsStoredData()
 		{
-			Model md = Build("A", Enums.ListOptions.AsDelimitedList);
+			Model md = Build("A");
 			string path = NewWorkbook();
 			List<ValidationResult> v = Export(path, (md, "Overwrite"));
 			string c1 = md.Comps[0].Category.Name + "_" + md.Comps[0].Id.IntegerValue, c2 = md.Comps[1].Category.Name + "_" + md.Comps[1].Id.IntegerValue;
@@ -253,7 +252,7 @@ namespace COBieExtension.Tests
 		[Fact]
 		public void ExportSystem_AsUniqueLines_WritesOneRowPerComponent_WithTheSystemsIdentity()
 		{
-			Model md = Build("U", Enums.ListOptions.AsUniqueLines, Enums.IDStyle.Mapped);
+			Model md = Build("U", g => { g.ListOptionComponents = Enums.ListOptions.AsUniqueLines; g.IDType = Enums.IDStyle.Mapped; });
 			string path = NewWorkbook();
 			Export(path, (md, "Overwrite"));
 			using (var b = new Book(path))
@@ -271,9 +270,27 @@ namespace COBieExtension.Tests
 		}
 
 		[Fact]
+		public void ExportSystem_WithComponentsInSystems_QueuesMembersThatOtherwiseStayOut()
+		{
+			Model md = Build("C", g => g.ComponentsInSystems = true);
+			using (var t = new Transaction(md.Doc, "off")) { t.Start(); md.Comps[1].LookupParameter("COBie").Set(0); md.Type.LookupParameter("COBie.Type").Set(0); t.Commit(); }
+			string path = NewWorkbook();
+			Export(path, (md, "Overwrite"));
+			using (var b = new Book(path))
+			{
+				Assert.Equal(new[] { "AHU : AHU 500" }, new[] { b["Type", "Name", 2] });
+				Assert.Equal(2u, b.Last("Type"));
+				// The queued member joins the first category pass, so only the set is fixed.
+				Assert.Equal(md.Comps.Select(x => x.LookupParameter("COBie.Component.Name").AsString()).OrderBy(x => x), new[] { b["Component", "Name", 2], b["Component", "Name", 3] }.OrderBy(x => x));
+				Assert.Equal(3u, b.Last("Component"));
+			}
+			File.Delete(path);
+		}
+
+		[Fact]
 		public void Export_AppendedDocument_FollowsTheLastUsedRows()
 		{
-			Model a = Build("A", Enums.ListOptions.AsDelimitedList), b2 = Build("B", Enums.ListOptions.AsDelimitedList);
+			Model a = Build("A"), b2 = Build("B");
 			string path = NewWorkbook();
 			Export(path, (a, "Overwrite"), (b2, "Append"));
 			using (var b = new Book(path))
