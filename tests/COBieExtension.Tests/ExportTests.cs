@@ -131,16 +131,19 @@ namespace COBieExtension.Tests
 			md.XS = new COBieXS(doc);
 			md.Map = new ParameterMap(doc, md.XS);
 			md.XS.SetSettingVM(new WizardVM(mgr.Clone()));
-			using (var t = new Transaction(doc, "Modify")) { t.Start();
-			foreach (var r in rooms.Take(3)) r.LookupParameter("COBie.Space.Name").Set(SharedData.GetExportName(r, md.XS, md.Map));
-			md.Type.LookupParameter("COBie.Type.Name").Set(SharedData.GetExportName(md.Type, md.XS, md.Map));
-			foreach (var fi in md.Comps)
+			using (var t = new Transaction(doc, "Modify"))
 			{
-				fi.LookupParameter("COBie.Component.Name").Set(SharedData.GetExportName(fi, md.XS, md.Map));
-				fi.LookupParameter("COBie.Component.Space").Set(SharedData.GetSpaceName(fi, md.XS, md.Map));
+				t.Start();
+				foreach (var r in rooms.Take(3)) r.LookupParameter("COBie.Space.Name").Set(SharedData.GetExportName(r, md.XS, md.Map));
+				md.Type.LookupParameter("COBie.Type.Name").Set(SharedData.GetExportName(md.Type, md.XS, md.Map));
+				foreach (var fi in md.Comps)
+				{
+					fi.LookupParameter("COBie.Component.Name").Set(SharedData.GetExportName(fi, md.XS, md.Map));
+					fi.LookupParameter("COBie.Component.Space").Set(SharedData.GetSpaceName(fi, md.XS, md.Map));
+				}
+				md.Sys.LookupParameter("COBie.System.Name").Set(SharedData.GetExportName(md.Sys, md.XS, md.Map));
+				t.Commit();
 			}
-			md.Sys.LookupParameter("COBie.System.Name").Set(SharedData.GetExportName(md.Sys, md.XS, md.Map));
-			t.Commit(); }
 			return md;
 		}
 

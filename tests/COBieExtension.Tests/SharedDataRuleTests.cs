@@ -80,7 +80,7 @@ namespace COBieExtension.Tests
 			// 27,878,400 ft² is one square mile, 2.589988 km², 2,589,988.1 m².
 			var area = new (Enums.AreaUnit u, double r)[] { (Enums.AreaUnit.Default, 2.78784E7), (Enums.AreaUnit.SqFt, 2.78784E7), (Enums.AreaUnit.SqMi, 1), (Enums.AreaUnit.SqKM, 2.59), (Enums.AreaUnit.SqMeter, 2589988.1103) };
 			foreach (var (u, r) in area) { _g.Area = u; Assert.Equal(r, Conv(SharedData.UnitTypes.Area, 2.78784E7)); }
-			_g.Volume = Enums.VolumeUnit.CubicMeter;
+			_g.Volume = Enums.VolumeUnit.CubicMeter; // 100 ft³ = 2.8317 m³
 			Assert.Equal(2.8317, Conv(SharedData.UnitTypes.Volume, 100));
 			_g.Volume = Enums.VolumeUnit.CubicFeet;
 			Assert.Equal(100, Conv(SharedData.UnitTypes.Volume, 100));
