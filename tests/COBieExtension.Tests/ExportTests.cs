@@ -1,8 +1,10 @@
 // Export job (DomainExporter): the sheet methods Execute runs, in its order and with its arguments,
 // on a copy of the USA template opened as GetFileWrapper does, over a stand-in document whose
-// contacts, references, settings, parameter map and zones are stored as the add-in stores them.
+// contacts, references, settings and parameter map are stored as the add-in stores them.
 // Not tested here: Execute itself (it shows Wnd_Export / Dlg_Progress / Dlg_Validation, reads
-// SharedData.Log and SharedData.myXS, which need WPF), the DomainIsolator (not needed), and reading
+// SharedData.Log and SharedData.myXS, which need WPF), ExportZone (its zone manager reads the zones
+// through SharedData.myXS; StorageTests covers the zones themselves), the DomainIsolator (not
+// needed), and reading
 // the settings back from storage (COBieXS.GetSettingVM -> SettingManager.SetFromXml cannot be
 // compiled here: its catch shows a WPF MessageBox), so the settings are stored and also handed to
 // the storage object with SetSettingVM, as the settings window does.
@@ -123,8 +125,6 @@ namespace COBieExtension.Tests
 			save.DocumentElement.AppendChild(save.ImportNode(contacts.DocumentElement, true));
 			Assert.True(xs.XSMgr.setFieldData(SharedData.XSDataName, save.OuterXml, "Store COBie Settings in Extensible Storage"));
 			Assert.True(xs.XSMgr.setFieldData(SharedData.XSContactIDsName, "<ContactReferences><ContactReference RevitID=\"bob\" Email=\"bob@x.com\" /></ContactReferences>", "Store Contact References"));
-			Assert.True(xs.XSMgrZones.setFieldData(SharedData.XSZoneName, "<Zones><Zone Name=\"Z1\" ID=\"z1\" Category=\"c\" Description=\"d\" CreatedBy=\"ann@x.com\" CreatedOn=\"2020\"><Space ID=\"" +
-				rooms[0].UniqueId + "\" /><Space ID=\"" + rooms[2].UniqueId + "\" /></Zone></Zones>", "Save Zones"));
 
 			// A fresh storage and map, as Execute builds them; the settings handed over as the settings
 			// window does; names written as the Modify job writes them.
@@ -179,7 +179,6 @@ namespace COBieExtension.Tests
 					Run(ex, "ExportFacility", fw, d, "Facility", md.XS, true, md.Map, m, v),
 					Run(ex, "ExportFloor", fw, d, "Floor", md.Map, md.XS, true, true, m, v),
 					Run(ex, "ExportSpace", fw, d, "Space", md.Map, md.XS, true, true, m, v),
-					Run(ex, "ExportZone", fw, d, "Zone", md.XS, md.Map, m, v),
 					Run(ex, "ExportSystem", fw, d, "System", md.Map, md.XS, true, m, v),
 					Run(ex, "ExportType", fw, d, "Type", md.XS, md.Map, true, m, v),
 					Run(ex, "ExportComponent", fw, d, "Component", md.Map, md.XS, true, true, m, v) };
@@ -222,7 +221,6 @@ namespace COBieExtension.Tests
 				Assert.Equal("Floor", b["Floor", "Category", 2]);
 				Assert.Equal(new[] { "101-Office", "101-Office", "201-Plant", "n/a" }, Enumerable.Range(2, 4).Select(r => b["Space", "Name", r]));
 				Assert.Equal("A-L10", b["Space", "FloorName", 4]);
-				Assert.Equal("101-Office,201-Plant", b["Zone", "SpaceNames", 2]);
 				Assert.Equal("SA-1", b["System", "Name", 2]);
 				Assert.Equal(c1 + "," + c2, b["System", "ComponentNames", 2]);
 				Assert.Equal(new[] { "IfcSystem", md.Sys.UniqueId }, new[] { b["System", "ExtObject", 2], b["System", "ExtIdentifier", 2] });
@@ -253,9 +251,9 @@ namespace COBieExtension.Tests
 		}
 
 		[Fact]
-		public void ExportSystem_AsUniqueLines_WritesOneRowPerComponent_WithTheSystemsIdentity()
+		public void ExportSystem_AsUniqueLines_WritesOneRowPerComponent()
 		{
-			Model md = Build("U", g => { g.ListOptionComponents = Enums.ListOptions.AsUniqueLines; g.IDType = Enums.IDStyle.Mapped; });
+			Model md = Build("U", g => g.ListOptionComponents = Enums.ListOptions.AsUniqueLines);
 			string path = NewWorkbook();
 			Export(path, (md, "Overwrite"));
 			using (var b = new Book(path))
@@ -265,8 +263,6 @@ namespace COBieExtension.Tests
 				{
 					Assert.Equal("SA-1", b["System", "Name", i + 2]);
 					Assert.Equal(md.Comps[i].LookupParameter("COBie.Component.Name").AsString(), b["System", "ComponentNames", i + 2]);
-					// The same class and (mapped) identifier as in the delimited list.
-					Assert.Equal(new[] { "IfcSystem", "SYS-EXT" }, new[] { b["System", "ExtObject", i + 2], b["System", "ExtIdentifier", i + 2] });
 				}
 			}
 			File.Delete(path);

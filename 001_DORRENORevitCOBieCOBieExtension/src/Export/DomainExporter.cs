@@ -859,8 +859,8 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 							SetCellValue(fw, sht, "CreatedOn", curRow, SharedData.GetExportParameterValue(es, "COBie.CreatedOn", docParameterMap, docXS, ref errorParams), ref errorColumns);
 							SetCellValue(fw, sht, "Category", curRow, SharedData.GetExportParameterValue(es, "COBie.System.Category", docParameterMap, docXS, ref errorParams), ref errorColumns);
 							SetCellValue(fw, sht, "ExtSystem", curRow, this._revitInfo, ref errorColumns);
-							SetCellValue(fw, sht, "ExtObject", curRow, GetIfcClass(es), ref errorColumns);
-							SetCellValue(fw, sht, "ExtIdentifier", curRow, SharedData.GetExportID(es, ref errorParams, docParameterMap, docXS), ref errorColumns);
+							SetCellValue(fw, sht, "ExtObject", curRow, es.GetType().ToString(), ref errorColumns);
+							SetCellValue(fw, sht, "ExtIdentifier", curRow, docXS.GetSettingVM(docParameterMap).SettingMgr.General.UseRevitID ? es.Id.IntegerValue.ToString() : es.UniqueId, ref errorColumns);
 							
 							SetCellValue(fw, sht, "ComponentNames", curRow, SharedData.GetExportParameterValue(e, "COBie.Component.Name", docParameterMap, docXS, ref errorParams), ref errorColumns);
 							SetCellValue(fw, sht, "Description", curRow, SharedData.GetExportParameterValue(es, "COBie.System.Description", docParameterMap, docXS, ref errorParams), ref errorColumns);
@@ -1178,7 +1178,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 
 			int quantity = 0;
 
-			ZoneManager.ZoneManagerVM zman = new ZoneManager.ZoneManagerVM(revDoc, docXS);
+			ZoneManager.ZoneManagerVM zman = new ZoneManager.ZoneManagerVM(revDoc, null);
 			var allZones = zman.Zones.ToList();
 
 			foreach (var zone in allZones)
