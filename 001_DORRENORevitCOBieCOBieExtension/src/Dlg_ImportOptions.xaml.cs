@@ -15,18 +15,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
 			InitializeComponent();
 			myVM = vm;
 			DataContext = myVM;
-
-			switch(myVM.ContactImportMode) {
-				case ContactDialogVM.ImportMode.Replace:
-					rb_Replace.IsChecked = true;
-					break;
-				case ContactDialogVM.ImportMode.AddOverwrite:
-					rb_AddOverwrite.IsChecked = true;
-					break;
-				default:
-					rb_AddIgnore.IsChecked = true;
-					break;
-			}
+			rb_AddIgnore.IsChecked = true;
 		}
 
 		private void rb_Mode_Checked(object sender, RoutedEventArgs e)

@@ -143,11 +143,6 @@ namespace DORRENO.Revit.COBie.COBieExtension
             lb_Fields.SelectedItem = field;
         }
 
-        private void btn_Cancel_Click(object sender, RoutedEventArgs e)
-        {
-            DialogResult = false;
-        }
-
         /// <summary>
         /// Fields left without text would add nothing to a value, so they are dropped.
         /// </summary>

@@ -18,12 +18,6 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
 
         private void btn_OK_Click(object sender, RoutedEventArgs e) {
             DialogResult = true;
-            Close();
-        }
-
-        private void btn_Cancel_Click(object sender, RoutedEventArgs e) {
-            DialogResult = false;
-            Close();
         }
     }
 }
