@@ -14,7 +14,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
 
         public string Name { get; }
 
-        public bool IsChecked { get; set; }
+        public bool IsChecked { get; }
 
         public CategoryCheckData(BuiltInCategory cat, string name, bool isChecked)
         {

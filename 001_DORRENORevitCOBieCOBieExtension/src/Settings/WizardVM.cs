@@ -107,8 +107,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
         {
             SettingMgr.InitializeAttributes(doc, docXS, docParameterMap);
             SettingMgr.SetFromXml(storedXml);
-            try { SettingMgr.General.UpdateCategoryNames(doc); }
-            catch { }
+            SettingMgr.General.UpdateCategoryNames(doc);
             SettingMgr.Clean();
         }
 

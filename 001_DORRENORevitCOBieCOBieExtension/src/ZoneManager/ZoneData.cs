@@ -8,7 +8,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
     /// </summary>
     public class ZoneData
     {
-        public string Name { get; set; }
+        public string Name { get; }
         public string ID { get; }
         public string ExternalID { get; set; }
         public string Category { get; set; } = string.Empty;
