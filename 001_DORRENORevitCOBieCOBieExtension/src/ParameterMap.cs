@@ -42,14 +42,14 @@ namespace DORRENO.Revit.COBie.COBieExtension
 
         #region Properties
 
-        public ObservableCollection<ParameterMapping> Mappings { get; private set; }
+        public ObservableCollection<ParameterMapping> Mappings { get; }
 
         public ParameterSystems System { get; set; }
 
         /// <summary>
         /// Everything that failed to load: unreadable stored XML, mappings and categories.
         /// </summary>
-        public List<Exception> LoadErrors { get; private set; }
+        public List<Exception> LoadErrors { get; }
 
         public bool IsDirty
         {

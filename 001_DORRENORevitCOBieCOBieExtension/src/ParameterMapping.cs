@@ -16,9 +16,9 @@ namespace DORRENO.Revit.COBie.COBieExtension
 
         public string COBieColumn { get; set; }
 
-        public List<BuiltInCategory> BICategories { get; set; }
+        public List<BuiltInCategory> BICategories { get; }
 
-        public ObservableCollection<ParameterMappingField> Fields { get; set; }
+        public ObservableCollection<ParameterMappingField> Fields { get; }
 
         public ParameterMapping(string rootParameterName, string cobieSheet, string cobieColumn)
         {

@@ -85,13 +85,12 @@ namespace DORRENO.Revit.COBie.COBieExtension
         private void chk_Category_Click(object sender, RoutedEventArgs e)
         {
             ParameterMapping mapping = SelectedMapping;
-            CategoryItem item = ((CheckBox)sender).DataContext as CategoryItem;
-            if (mapping == null || item == null) return;
-            if (item.IsChecked && !mapping.BICategories.Contains(item.BIC))
+            CategoryItem item = (CategoryItem)((CheckBox)sender).DataContext;
+            if (item.IsChecked)
             {
                 mapping.BICategories.Add(item.BIC);
             }
-            else if (!item.IsChecked)
+            else
             {
                 mapping.BICategories.Remove(item.BIC);
             }
@@ -118,7 +117,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
         private void btn_Remove_Click(object sender, RoutedEventArgs e)
         {
             ParameterMappingField field = lb_Fields.SelectedItem as ParameterMappingField;
-            if (SelectedMapping == null || field == null) return;
+            if (field == null) return;
             SelectedMapping.Fields.Remove(field);
         }
 
@@ -135,7 +134,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
         private void MoveField(int step)
         {
             ParameterMappingField field = lb_Fields.SelectedItem as ParameterMappingField;
-            if (SelectedMapping == null || field == null) return;
+            if (field == null) return;
             int index = SelectedMapping.Fields.IndexOf(field);
             int newIndex = index + step;
             if (newIndex < 0 || newIndex >= SelectedMapping.Fields.Count) return;
