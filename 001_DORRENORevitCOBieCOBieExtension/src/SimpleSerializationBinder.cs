@@ -6,10 +6,8 @@ using AcCOBie;
 namespace DORRENO.Revit.COBie.COBieExtension
 {
     /// <summary>
-    /// Binds the type names the COBie toolkit wrote with BinaryFormatter to the types loaded here.
-    /// Assemblies are matched by simple name only, so data written by any version of the
-    /// toolkit binds, and the toolkit's types, generic arguments included (for example the
-    /// Dictionary of COBieContact), resolve to the AcCOBie assembly loaded with this add-in.
+    /// Binds the type names the COBie toolkit wrote with BinaryFormatter to the types loaded here,
+    /// matching assemblies by simple name so data written by any toolkit version binds.
     /// </summary>
     public class SimpleSerializationBinder : SerializationBinder
     {

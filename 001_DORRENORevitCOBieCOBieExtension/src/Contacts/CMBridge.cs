@@ -7,11 +7,8 @@ using Autodesk.Revit.UI;
 namespace DORRENO.Revit.COBie.COBieExtension.Contacts
 {
     /// <summary>
-    /// Link to a classification manager add-in running in the same Revit session. The add-in is
-    /// found by its assembly name among the assemblies loaded in the AppDomain, and is connected
-    /// when it offers a public static GetContactClassification(UIApplication) returning the
-    /// picked classification text. The search runs on every call, so an add-in loaded later is
-    /// still found.
+    /// Link to a classification manager add-in loaded in the same Revit session: connected when
+    /// it offers a public static string GetContactClassification(UIApplication).
     /// </summary>
     public static class CMBridge
     {

@@ -134,13 +134,6 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                     field.PropertyChanged += FieldChanged;
                 }
             }
-            if (e.OldItems != null)
-            {
-                foreach (NamingFieldData field in e.OldItems)
-                {
-                    field.PropertyChanged -= FieldChanged;
-                }
-            }
             _dirty = true;
         }
 
