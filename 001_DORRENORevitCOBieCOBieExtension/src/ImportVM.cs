@@ -14,7 +14,6 @@ namespace DORRENO.Revit.COBie.COBieExtension
 		private bool _importContacts;
 		private bool _importSettings;
 		private bool _importMapping;
-		private ContactDialogVM.ImportMode _contactImportMode = ContactDialogVM.ImportMode.AddIgnore;
 
 		public bool HasContacts
 		{
@@ -80,14 +79,6 @@ namespace DORRENO.Revit.COBie.COBieExtension
 		/// How imported contacts join the existing ones; AddIgnore keeps an existing contact with
 		/// the same email.
 		/// </summary>
-		public ContactDialogVM.ImportMode ContactImportMode
-		{
-			get { return _contactImportMode; }
-			set
-			{
-				_contactImportMode = value;
-				OnPropertyChanged("ContactImportMode");
-			}
-		}
+		public ContactDialogVM.ImportMode ContactImportMode { get; set; } = ContactDialogVM.ImportMode.AddIgnore;
 	}
 }

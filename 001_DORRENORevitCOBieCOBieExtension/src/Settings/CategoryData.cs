@@ -58,7 +58,6 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                 isDirty = true;
                 OnPropertyChanged("asRoom");
                 OnPropertyChanged("asSpace");
-                OnPropertyChanged("RoomOption");
             }
         }
 

@@ -34,7 +34,6 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
             set
             {
                 _mgr = value;
-                OnPropertyChanged("SettingMgr");
                 if (_pages != null)
                 {
                     _pages = null;
@@ -135,8 +134,6 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                 }
             }
             OnPropertyChanged("CurrentPage");
-            OnPropertyChanged("BackAvailable");
-            OnPropertyChanged("ForwardAvailable");
         }
 
         /// <summary>
