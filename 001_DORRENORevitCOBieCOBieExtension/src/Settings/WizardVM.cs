@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using Autodesk.Revit.DB;
@@ -57,7 +56,6 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                     {
                         SettingPage sp = new SettingPage(page, _mgr);
                         sp.isSelected = (page == _current);
-                        sp.PropertyChanged += PageChanged;
                         _pages.Add(sp);
                     }
                 }
@@ -134,16 +132,6 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                 }
             }
             OnPropertyChanged("CurrentPage");
-        }
-
-        /// <summary>
-        /// A page selected through its own binding (a page button) becomes the current page.
-        /// </summary>
-        private void PageChanged(object sender, PropertyChangedEventArgs e)
-        {
-            SettingPage sp = (SettingPage)sender;
-            if (e.PropertyName == "isSelected" && sp.isSelected && sp.Page != _current)
-                SelectPage(sp.Page);
         }
         #endregion
     }
