@@ -11,7 +11,6 @@ namespace DORRENO.Revit.COBie.COBieExtension
 		public ContactField.FieldType DataField { get; set; }
 		public string SettingField { get; set; }
 		public string FieldName { get; set; }
-		public string Title { get; set; }
 		public string Text { get; set; }
 	}
 }

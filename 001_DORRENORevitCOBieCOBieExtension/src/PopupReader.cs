@@ -7,7 +7,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
 {
 	/// <summary>
 	/// Reads the help texts from the embedded Resources/Popups.xml: Contact, Setting and Export
-	/// elements, each with a Field key, a Title and the text as its content.
+	/// elements, each with a Field key and the text as its content.
 	/// </summary>
 	public class PopupReader
 	{
@@ -25,7 +25,6 @@ namespace DORRENO.Revit.COBie.COBieExtension
 				ContactPopups.Add(new PopupData
 				{
 					DataField = (ContactField.FieldType)Enum.Parse(typeof(ContactField.FieldType), nd.Attributes["Field"].Value),
-					Title = nd.Attributes["Title"].Value,
 					Text = nd.InnerText
 				});
 			}
@@ -33,7 +32,6 @@ namespace DORRENO.Revit.COBie.COBieExtension
 				SettingPopups.Add(new PopupData
 				{
 					SettingField = nd.Attributes["Field"].Value,
-					Title = nd.Attributes["Title"].Value,
 					Text = nd.InnerText
 				});
 			}
@@ -41,7 +39,6 @@ namespace DORRENO.Revit.COBie.COBieExtension
 				ExportPopups.Add(new PopupData
 				{
 					FieldName = nd.Attributes["Field"].Value,
-					Title = nd.Attributes["Title"].Value,
 					Text = nd.InnerText
 				});
 			}
