@@ -133,93 +133,51 @@ namespace Autodesk.Revit.DB
 	public enum UnitType
 	{
 		UT_Undefined = -2,
-		UT_Custom = -1,
 		UT_Length = 0,
 		UT_Area = 1,
 		UT_Volume = 2,
-		UT_Angle = 3,
-		UT_Number = 4,
 		UT_Currency = 61,
 	}
 
 	public enum DisplayUnitType
 	{
-		DUT_UNDEFINED = -2,
-		DUT_CUSTOM = -1,
 		DUT_METERS = 0,
-		DUT_CENTIMETERS = 1,
 		DUT_MILLIMETERS = 2,
 		DUT_DECIMAL_FEET = 3,
 		DUT_FEET_FRACTIONAL_INCHES = 4,
-		DUT_FRACTIONAL_INCHES = 5,
 		DUT_DECIMAL_INCHES = 6,
-		DUT_ACRES = 7,
-		DUT_HECTARES = 8,
-		DUT_METERS_CENTIMETERS = 9,
-		DUT_CUBIC_YARDS = 10,
 		DUT_SQUARE_FEET = 11,
 		DUT_SQUARE_METERS = 12,
 		DUT_CUBIC_FEET = 13,
 		DUT_CUBIC_METERS = 14,
-		DUT_DECIMAL_DEGREES = 15,
-		DUT_GENERAL = 18,
-		DUT_FIXED = 19,
-		DUT_SQUARE_INCHES = 22,
-		DUT_SQUARE_CENTIMETERS = 23,
-		DUT_SQUARE_MILLIMETERS = 24,
-		DUT_CUBIC_INCHES = 25,
-		DUT_CUBIC_CENTIMETERS = 26,
-		DUT_CUBIC_MILLIMETERS = 27,
-		DUT_LITERS = 28,
-		DUT_GALLONS_US = 29,
 		DUT_CURRENCY = 48,
-		DUT_DECIMETERS = 236,
 	}
 
 	public enum UnitSymbolType
 	{
 		UST_NONE = -1,
-		UST_M = 0,
-		UST_CM = 1,
-		UST_MM = 2,
-		UST_FT = 3,
-		UST_INCH = 4,
-		UST_ACRES = 5,
-		UST_HECTARES = 6,
-		UST_CY = 7,
 		UST_SF = 8,
 		UST_M_SUP_2 = 9,
 		UST_CF = 10,
 		UST_M_SUP_3 = 11,
-		UST_DEGREE_SYMBOL = 12,
-		UST_INCH_SUP_2 = 13,
-		UST_CM_SUP_2 = 14,
-		UST_MM_SUP_2 = 15,
-		UST_INCH_SUP_3 = 16,
-		UST_CM_SUP_3 = 17,
-		UST_MM_SUP_3 = 18,
-		UST_L = 19,
-		UST_GAL = 20,
-		UST_DM = 21,
 	}
 
 	public enum UnitSystem { Metric, Imperial }
 
 	public enum LanguageType
 	{
-		Unknown = -1, English_USA = 0, German, Spanish, French, Italian, Dutch, Chinese_Simplified, Chinese_Traditional,
-		Japanese, Korean, Russian, Czech, Polish, Hungarian, Brazilian_Portuguese, English_GB
+		English_USA = 0
 	}
 
-	public enum TransactionStatus { Uninitialized = 0, Started = 1, RolledBack = 2, Committed = 3, Pending = 4, Error = 5, Proceed = 6 }
+	public enum TransactionStatus { Uninitialized = 0, Started = 1, RolledBack = 2, Committed = 3, Error = 5 }
 
-	public enum ViewFamily { Invalid = 0, ThreeDimensional = 101, FloorPlan = 109, CeilingPlan = 110, Elevation = 113, Section = 114, Schedule = 117 }
+	public enum ViewFamily { ThreeDimensional = 101 }
 
-	public enum ViewDetailLevel { Undefined = 0, Coarse = 1, Medium = 2, Fine = 3 }
+	public enum ViewDetailLevel { Coarse = 1 }
 
-	public enum DisplayStyle { Undefined = 0, Wireframe = 1, HLR = 2, Shading = 3, ShadingWithEdges = 4, Rendering = 5, Realistic = 6, FlatColors = 7, RealisticWithEdges = 8 }
+	public enum DisplayStyle { Shading = 3, ShadingWithEdges = 4 }
 
-	public enum FailureSeverity { None = 0, Warning = 1, Error = 2, DocumentCorruption = 3 }
+	public enum FailureSeverity { Warning = 1 }
 
-	public enum FailureProcessingResult { Continue = 0, ProceedWithCommit = 1, WaitForUserInput = 2, ProceedWithRollBack = 3 }
+	public enum FailureProcessingResult { Continue = 0 }
 }

@@ -128,7 +128,6 @@ namespace Autodesk.Revit.DB
 		private TransactionStatus _status = TransactionStatus.Uninitialized;
 		private int _mark;
 
-		public TransactionGroup(Document document) : this(document, string.Empty) { }
 		public TransactionGroup(Document document, string name)
 		{
 			_doc = document ?? throw new ArgumentNullException(nameof(document));
@@ -149,8 +148,6 @@ namespace Autodesk.Revit.DB
 			_status = TransactionStatus.Started;
 			return _status;
 		}
-
-		public TransactionStatus Commit() => End(TransactionStatus.Committed);
 
 		public TransactionStatus RollBack()
 		{

@@ -16,8 +16,6 @@ namespace Autodesk.Revit.DB
 			_options[UnitType.UT_Length] = metric ? new FormatOptions(DisplayUnitType.DUT_MILLIMETERS) : new FormatOptions(DisplayUnitType.DUT_FEET_FRACTIONAL_INCHES);
 			_options[UnitType.UT_Area] = metric ? new FormatOptions(DisplayUnitType.DUT_SQUARE_METERS, UnitSymbolType.UST_M_SUP_2) : new FormatOptions(DisplayUnitType.DUT_SQUARE_FEET, UnitSymbolType.UST_SF);
 			_options[UnitType.UT_Volume] = metric ? new FormatOptions(DisplayUnitType.DUT_CUBIC_METERS, UnitSymbolType.UST_M_SUP_3) : new FormatOptions(DisplayUnitType.DUT_CUBIC_FEET, UnitSymbolType.UST_CF);
-			_options[UnitType.UT_Angle] = new FormatOptions(DisplayUnitType.DUT_DECIMAL_DEGREES, UnitSymbolType.UST_DEGREE_SYMBOL);
-			_options[UnitType.UT_Number] = new FormatOptions(DisplayUnitType.DUT_GENERAL);
 			_options[UnitType.UT_Currency] = new FormatOptions(DisplayUnitType.DUT_CURRENCY);
 		}
 
@@ -26,12 +24,6 @@ namespace Autodesk.Revit.DB
 			if(!_options.TryGetValue(unitType, out FormatOptions fo))
 				throw new ArgumentException("The unit type has no format options.", nameof(unitType));
 			return new FormatOptions(fo.DisplayUnits, fo.UnitSymbol);
-		}
-
-		public void SetFormatOptions(UnitType unitType, FormatOptions options)
-		{
-			if(!_options.ContainsKey(unitType)) throw new ArgumentException("The unit type has no format options.", nameof(unitType));
-			_options[unitType] = new FormatOptions(options.DisplayUnits, options.UnitSymbol);
 		}
 	}
 
@@ -53,13 +45,7 @@ namespace Autodesk.Revit.DB
 		{
 			switch(displayUnits) {
 				case DisplayUnitType.DUT_FEET_FRACTIONAL_INCHES:
-				case DisplayUnitType.DUT_FRACTIONAL_INCHES:
-				case DisplayUnitType.DUT_METERS_CENTIMETERS:
-				case DisplayUnitType.DUT_GENERAL:
-				case DisplayUnitType.DUT_FIXED:
 				case DisplayUnitType.DUT_CURRENCY:
-				case DisplayUnitType.DUT_UNDEFINED:
-				case DisplayUnitType.DUT_CUSTOM:
 					return false;
 				default:
 					return true;
@@ -76,32 +62,14 @@ namespace Autodesk.Revit.DB
 		{
 			switch(dut) {
 				case DisplayUnitType.DUT_METERS: return M;
-				case DisplayUnitType.DUT_METERS_CENTIMETERS: return M;
-				case DisplayUnitType.DUT_DECIMETERS: return M * 10;
-				case DisplayUnitType.DUT_CENTIMETERS: return M * 100;
 				case DisplayUnitType.DUT_MILLIMETERS: return M * 1000;
 				case DisplayUnitType.DUT_DECIMAL_FEET: return 1;
 				case DisplayUnitType.DUT_FEET_FRACTIONAL_INCHES: return 1;
 				case DisplayUnitType.DUT_DECIMAL_INCHES: return 12;
-				case DisplayUnitType.DUT_FRACTIONAL_INCHES: return 12;
 				case DisplayUnitType.DUT_SQUARE_FEET: return 1;
-				case DisplayUnitType.DUT_SQUARE_INCHES: return 144;
 				case DisplayUnitType.DUT_SQUARE_METERS: return M * M;
-				case DisplayUnitType.DUT_SQUARE_CENTIMETERS: return M * M * 1E4;
-				case DisplayUnitType.DUT_SQUARE_MILLIMETERS: return M * M * 1E6;
-				case DisplayUnitType.DUT_ACRES: return 1 / 43560d;
-				case DisplayUnitType.DUT_HECTARES: return M * M / 1E4;
 				case DisplayUnitType.DUT_CUBIC_FEET: return 1;
-				case DisplayUnitType.DUT_CUBIC_INCHES: return 1728;
-				case DisplayUnitType.DUT_CUBIC_YARDS: return 1 / 27d;
 				case DisplayUnitType.DUT_CUBIC_METERS: return M * M * M;
-				case DisplayUnitType.DUT_CUBIC_CENTIMETERS: return M * M * M * 1E6;
-				case DisplayUnitType.DUT_CUBIC_MILLIMETERS: return M * M * M * 1E9;
-				case DisplayUnitType.DUT_LITERS: return M * M * M * 1E3;
-				case DisplayUnitType.DUT_GALLONS_US: return 1728 / 231d;
-				case DisplayUnitType.DUT_DECIMAL_DEGREES: return 180 / Math.PI;
-				case DisplayUnitType.DUT_GENERAL:
-				case DisplayUnitType.DUT_FIXED:
 				case DisplayUnitType.DUT_CURRENCY:
 					return 1;
 				default:
@@ -117,28 +85,10 @@ namespace Autodesk.Revit.DB
 		public static string GetLabelFor(UnitSymbolType symbol)
 		{
 			switch(symbol) {
-				case UnitSymbolType.UST_M: return "m";
-				case UnitSymbolType.UST_DM: return "dm";
-				case UnitSymbolType.UST_CM: return "cm";
-				case UnitSymbolType.UST_MM: return "mm";
-				case UnitSymbolType.UST_FT: return "ft";
-				case UnitSymbolType.UST_INCH: return "in";
-				case UnitSymbolType.UST_ACRES: return "acres";
-				case UnitSymbolType.UST_HECTARES: return "hectares";
-				case UnitSymbolType.UST_CY: return "CY";
 				case UnitSymbolType.UST_SF: return "SF";
 				case UnitSymbolType.UST_M_SUP_2: return "m²";
 				case UnitSymbolType.UST_CF: return "CF";
 				case UnitSymbolType.UST_M_SUP_3: return "m³";
-				case UnitSymbolType.UST_DEGREE_SYMBOL: return "°";
-				case UnitSymbolType.UST_INCH_SUP_2: return "in²";
-				case UnitSymbolType.UST_CM_SUP_2: return "cm²";
-				case UnitSymbolType.UST_MM_SUP_2: return "mm²";
-				case UnitSymbolType.UST_INCH_SUP_3: return "in³";
-				case UnitSymbolType.UST_CM_SUP_3: return "cm³";
-				case UnitSymbolType.UST_MM_SUP_3: return "mm³";
-				case UnitSymbolType.UST_L: return "L";
-				case UnitSymbolType.UST_GAL: return "gal";
 				default: return string.Empty;
 			}
 		}
