@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-	public class ElementId : IEquatable<ElementId>, IComparable<ElementId>
+	public class ElementId : IEquatable<ElementId>
 	{
 		public static readonly ElementId InvalidElementId = new ElementId(-1);
 
@@ -19,7 +19,6 @@ namespace Autodesk.Revit.DB
 		public bool Equals(ElementId other) => !(other is null) && other.IntegerValue == IntegerValue;
 		public override bool Equals(object obj) => Equals(obj as ElementId);
 		public override int GetHashCode() => IntegerValue;
-		public int CompareTo(ElementId other) => IntegerValue.CompareTo(other.IntegerValue);
 		public override string ToString() => IntegerValue.ToString();
 
 		public static bool operator ==(ElementId a, ElementId b) => a is null ? b is null : a.Equals(b);
@@ -123,10 +122,7 @@ namespace Autodesk.Revit.DB
 
 	public class Color
 	{
-		public Color(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; }
-		public byte Red { get; }
-		public byte Green { get; }
-		public byte Blue { get; }
+		public Color(byte red, byte green, byte blue) { }
 	}
 
 	public class ElementSet : IEnumerable
@@ -138,7 +134,6 @@ namespace Autodesk.Revit.DB
 			_items.Add(e);
 			return true;
 		}
-		public int Size => _items.Count;
 		public IEnumerator GetEnumerator() => _items.GetEnumerator();
 	}
 }

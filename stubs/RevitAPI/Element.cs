@@ -193,7 +193,6 @@ namespace Autodesk.Revit.DB
 		public bool Set(string value) => SetValue(StorageType.String, value);
 		public bool Set(double value) => SetValue(StorageType.Double, value);
 		public bool Set(int value) => SetValue(StorageType.Integer, value);
-		public bool Set(ElementId value) => SetValue(StorageType.ElementId, value);
 
 		private bool SetValue(StorageType type, object value)
 		{
@@ -210,7 +209,6 @@ namespace Autodesk.Revit.DB
 	{
 		private readonly List<Parameter> _items;
 		internal ParameterSet(IEnumerable<Parameter> items) { _items = items.ToList(); }
-		public int Size => _items.Count;
 		public IEnumerator GetEnumerator() => _items.GetEnumerator();
 	}
 
@@ -230,7 +228,7 @@ namespace Autodesk.Revit.DB
 	}
 
 	/// <summary>The document's categories; each BuiltInCategory's category is made when first asked for.</summary>
-	public class Categories : IEnumerable<Category>
+	public class Categories
 	{
 		private readonly Dictionary<BuiltInCategory, Category> _cats = new Dictionary<BuiltInCategory, Category>();
 
@@ -358,9 +356,6 @@ namespace Autodesk.Revit.DB
 			}
 			return sb.ToString();
 		}
-
-		public IEnumerator<Category> GetEnumerator() => _cats.Values.GetEnumerator();
-		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	}
 
 	public class Settings
