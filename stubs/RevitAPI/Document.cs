@@ -100,7 +100,7 @@ namespace Autodesk.Revit.DB
 				case Mechanical.MechanicalSystem _: return BuiltInCategory.OST_DuctSystem;
 				case Plumbing.PipingSystem _: return BuiltInCategory.OST_PipingSystem;
 				case Floor _: case FloorType _: return BuiltInCategory.OST_Floors;
-				case Wall _: case WallType _: return BuiltInCategory.OST_Walls;
+				case WallType _: return BuiltInCategory.OST_Walls;
 				case RoofType _: return BuiltInCategory.OST_Roofs;
 				default: return BuiltInCategory.INVALID;
 			}

@@ -76,9 +76,7 @@ namespace Autodesk.Revit.DB
 		protected override void CopyExtra(ElementType copy) => ((FamilySymbol)copy).FamilyId = FamilyId;
 	}
 
-	public class Instance : Element { }
-
-	public class FamilyInstance : Instance
+	public class FamilyInstance : Element
 	{
 		public FamilySymbol Symbol => Document?.GetElement(TypeId) as FamilySymbol;
 		public Room Room { get; set; }
@@ -148,7 +146,7 @@ namespace Autodesk.Revit.DB
 		}
 	}
 
-	public class RevitLinkInstance : Instance
+	public class RevitLinkInstance : Element
 	{
 		private readonly Document _linkDocument;
 		/// <summary>A link to a loaded document (null for an unloaded link); the document becomes a linked one.</summary>
@@ -160,11 +158,7 @@ namespace Autodesk.Revit.DB
 		public Document GetLinkDocument() => _linkDocument;
 	}
 
-	public class HostObject : Element { }
-
-	public class Wall : HostObject { }
-
-	public class Floor : HostObject { }
+	public class Floor : Element { }
 
 	public class CompoundStructureLayer
 	{
@@ -217,7 +211,7 @@ namespace Autodesk.Revit.DB
 
 	public class FloorType : HostObjAttributes { }
 	public class RoofType : HostObjAttributes { }
-	public enum WallKind { Unknown = -1, Basic = 0, Curtain = 1, Stacked = 2 }
+	public enum WallKind { Basic = 0 }
 
 	public class WallType : HostObjAttributes
 	{
