@@ -60,14 +60,14 @@ namespace Autodesk.Revit.UI
 
 	public enum TaskDialogResult
 	{
-		None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8,
+		Ok = 1, Close = 8,
 		CommandLink1 = 1001, CommandLink2 = 1002, CommandLink3 = 1003, CommandLink4 = 1004
 	}
 
 	[Flags]
-	public enum TaskDialogCommonButtons { None = 0, Ok = 1, Yes = 2, No = 4, Cancel = 8, Retry = 16, Close = 32 }
+	public enum TaskDialogCommonButtons { Ok = 1 }
 
-	public enum TaskDialogIcon { TaskDialogIconNone = 0, TaskDialogIconWarning = 1, TaskDialogIconError = 2, TaskDialogIconInformation = 3, TaskDialogIconShield = 4 }
+	public enum TaskDialogIcon { TaskDialogIconWarning = 1 }
 
 	public enum TaskDialogCommandLinkId { CommandLink1 = 1001, CommandLink2 = 1002, CommandLink3 = 1003, CommandLink4 = 1004 }
 
@@ -81,9 +81,8 @@ namespace Autodesk.Revit.UI
 
 		private readonly Dictionary<TaskDialogCommandLinkId, string> _links = new Dictionary<TaskDialogCommandLinkId, string>();
 
-		public TaskDialog(string title) { Title = title; }
+		public TaskDialog(string title) { }
 
-		public string Title { get; set; }
 		public string MainInstruction { get; set; }
 		public string MainContent { get; set; }
 		public string ExpandedContent { get; set; }
@@ -92,7 +91,6 @@ namespace Autodesk.Revit.UI
 		public bool AllowCancellation { get; set; } = true;
 		public TaskDialogCommonButtons CommonButtons { get; set; }
 		public TaskDialogResult DefaultButton { get; set; }
-		public IDictionary<TaskDialogCommandLinkId, string> CommandLinks => _links;
 
 		public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent) => _links[id] = mainContent;
 		public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent, string supportingContent) => _links[id] = mainContent;
@@ -114,11 +112,7 @@ namespace Autodesk.Revit.UI
 	{
 		public PreviewControl(Document document, ElementId viewId)
 		{
-			Document = document;
-			ViewId = viewId;
 		}
-		public Document Document { get; }
-		public ElementId ViewId { get; }
 		public void Dispose() { }
 	}
 
@@ -126,12 +120,6 @@ namespace Autodesk.Revit.UI
 	{
 		private readonly List<string> _tabs = new List<string>();
 		private readonly List<RibbonPanel> _panels = new List<RibbonPanel>();
-
-		public void CreateRibbonTab(string tabName)
-		{
-			if(_tabs.Contains(tabName)) throw new ArgumentException("A tab with this name already exists.", nameof(tabName));
-			_tabs.Add(tabName);
-		}
 
 		public RibbonPanel CreateRibbonPanel(string panelName) => CreateRibbonPanel("Add-Ins", panelName);
 
@@ -169,7 +157,6 @@ namespace Autodesk.Revit.UI
 	{
 		protected RibbonItemData(string name) { Name = name; }
 		public string Name { get; }
-		public string ToolTip { get; set; }
 	}
 
 	public class ButtonData : RibbonItemData
@@ -194,11 +181,9 @@ namespace Autodesk.Revit.UI
 		internal RibbonItem(RibbonItemData data)
 		{
 			Name = data.Name;
-			ToolTip = data.ToolTip;
 		}
 		public string Name { get; }
 		public string ItemText { get; set; }
-		public string ToolTip { get; set; }
 	}
 
 	public class RibbonButton : RibbonItem
@@ -226,7 +211,6 @@ namespace Autodesk.Revit.UI.Selection
 	public class Selection
 	{
 		private List<ElementId> _ids = new List<ElementId>();
-		public ICollection<ElementId> GetElementIds() => _ids.ToList();
 		public void SetElementIds(ICollection<ElementId> elementIds) => _ids = elementIds.ToList();
 	}
 }
