@@ -26,12 +26,11 @@ namespace Autodesk.Revit.Attributes
 {
 	using System;
 
-	public enum TransactionMode { Automatic = 0, Manual = 1, ReadOnly = 2 }
+	public enum TransactionMode { Manual = 1 }
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public class TransactionAttribute : Attribute
 	{
-		public TransactionAttribute(TransactionMode mode) { Mode = mode; }
-		public TransactionMode Mode { get; }
+		public TransactionAttribute(TransactionMode mode) { }
 	}
 }

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB.ExtensibleStorage
 {
-	public enum AccessLevel { Public = 1, Vendor = 2, Application = 3 }
+	public enum AccessLevel { Public = 1, Vendor = 2 }
 
 	public class Schema
 	{
@@ -17,20 +17,10 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		internal Schema(SchemaBuilder b)
 		{
 			GUID = b.Guid;
-			SchemaName = b.Name;
-			Documentation = b.Doc;
-			VendorId = b.Vendor;
-			ReadAccessLevel = b.Read;
-			WriteAccessLevel = b.Write;
-			foreach(FieldBuilder f in b.Fields) _fields.Add(new Field(this, f.Name, f.Type, f.Documentation));
+			foreach(FieldBuilder f in b.Fields) _fields.Add(new Field(this, f.Name, f.Type));
 		}
 
 		public Guid GUID { get; }
-		public string SchemaName { get; }
-		public string Documentation { get; }
-		public string VendorId { get; }
-		public AccessLevel ReadAccessLevel { get; }
-		public AccessLevel WriteAccessLevel { get; }
 
 		public static Schema Lookup(Guid guid) => Registered.TryGetValue(guid, out Schema s) ? s : null;
 
@@ -98,17 +88,15 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
 	public class Field
 	{
-		internal Field(Schema schema, string name, Type valueType, string documentation)
+		internal Field(Schema schema, string name, Type valueType)
 		{
 			Schema = schema;
 			FieldName = name;
 			ValueType = valueType;
-			Documentation = documentation;
 		}
 		public Schema Schema { get; }
 		public string FieldName { get; }
 		public Type ValueType { get; }
-		public string Documentation { get; }
 	}
 
 	public class Entity

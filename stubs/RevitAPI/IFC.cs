@@ -5,7 +5,7 @@ using System.Text;
 
 namespace Autodesk.Revit.DB.IFC
 {
-	public enum IFCProjectLevelGUIDType { Building = 0, BuildingStorey = 1, Project = 2, Site = 3 }
+	public enum IFCProjectLevelGUIDType { Building = 0, Project = 2, Site = 3 }
 
 	public static class ExporterIFCUtils
 	{
