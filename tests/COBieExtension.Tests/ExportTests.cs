@@ -3,11 +3,8 @@
 // contacts, references, settings and parameter map are stored as the add-in stores them.
 // Not tested here: Execute itself (it shows Wnd_Export / Dlg_Progress / Dlg_Validation, reads
 // SharedData.Log and SharedData.myXS, which need WPF), ExportZone (its zone manager reads the zones
-// through SharedData.myXS; StorageTests covers the zones themselves), the DomainIsolator (not
-// needed), and reading
-// the settings back from storage (COBieXS.GetSettingVM -> SettingManager.SetFromXml cannot be
-// compiled here: its catch shows a WPF MessageBox), so the settings are stored and also handed to
-// the storage object with SetSettingVM, as the settings window does.
+// through SharedData.myXS; StorageTests covers the zones themselves) and the DomainIsolator (not
+// needed).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -126,11 +123,9 @@ namespace COBieExtension.Tests
 			Assert.True(xs.XSMgr.setFieldData(SharedData.XSDataName, save.OuterXml, "Store COBie Settings in Extensible Storage"));
 			Assert.True(xs.XSMgr.setFieldData(SharedData.XSContactIDsName, "<ContactReferences><ContactReference RevitID=\"bob\" Email=\"bob@x.com\" /></ContactReferences>", "Store Contact References"));
 
-			// A fresh storage and map, as Execute builds them; the settings handed over as the settings
-			// window does; names written as the Modify job writes them.
+			// A fresh storage and map, as Execute builds them; names written as the Modify job writes them.
 			md.XS = new COBieXS(doc);
 			md.Map = new ParameterMap(doc, md.XS);
-			md.XS.SetSettingVM(new WizardVM(mgr.Clone()));
 			using (var t = new Transaction(doc, "Modify"))
 			{
 				t.Start();

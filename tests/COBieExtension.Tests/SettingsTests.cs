@@ -4,8 +4,6 @@ using System.Linq;
 using System.Xml;
 using System.IO;
 using System.Reflection;
-using System.Reflection.Emit;
-using System.Runtime.Loader;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using DORRENO.Revit.COBie.COBieExtension;
@@ -26,7 +24,6 @@ namespace COBieExtension.Tests
     [Collection("Revit")]
     public class SettingsTests
     {
-        static SettingsTests() { WpfMessageBoxShim.Install(); }
 
         // a document whose furniture type and instance each have a parameter to list
         private static (Document doc, COBieXS xs, ParameterMap map) NewDoc()
@@ -167,43 +164,6 @@ namespace COBieExtension.Tests
                 var texts = Enum.GetValues(t).Cast<Enum>().Select(Enums.GetDisplayValue).ToList();
                 Assert.True(texts.Distinct().Count() == texts.Count, t.Name + " repeats a display text");
             }
-        }
-    }
-
-    /// <summary>
-    /// SettingManager.SetFromXml names System.Windows.MessageBox (in its error path); .NET 10 has no
-    /// PresentationFramework, so the method cannot even be compiled. This writes a stand-in holding
-    /// only that MessageBox, whose Show throws its text, so a shown error fails the test.
-    /// </summary>
-    internal static class WpfMessageBoxShim
-    {
-        private static bool _installed;
-
-        public static void Install()
-        {
-            if (_installed) return;
-            _installed = true;
-            string path = Path.Combine(Path.GetTempPath(), "PresentationFramework_" + Guid.NewGuid().ToString("N") + ".dll");
-            var ab = new PersistedAssemblyBuilder(new AssemblyName("PresentationFramework, Version=4.0.0.0"), typeof(object).Assembly);
-            ModuleBuilder mb = ab.DefineDynamicModule("PresentationFramework");
-            Type Enum(string name)
-            {
-                EnumBuilder eb = mb.DefineEnum("System.Windows." + name, TypeAttributes.Public, typeof(int));
-                eb.DefineLiteral("None", 0);
-                return eb.CreateType();
-            }
-            Type button = Enum("MessageBoxButton"), image = Enum("MessageBoxImage"), result = Enum("MessageBoxResult");
-            TypeBuilder tb = mb.DefineType("System.Windows.MessageBox", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
-            MethodBuilder show = tb.DefineMethod("Show", MethodAttributes.Public | MethodAttributes.Static, result,
-                new[] { typeof(string), typeof(string), button, image });
-            ILGenerator il = show.GetILGenerator();
-            il.Emit(OpCodes.Ldarg_0);
-            il.Emit(OpCodes.Newobj, typeof(InvalidOperationException).GetConstructor(new[] { typeof(string) }));
-            il.Emit(OpCodes.Throw);
-            tb.CreateType();
-            ab.Save(path);
-            AssemblyLoadContext.Default.Resolving += (ctx, name) =>
-                name.Name == "PresentationFramework" ? ctx.LoadFromAssemblyPath(path) : null;
         }
     }
 }
