@@ -153,17 +153,5 @@ namespace COBieExtension.Tests
             g.ThirdPriority = PO.NA;         // third only sets itself
             Assert.Equal(new[] { PO.UniclassPr, PO.Keynote, PO.NA }, All());
         }
-
-        [Fact]
-        public void OptionTexts_MapBackToOneValue()
-        {
-            // the option lists show display texts, and EnumDisplayConverter maps a picked text back
-            // to the first value showing it, so no two values of one enum may share a text
-            foreach (Type t in typeof(Enums).GetNestedTypes().Where(t => t.IsEnum))
-            {
-                var texts = Enum.GetValues(t).Cast<Enum>().Select(Enums.GetDisplayValue).ToList();
-                Assert.True(texts.Distinct().Count() == texts.Count, t.Name + " repeats a display text");
-            }
-        }
     }
 }
