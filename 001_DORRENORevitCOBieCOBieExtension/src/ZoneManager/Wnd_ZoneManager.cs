@@ -470,6 +470,14 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
             }
         }
 
+        private void TreeView_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            // The zone (or space) clicked in the zones tree becomes the selection that Delete uses.
+            myVM.SelectedItems.Clear();
+            if (e.NewValue != null)
+                myVM.SelectedItems.Add(e.NewValue);
+        }
+
         private void Grid_DragOver(object sender, DragEventArgs e)
         {
             // Drops are refused by default, and only a zone row holding a space list can accept
