@@ -14,7 +14,8 @@ namespace DORRENO.Revit.COBie.COBieExtension
 	{
 		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
 		{
-			if (!StartupChecks(commandData, out Document doc)) return Result.Cancelled;
+			Result start = StartupChecks(commandData, out Document doc);
+			if (start != Result.Succeeded) return start;
 			LoadDocumentData(doc);
 			new Wnd_Landing(doc).ShowDialog();
 			return Result.Succeeded;
@@ -22,19 +23,19 @@ namespace DORRENO.Revit.COBie.COBieExtension
 
 		/// <summary>
 		/// Begins each command as DomainExporter.Execute does: registration and update checks,
-		/// then the document's readiness.
+		/// then the document's readiness, with the same results.
 		/// </summary>
-		internal static bool StartupChecks(ExternalCommandData commandData, out Document doc)
+		internal static Result StartupChecks(ExternalCommandData commandData, out Document doc)
 		{
 			var app = commandData.Application.Application;
 			doc = commandData.Application.ActiveUIDocument.Document;
-			return SharedData.RunStartupChecks(app.VersionName, app.VersionBuild, app.Language.ToString())
-			       && SharedData.ValidateDocument(doc);
+			if (!SharedData.RunStartupChecks(app.VersionName, app.VersionBuild, app.Language.ToString())) return Result.Cancelled;
+			return SharedData.ValidateDocument(doc) ? Result.Succeeded : Result.Failed;
 		}
 
 		/// <summary>
-		/// Loads the document's stored data and parameter map as DomainExporter.Execute does; the
-		/// windows read both through SharedData.
+		/// Loads the document's stored data, parameter map, settings and contacts/references as
+		/// DomainExporter.Execute does; the windows read them through SharedData.
 		/// </summary>
 		internal static void LoadDocumentData(Document doc)
 		{
@@ -47,6 +48,8 @@ namespace DORRENO.Revit.COBie.COBieExtension
 			{
 				SharedData.ParamMap = new ParameterMap(doc, SharedData.myXS);
 			}
+			SharedData.myXS.GetSettingVM(SharedData.ParamMap);
+			SharedData.myXS.GetRefMgr(SharedData.ParamMap);
 		}
 	}
 
@@ -58,7 +61,8 @@ namespace DORRENO.Revit.COBie.COBieExtension
 	{
 		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
 		{
-			if (!SetupCommand.StartupChecks(commandData, out Document doc)) return Result.Cancelled;
+			Result start = SetupCommand.StartupChecks(commandData, out Document doc);
+			if (start != Result.Succeeded) return start;
 			SetupCommand.LoadDocumentData(doc);
 			new Wnd_Modify(doc).ShowDialog();
 			return Result.Succeeded;
@@ -73,7 +77,8 @@ namespace DORRENO.Revit.COBie.COBieExtension
 	{
 		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
 		{
-			if (!SetupCommand.StartupChecks(commandData, out Document doc)) return Result.Cancelled;
+			Result start = SetupCommand.StartupChecks(commandData, out Document doc);
+			if (start != Result.Succeeded) return start;
 
 			TaskDialog td = new TaskDialog("COBie Extension | Stored Data");
 			td.MainInstruction = "Select the stored COBie data to clear or show.";

@@ -168,10 +168,12 @@ namespace DORRENO.Revit.COBie.COBieExtension
 
         /// <summary>
         /// Lists, for every category the map exports, the instance and type parameters found on
-        /// the document's elements of that category. Nothing is checked.
+        /// the document's elements of that category. A parameter is checked when it is checked in
+        /// the settings docXS holds, so re-listing loses no choice.
         /// </summary>
         public List<CategoryParameterData> GetParamsByCategory(Document doc, COBieXS docXS)
         {
+            SettingsGeneral held = docXS.GetSettingVM(this)?.SettingMgr.General;
             List<CategoryParameterData> result = new List<CategoryParameterData>();
             foreach (BuiltInCategory bic in Mappings.SelectMany(x => x.BICategories).Distinct())
             {
@@ -202,6 +204,12 @@ namespace DORRENO.Revit.COBie.COBieExtension
                     {
                         data.AddParameter(p, false);
                     }
+                }
+                foreach (ParamList pl in data.ParamLists)
+                {
+                    List<string> chosen = held?.GetExportableParams(bic, pl.ParamType);
+                    foreach (ParameterData pd in pl.Params.Where(x => chosen != null && chosen.Contains(x.ParamName)))
+                        pd.IsChecked = true;
                 }
                 result.Add(data);
             }

@@ -17,9 +17,10 @@ namespace COBieExtension.Tests
 {
     /// <summary>
     /// Settings jobs: saving a document's settings and loading them back (WizardVM.Initialize, as
-    /// COBieXS.GetSettingVM joins it), loading a version 1 settings document, and the priority
-    /// swap rules. Not tested here: the settings wizard pages and windows (WPF), and the error
-    /// path of SetFromXml (it logs through SharedData.Log, whose static initialiser builds WPF).
+    /// COBieXS.GetSettingVM joins it), re-listing the attributes, loading a version 1 settings
+    /// document, and the priority swap rules. Not tested here: the settings wizard pages and
+    /// windows (WPF), and the error path of SetFromXml (it logs through SharedData.Log, whose
+    /// static initialiser builds WPF).
     /// </summary>
     [Collection("Revit")]
     public class SettingsTests
@@ -93,6 +94,21 @@ namespace COBieExtension.Tests
             foreach (PropertyInfo p in PlainSettings())
                 Assert.True(Equals(p.GetValue(g), p.GetValue(loaded.General)), p.Name + " not kept");
             Assert.False(loaded.isDirty);
+        }
+
+        [Fact]
+        public void RelistingAttributes_KeepsTheChosenParameters()
+        {
+            var (doc, xs, map) = NewDoc();
+            SettingManager mgr = xs.GetSettingVM(map).SettingMgr;
+            mgr.General.catData.Single(c => c.Cat == BuiltInCategory.OST_Furniture).ParamLists
+                .Single(l => l.ParamType == ParamList.ParameterTypes.Type).IsChecked = true;
+
+            // as Wnd_Landing does before it opens the settings wizard
+            mgr.InitializeAttributes(doc, xs, map);
+
+            Assert.Equal(new List<string> { "Cost" }, mgr.General.GetExportableParams(BuiltInCategory.OST_Furniture, ParamList.ParameterTypes.Type));
+            Assert.Empty(mgr.General.GetExportableParams(BuiltInCategory.OST_Furniture, ParamList.ParameterTypes.Instance));
         }
 
         [Fact]
