@@ -7,7 +7,8 @@ using DORRENO.Revit.COBie.COBieExtension.Settings;
 namespace DORRENO.Revit.COBie.COBieExtension
 {
 	/// <summary>
-	/// Opens the setup window (contacts, settings wizard, mappings, zones) on the active document.
+	/// Opens the setup window (contacts, settings wizard, mappings, import, export) on the active
+	/// document.
 	/// </summary>
 	[Transaction(TransactionMode.Manual)]
 	public class SetupCommand : IExternalCommand

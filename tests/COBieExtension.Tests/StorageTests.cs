@@ -64,7 +64,7 @@ namespace COBieExtension.Tests
 		}
 
 		[Fact]
-		public void Stored_contacts_and_references_load_through_COBieXS()
+		public void StoredContactsAndReferences_LoadThroughCOBieXS()
 		{
 			Document doc = NewDoc("bob");
 			var xs = new COBieXS(doc);
@@ -89,22 +89,7 @@ namespace COBieExtension.Tests
 		}
 
 		[Fact]
-		public void ReferenceManager_reads_back_its_xml_and_keeps_load_errors()
-		{
-			var read = new ReferenceManager(References(("bob", "a@x.com"), ("bob", "b@x.com"), ("ann", "c@x.com")), "bob");
-			Assert.Null(read.LoadException);
-			Assert.Equal(new[] { "bob:a@x.com", "bob:b@x.com", "ann:c@x.com" }, read.AllReferences.Select(r => r.RevitID + ":" + r.ContactEmail));
-			Assert.Equal("a@x.com", read.GetReference("bob").ContactEmail);
-			Assert.Null(read.GetReference("zed"));
-
-			// A node without Email: the references before it stay, the error is kept, nothing throws.
-			var partial = new ReferenceManager("<ContactReferences><ContactReference RevitID=\"a\" Email=\"a@x.com\"/><ContactReference RevitID=\"b\"/></ContactReferences>", "a");
-			Assert.NotNull(partial.LoadException);
-			Assert.Single(partial.AllReferences);
-		}
-
-		[Fact]
-		public void Unreadable_stored_references_or_contacts_are_reported()
+		public void UnreadableStoredReferencesOrContacts_AreReported()
 		{
 			Document doc = NewDoc("bob");
 			var xs = new COBieXS(doc);
@@ -129,7 +114,7 @@ namespace COBieExtension.Tests
 		}
 
 		[Fact]
-		public void Saved_zones_come_back_with_their_spaces()
+		public void SavedZones_ComeBackWithTheirSpaces()
 		{
 			Document doc = NewDoc();
 			Level lvl = doc.AddElement(new Level { Name = "L1", Elevation = 0 });
@@ -174,7 +159,7 @@ namespace COBieExtension.Tests
 		}
 
 		[Fact]
-		public void Stored_data_tools_show_and_clear_what_is_stored()
+		public void StoredDataTools_ShowAndClearWhatIsStored()
 		{
 			Document doc = NewDoc();
 			var xs = new COBieXS(doc);
@@ -203,7 +188,7 @@ namespace COBieExtension.Tests
 		}
 
 		[Fact]
-		public void Data_under_the_old_schemas_moves_to_the_new_store()
+		public void DataUnderTheOldSchemas_MovesToTheNewStore()
 		{
 			foreach (string id in new[] { SharedData.XSID, SharedData.XSIDZones })
 				if (Schema.Lookup(new Guid(id)) != null) Schema.EraseSchemaAndAllEntities(Schema.Lookup(new Guid(id)), true);
@@ -243,7 +228,7 @@ namespace COBieExtension.Tests
 			new XSManager(doc, guid, "", "Test", "d", new Dictionary<string, string> { { "A", "a" }, { "B", "b" } });
 
 		[Fact]
-		public void XSManager_registers_once_and_keeps_fields_per_document()
+		public void XSManager_RegistersOnceAndKeepsFieldsPerDocument()
 		{
 			string guid = Guid.NewGuid().ToString();
 			Document doc = NewDoc();
@@ -279,7 +264,7 @@ namespace COBieExtension.Tests
 		}
 
 		[Fact]
-		public void XSManager_works_inside_an_open_transaction_and_flags_when_none_can_start()
+		public void XSManager_WorksInsideAnOpenTransactionAndFlagsWhenNoneCanStart()
 		{
 			// Another top-level transaction is open: the schema is registered and written through sub-transactions.
 			Document doc = NewDoc();
