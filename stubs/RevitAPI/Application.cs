@@ -7,13 +7,13 @@ namespace Autodesk.Revit.ApplicationServices
 {
 	public class Application
 	{
-		public string VersionName { get; set; } = "Autodesk Revit 2020";
-		public string VersionBuild { get; set; } = "20190327_2315(x64)";
-		public LanguageType Language { get; set; } = LanguageType.English_USA;
+		public string VersionName { get; } = "Autodesk Revit 2020";
+		public string VersionBuild { get; } = "20190327_2315(x64)";
+		public LanguageType Language { get; } = LanguageType.English_USA;
 		public string Username { get; set; } = "user";
 
-		/// <summary>The document UIApplication.ActiveUIDocument shows: the first one made with this application, unless set.</summary>
-		public Document ActiveDocument { get; set; }
+		/// <summary>The document UIApplication.ActiveUIDocument shows: the first one made with this application.</summary>
+		internal Document ActiveDocument { get; private set; }
 
 		internal void AddDocument(Document doc)
 		{

@@ -1,5 +1,6 @@
 // Stand-in for the Revit API, not the real thing: ids, points, boxes, locations and curves held
-// as plain values. There is no geometry engine: what the add-in reads is what was put in.
+// as plain values. There is no geometry engine and elements hold no geometry (no solids): what
+// the add-in reads is what was put in.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,7 +13,7 @@ namespace Autodesk.Revit.DB
 		public static readonly ElementId InvalidElementId = new ElementId(-1);
 
 		public ElementId(int id) { IntegerValue = id; }
-		public ElementId(BuiltInCategory bic) { IntegerValue = (int)bic; }
+		internal ElementId(BuiltInCategory bic) { IntegerValue = (int)bic; }
 
 		public int IntegerValue { get; }
 
@@ -37,13 +38,10 @@ namespace Autodesk.Revit.DB
 	public class BoundingBoxXYZ
 	{
 		public BoundingBoxXYZ() { }
-		public BoundingBoxXYZ(XYZ min, XYZ max) { Min = min; Max = max; }
+		internal BoundingBoxXYZ(XYZ min, XYZ max) { Min = min; Max = max; }
 
 		public XYZ Min { get; set; }
 		public XYZ Max { get; set; }
-
-		internal bool Intersects(BoundingBoxXYZ o) =>
-			Min.X <= o.Max.X && o.Min.X <= Max.X && Min.Y <= o.Max.Y && o.Min.Y <= Max.Y && Min.Z <= o.Max.Z && o.Min.Z <= Max.Z;
 	}
 
 	public abstract class Location { }
@@ -51,15 +49,15 @@ namespace Autodesk.Revit.DB
 	public class LocationPoint : Location
 	{
 		public LocationPoint(XYZ point, double rotation = 0) { Point = point; Rotation = rotation; }
-		public XYZ Point { get; set; }
+		public XYZ Point { get; }
 		/// <summary>Radians, as put in.</summary>
-		public double Rotation { get; set; }
+		public double Rotation { get; }
 	}
 
 	public class LocationCurve : Location
 	{
 		public LocationCurve(Curve curve) { Curve = curve; }
-		public Curve Curve { get; set; }
+		public Curve Curve { get; }
 	}
 
 	public abstract class GeometryObject { }
@@ -86,32 +84,24 @@ namespace Autodesk.Revit.DB
 	{
 		private readonly List<Curve> _curves = new List<Curve>();
 		public void Append(Curve c) => _curves.Add(c);
-		public int Size => _curves.Count;
+		internal int Size => _curves.Count;
 		public IEnumerator<Curve> GetEnumerator() => _curves.GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	}
 
-	/// <summary>A solid is held as the box it fills; ElementIntersectsSolidFilter tests boxes.</summary>
+	/// <summary>Elements hold no geometry here, so no solid is ever made.</summary>
 	public class Solid : GeometryObject
 	{
-		public Solid(BoundingBoxXYZ box) { Box = box; }
-		internal BoundingBoxXYZ Box { get; }
+		private Solid() { }
 	}
 
-	/// <summary>The geometry objects that were put in, with the box they report.</summary>
+	/// <summary>Elements hold no geometry here (get_Geometry and ClosedShell return null), so none is ever made.</summary>
 	public class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
 	{
-		private readonly List<GeometryObject> _objects;
-		private readonly BoundingBoxXYZ _box;
+		private GeometryElement() { }
 
-		public GeometryElement(BoundingBoxXYZ box, IEnumerable<GeometryObject> objects = null)
-		{
-			_box = box;
-			_objects = objects == null ? new List<GeometryObject>() : objects.ToList();
-		}
-
-		public BoundingBoxXYZ GetBoundingBox() => _box;
-		public IEnumerator<GeometryObject> GetEnumerator() => _objects.GetEnumerator();
+		public BoundingBoxXYZ GetBoundingBox() => null;
+		public IEnumerator<GeometryObject> GetEnumerator() => Enumerable.Empty<GeometryObject>().GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	}
 

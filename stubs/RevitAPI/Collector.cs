@@ -74,15 +74,10 @@ namespace Autodesk.Revit.DB
 		internal override bool PassesFilter(Element element) => element.LevelId == _levelId;
 	}
 
-	/// <summary>Passes elements whose bounding box meets the solid's box.</summary>
+	/// <summary>No solid is ever made here (elements hold no geometry), so nothing passes.</summary>
 	public class ElementIntersectsSolidFilter : ElementFilter
 	{
-		private readonly Solid _solid;
-		public ElementIntersectsSolidFilter(Solid solid) { _solid = solid; }
-		internal override bool PassesFilter(Element element)
-		{
-			BoundingBoxXYZ bb = element.get_BoundingBox(null);
-			return bb != null && _solid.Box != null && bb.Intersects(_solid.Box);
-		}
+		public ElementIntersectsSolidFilter(Solid solid) { }
+		internal override bool PassesFilter(Element element) => false;
 	}
 }

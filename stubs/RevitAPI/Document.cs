@@ -35,8 +35,8 @@ namespace Autodesk.Revit.DB
 		}
 
 		public Application Application { get; }
-		public string Title { get; set; }
-		public string PathName { get; set; }
+		public string Title { get; }
+		public string PathName { get; }
 		public bool IsFamilyDocument { get; set; }
 		/// <summary>Set when a RevitLinkInstance is made for this document.</summary>
 		public bool IsLinked { get; internal set; }

@@ -1,6 +1,7 @@
 // Stand-in for the Revit API, not the real thing: elements and parameters held in memory.
-// Properties that Revit computes (type, level, location, box, geometry, rooms) are plain values a
-// test or host sets when it builds a document.
+// Properties that Revit computes (type, level, location, rooms) are plain values a test or host
+// sets when it builds a document. Only floors made by NewFloor have a box, and no element has
+// geometry.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -30,24 +31,23 @@ namespace Autodesk.Revit.DB
 			}
 		}
 
-		/// <summary>Set by Document.AddElement or by a test.</summary>
-		public Category Category { get; set; }
+		/// <summary>Set by Document.AddElement.</summary>
+		public Category Category { get; internal set; }
 		/// <summary>The element type id (GetTypeId); set when building.</summary>
 		public ElementId TypeId { get; set; } = ElementId.InvalidElementId;
 		public ElementId LevelId { get; set; } = ElementId.InvalidElementId;
-		public ElementId GroupId { get; set; } = ElementId.InvalidElementId;
-		public ElementId CreatedPhaseId { get; set; } = ElementId.InvalidElementId;
+		public ElementId GroupId { get; internal set; } = ElementId.InvalidElementId;
+		public ElementId CreatedPhaseId { get; internal set; } = ElementId.InvalidElementId;
 		public Location Location { get; set; }
 		/// <summary>What get_BoundingBox returns for any view.</summary>
-		public BoundingBoxXYZ BoundingBox { get; set; }
-		/// <summary>What get_Geometry returns.</summary>
-		public GeometryElement Geometry { get; set; }
+		internal BoundingBoxXYZ BoundingBox { get; set; }
 
 		public ElementId GetTypeId() => TypeId;
 
 		public BoundingBoxXYZ get_BoundingBox(View view) => BoundingBox;
 
-		public GeometryElement get_Geometry(Options options) => Geometry;
+		/// <summary>Elements hold no geometry here.</summary>
+		public GeometryElement get_Geometry(Options options) => null;
 
 		public ParameterSet Parameters => new ParameterSet(_parameters);
 
@@ -57,7 +57,7 @@ namespace Autodesk.Revit.DB
 			_parameters.FirstOrDefault(p => p.Definition is InternalDefinition d && d.BuiltInParameter == parameterId);
 
 		/// <summary>Adds a parameter when building a document (no transaction needed).</summary>
-		public Parameter AddParameter(Parameter p)
+		private Parameter AddParameter(Parameter p)
 		{
 			p.Element = this;
 			_parameters.Add(p);
@@ -66,13 +66,13 @@ namespace Autodesk.Revit.DB
 
 		/// <summary>Adds a parameter by name with its first value (no transaction needed).</summary>
 		public Parameter AddParameter(string name, StorageType storageType, object value = null,
-		                              UnitType unitType = UnitType.UT_Undefined, bool isReadOnly = false) =>
-			AddParameter(new Parameter(new ExternalDefinition(name, unitType), storageType, value, isReadOnly));
+		                              UnitType unitType = UnitType.UT_Undefined) =>
+			AddParameter(new Parameter(new ExternalDefinition(name, unitType), storageType, value));
 
 		/// <summary>Adds a built-in parameter with its first value (no transaction needed).</summary>
 		public Parameter AddParameter(BuiltInParameter parameterId, StorageType storageType, object value = null,
-		                              UnitType unitType = UnitType.UT_Undefined, bool isReadOnly = false) =>
-			AddParameter(new Parameter(new InternalDefinition(parameterId, unitType), storageType, value, isReadOnly));
+		                              UnitType unitType = UnitType.UT_Undefined) =>
+			AddParameter(new Parameter(new InternalDefinition(parameterId, unitType), storageType, value));
 
 		public Entity GetEntity(Schema schema)
 		{
@@ -105,7 +105,7 @@ namespace Autodesk.Revit.DB
 			copy.CreatedPhaseId = CreatedPhaseId;
 			copy.BoundingBox = BoundingBox;
 			foreach(Parameter p in _parameters)
-				copy.AddParameter(new Parameter(p.Definition, p.StorageType, p.Value, p.IsReadOnly));
+				copy.AddParameter(new Parameter(p.Definition, p.StorageType, p.Value));
 			return copy;
 		}
 	}
@@ -145,41 +145,40 @@ namespace Autodesk.Revit.DB
 			{ BuiltInParameter.ROOM_PHASE, "Phase" },
 		};
 
-		public InternalDefinition(BuiltInParameter parameterId, UnitType unitType = UnitType.UT_Undefined)
+		internal InternalDefinition(BuiltInParameter parameterId, UnitType unitType = UnitType.UT_Undefined)
 			: base(Labels.TryGetValue(parameterId, out string label) ? label : parameterId.ToString(), unitType)
 		{
 			BuiltInParameter = parameterId;
 		}
-		public BuiltInParameter BuiltInParameter { get; }
+		internal BuiltInParameter BuiltInParameter { get; }
 	}
 
 	/// <summary>A project or shared parameter's definition.</summary>
 	public class ExternalDefinition : Definition
 	{
-		public ExternalDefinition(string name, UnitType unitType = UnitType.UT_Undefined) : base(name, unitType) { }
+		internal ExternalDefinition(string name, UnitType unitType = UnitType.UT_Undefined) : base(name, unitType) { }
 	}
 
 	public class Parameter
 	{
 		internal object Value;
 
-		public Parameter(Definition definition, StorageType storageType, object value = null, bool isReadOnly = false)
+		internal Parameter(Definition definition, StorageType storageType, object value = null)
 		{
 			Definition = definition;
 			StorageType = storageType;
-			IsReadOnly = isReadOnly;
 			switch(storageType) {
 				case StorageType.Double: Value = value == null ? 0d : Convert.ToDouble(value); break;
 				case StorageType.Integer: Value = value == null ? 0 : Convert.ToInt32(value); break;
 				case StorageType.ElementId: Value = value ?? ElementId.InvalidElementId; break;
 				case StorageType.String: Value = value == null ? null : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture); break;
-				default: Value = value; break;
 			}
 		}
 
 		public Definition Definition { get; }
 		public StorageType StorageType { get; }
-		public bool IsReadOnly { get; set; }
+		/// <summary>No parameter is read-only here.</summary>
+		public bool IsReadOnly => false;
 		public Element Element { get; internal set; }
 		/// <summary>A built-in parameter's id is its BuiltInParameter value; a project parameter's id is one its document gives its name.</summary>
 		public ElementId Id => Definition is InternalDefinition d ? new ElementId((int)d.BuiltInParameter)
@@ -196,7 +195,6 @@ namespace Autodesk.Revit.DB
 
 		private bool SetValue(StorageType type, object value)
 		{
-			if(IsReadOnly) throw new InvalidOperationException("The parameter is read-only.");
 			if(type != StorageType) return false;
 			object old = Value;
 			(Element?.Document ?? throw new InvalidOperationException("The parameter is not in a document.")).Modify(() => Value = old);
@@ -222,9 +220,9 @@ namespace Autodesk.Revit.DB
 
 		public ElementId Id { get; }
 		public string Name { get; set; }
-		public bool AllowsBoundParameters { get; set; } = true;
-		/// <summary>The parent of a subcategory; null for a top-level category.</summary>
-		public Category Parent { get; set; }
+		public bool AllowsBoundParameters { get; } = true;
+		/// <summary>The parent of a subcategory; null, as every category here is a top-level one.</summary>
+		public Category Parent { get; }
 	}
 
 	/// <summary>The document's categories; each BuiltInCategory's category is made when first asked for.</summary>
@@ -236,99 +234,52 @@ namespace Autodesk.Revit.DB
 		private static readonly Dictionary<BuiltInCategory, string> Names = new Dictionary<BuiltInCategory, string>
 		{
 			{ BuiltInCategory.OST_AreaRein, "Structural Area Reinforcement" },
-			{ BuiltInCategory.OST_Areas, "Areas" },
-			{ BuiltInCategory.OST_Assemblies, "Assemblies" },
 			{ BuiltInCategory.OST_CableTray, "Cable Trays" },
 			{ BuiltInCategory.OST_CableTrayFitting, "Cable Tray Fittings" },
-			{ BuiltInCategory.OST_Casework, "Casework" },
-			{ BuiltInCategory.OST_Ceilings, "Ceilings" },
-			{ BuiltInCategory.OST_Columns, "Columns" },
-			{ BuiltInCategory.OST_CommunicationDevices, "Communication Devices" },
 			{ BuiltInCategory.OST_Conduit, "Conduits" },
 			{ BuiltInCategory.OST_ConduitFitting, "Conduit Fittings" },
 			{ BuiltInCategory.OST_Cornices, "Wall Sweeps" },
-			{ BuiltInCategory.OST_CurtainWallMullions, "Curtain Wall Mullions" },
 			{ BuiltInCategory.OST_CurtainWallPanels, "Curtain Panels" },
-			{ BuiltInCategory.OST_DataDevices, "Data Devices" },
-			{ BuiltInCategory.OST_Doors, "Doors" },
 			{ BuiltInCategory.OST_DuctAccessory, "Duct Accessories" },
 			{ BuiltInCategory.OST_DuctCurves, "Ducts" },
 			{ BuiltInCategory.OST_DuctFitting, "Duct Fittings" },
 			{ BuiltInCategory.OST_DuctSystem, "Duct Systems" },
 			{ BuiltInCategory.OST_DuctTerminal, "Air Terminals" },
 			{ BuiltInCategory.OST_ElectricalCircuit, "Electrical Circuits" },
-			{ BuiltInCategory.OST_ElectricalEquipment, "Electrical Equipment" },
-			{ BuiltInCategory.OST_ElectricalFixtures, "Electrical Fixtures" },
 			{ BuiltInCategory.OST_FabricReinforcement, "Structural Fabric Reinforcement" },
 			{ BuiltInCategory.OST_FabricationContainment, "MEP Fabrication Containment" },
 			{ BuiltInCategory.OST_FabricationDuctwork, "MEP Fabrication Ductwork" },
 			{ BuiltInCategory.OST_FabricationHangers, "MEP Fabrication Hangers" },
-			{ BuiltInCategory.OST_FabricationParts, "Fabrication Parts" },
 			{ BuiltInCategory.OST_FabricationPipework, "MEP Fabrication Pipework" },
 			{ BuiltInCategory.OST_Fascia, "Roof Fascias" },
-			{ BuiltInCategory.OST_FireAlarmDevices, "Fire Alarm Devices" },
 			{ BuiltInCategory.OST_FlexDuctCurves, "Flex Ducts" },
 			{ BuiltInCategory.OST_FlexPipeCurves, "Flex Pipes" },
-			{ BuiltInCategory.OST_Floors, "Floors" },
-			{ BuiltInCategory.OST_Furniture, "Furniture" },
-			{ BuiltInCategory.OST_FurnitureSystems, "Furniture Systems" },
 			{ BuiltInCategory.OST_GenericModel, "Generic Models" },
 			{ BuiltInCategory.OST_Gutter, "Roof Gutters" },
 			{ BuiltInCategory.OST_IOSModelGroups, "Model Groups" },
-			{ BuiltInCategory.OST_Levels, "Levels" },
-			{ BuiltInCategory.OST_LightingDevices, "Lighting Devices" },
-			{ BuiltInCategory.OST_LightingFixtures, "Lighting Fixtures" },
 			{ BuiltInCategory.OST_MEPSpaces, "Spaces" },
-			{ BuiltInCategory.OST_Mass, "Mass" },
-			{ BuiltInCategory.OST_MassExteriorWall, "Mass Exterior Wall" },
-			{ BuiltInCategory.OST_MassFloor, "Mass Floor" },
-			{ BuiltInCategory.OST_MassGlazing, "Mass Glazing" },
-			{ BuiltInCategory.OST_MassInteriorWall, "Mass Interior Wall" },
-			{ BuiltInCategory.OST_MassRoof, "Mass Roof" },
-			{ BuiltInCategory.OST_MassSkylight, "Mass Skylight" },
-			{ BuiltInCategory.OST_Materials, "Materials" },
-			{ BuiltInCategory.OST_MechanicalEquipment, "Mechanical Equipment" },
-			{ BuiltInCategory.OST_NurseCallDevices, "Nurse Call Devices" },
 			{ BuiltInCategory.OST_Pads, "Site Pads" },
-			{ BuiltInCategory.OST_Parking, "Parking" },
 			{ BuiltInCategory.OST_PathRein, "Structural Path Reinforcement" },
-			{ BuiltInCategory.OST_Phases, "Phases" },
 			{ BuiltInCategory.OST_PipeAccessory, "Pipe Accessories" },
 			{ BuiltInCategory.OST_PipeCurves, "Pipes" },
 			{ BuiltInCategory.OST_PipeFitting, "Pipe Fittings" },
 			{ BuiltInCategory.OST_PipingSystem, "Piping Systems" },
-			{ BuiltInCategory.OST_Planting, "Planting" },
-			{ BuiltInCategory.OST_PlumbingFixtures, "Plumbing Fixtures" },
-			{ BuiltInCategory.OST_ProjectInformation, "Project Information" },
 			{ BuiltInCategory.OST_RailingHandRail, "Railing Handrails" },
 			{ BuiltInCategory.OST_RailingSupport, "Railing Supports" },
 			{ BuiltInCategory.OST_RailingTermination, "Railing Terminations" },
 			{ BuiltInCategory.OST_RailingTopRail, "Railing Top Rails" },
-			{ BuiltInCategory.OST_Ramps, "Ramps" },
 			{ BuiltInCategory.OST_Rebar, "Structural Rebar" },
 			{ BuiltInCategory.OST_RoofSoffit, "Roof Soffits" },
-			{ BuiltInCategory.OST_Roofs, "Roofs" },
-			{ BuiltInCategory.OST_Rooms, "Rooms" },
 			{ BuiltInCategory.OST_RvtLinks, "RVT Links" },
-			{ BuiltInCategory.OST_SecurityDevices, "Security Devices" },
-			{ BuiltInCategory.OST_Site, "Site" },
 			{ BuiltInCategory.OST_SpecialityEquipment, "Specialty Equipment" },
-			{ BuiltInCategory.OST_Sprinklers, "Sprinklers" },
-			{ BuiltInCategory.OST_Stairs, "Stairs" },
 			{ BuiltInCategory.OST_StairsLandings, "Stair Landings" },
 			{ BuiltInCategory.OST_StairsRailing, "Railings" },
 			{ BuiltInCategory.OST_StairsRuns, "Stair Runs" },
 			{ BuiltInCategory.OST_StairsSupports, "Stair Supports" },
 			{ BuiltInCategory.OST_StructConnections, "Structural Connections" },
-			{ BuiltInCategory.OST_StructuralColumns, "Structural Columns" },
 			{ BuiltInCategory.OST_StructuralFoundation, "Structural Foundations" },
-			{ BuiltInCategory.OST_StructuralFraming, "Structural Framing" },
 			{ BuiltInCategory.OST_StructuralStiffener, "Structural Stiffeners" },
 			{ BuiltInCategory.OST_StructuralTruss, "Structural Trusses" },
-			{ BuiltInCategory.OST_TelephoneDevices, "Telephone Devices" },
-			{ BuiltInCategory.OST_Views, "Views" },
-			{ BuiltInCategory.OST_Walls, "Walls" },
-			{ BuiltInCategory.OST_Windows, "Windows" },
 		};
 
 		public Category get_Item(BuiltInCategory bic)

@@ -1,6 +1,6 @@
 // Stand-in for the Revit API, not the real thing: the element kinds the add-in reads. Values Revit
-// would compute (areas, rooms of instances, boundaries, shells) are plain properties set when a
-// document is built.
+// would compute (areas, rooms of instances) are plain properties set when a document is built;
+// rooms and spaces have no boundary and no shell.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +11,7 @@ namespace Autodesk.Revit.DB
 {
 	public class ProjectInfo : Element
 	{
-		public string BuildingName { get; set; }
+		public string BuildingName { get; }
 	}
 
 	public class Level : Element
@@ -56,17 +56,17 @@ namespace Autodesk.Revit.DB
 
 	public class Family : Element
 	{
-		public Category FamilyCategory { get; set; }
+		internal Category FamilyCategory { get; set; }
 	}
 
 	public class FamilySymbol : ElementType
 	{
-		public ElementId FamilyId { get; set; } = ElementId.InvalidElementId;
+		internal ElementId FamilyId { get; set; } = ElementId.InvalidElementId;
 		/// <summary>Document.AddElement gives a symbol without one a family named after FamilyName.</summary>
 		public Family Family
 		{
 			get { return Document?.GetElement(FamilyId) as Family; }
-			set { FamilyId = value?.Id ?? ElementId.InvalidElementId; }
+			internal set { FamilyId = value?.Id ?? ElementId.InvalidElementId; }
 		}
 		public override string FamilyName
 		{
@@ -89,11 +89,11 @@ namespace Autodesk.Revit.DB
 
 	public class SpatialElementBoundaryOptions { }
 
+	/// <summary>Rooms and spaces have no boundary here, so no segment is ever made.</summary>
 	public class BoundarySegment
 	{
-		private readonly Curve _curve;
-		public BoundarySegment(Curve curve) { _curve = curve; }
-		public Curve GetCurve() => _curve;
+		private BoundarySegment() { }
+		public Curve GetCurve() => null;
 	}
 
 	public class SpatialElement : Element
@@ -102,29 +102,15 @@ namespace Autodesk.Revit.DB
 		/// <summary>Square feet, as put in.</summary>
 		public double Area { get; set; }
 		public Level Level => Document?.GetElement(LevelId) as Level;
-		/// <summary>The boundary loops GetBoundarySegments returns.</summary>
-		public List<IList<BoundarySegment>> Boundary { get; } = new List<IList<BoundarySegment>>();
 
-		public IList<IList<BoundarySegment>> GetBoundarySegments(SpatialElementBoundaryOptions options) => Boundary;
+		/// <summary>No boundary loops: the list is empty.</summary>
+		public IList<IList<BoundarySegment>> GetBoundarySegments(SpatialElementBoundaryOptions options) => new List<IList<BoundarySegment>>();
 
-		/// <summary>
-		/// Inside the first boundary loop (in plan) and, if a box was set, between its bottom and
-		/// top; with no boundary, inside the box.
-		/// </summary>
+		/// <summary>Inside the box, if one was set: between its bottom and top, and inside it in plan.</summary>
 		internal bool Contains(XYZ p)
 		{
 			BoundingBoxXYZ box = BoundingBox;
 			if(box != null && (p.Z < box.Min.Z || p.Z > box.Max.Z)) return false;
-			if(Boundary.Count > 0 && Boundary[0].Count > 0) {
-				var pts = Boundary[0].Select(s => s.GetCurve().GetEndPoint(0)).ToList();
-				bool inside = false;
-				for(int i = 0, j = pts.Count - 1; i < pts.Count; j = i++) {
-					if((pts[i].Y > p.Y) != (pts[j].Y > p.Y) &&
-					   p.X < (pts[j].X - pts[i].X) * (p.Y - pts[i].Y) / (pts[j].Y - pts[i].Y) + pts[i].X)
-						inside = !inside;
-				}
-				return inside;
-			}
 			return box != null && p.X >= box.Min.X && p.X <= box.Max.X && p.Y >= box.Min.Y && p.Y <= box.Max.Y;
 		}
 	}
@@ -160,7 +146,7 @@ namespace Autodesk.Revit.DB
 
 	public class Floor : Element { }
 
-	public class CompoundStructureLayer
+	internal class CompoundStructureLayer
 	{
 		public CompoundStructureLayer(double width, ElementId materialId) { Width = width; MaterialId = materialId; }
 		public double Width { get; set; }
@@ -172,7 +158,7 @@ namespace Autodesk.Revit.DB
 	{
 		private readonly List<CompoundStructureLayer> _layers;
 
-		public CompoundStructure(IEnumerable<CompoundStructureLayer> layers)
+		internal CompoundStructure(IEnumerable<CompoundStructureLayer> layers)
 		{
 			_layers = layers.Select(l => new CompoundStructureLayer(l.Width, l.MaterialId)).ToList();
 		}
@@ -215,12 +201,7 @@ namespace Autodesk.Revit.DB
 
 	public class WallType : HostObjAttributes
 	{
-		public WallKind Kind { get; set; } = WallKind.Basic;
-		protected override void CopyExtra(ElementType copy)
-		{
-			base.CopyExtra(copy);
-			((WallType)copy).Kind = Kind;
-		}
+		public WallKind Kind { get; } = WallKind.Basic;
 	}
 
 	public class PanelType : FamilySymbol { }
@@ -238,8 +219,8 @@ namespace Autodesk.Revit.DB.Architecture
 {
 	public class Room : SpatialElement
 	{
-		/// <summary>What ClosedShell returns.</summary>
-		public GeometryElement ClosedShell { get; set; }
+		/// <summary>None: elements hold no geometry here.</summary>
+		public GeometryElement ClosedShell => null;
 		public bool IsPointInRoom(XYZ point) => Contains(point);
 	}
 }
@@ -248,8 +229,8 @@ namespace Autodesk.Revit.DB.Mechanical
 {
 	public class Space : SpatialElement
 	{
-		/// <summary>What ClosedShell returns.</summary>
-		public GeometryElement ClosedShell { get; set; }
+		/// <summary>None: elements hold no geometry here.</summary>
+		public GeometryElement ClosedShell => null;
 		public bool IsPointInSpace(XYZ point) => Contains(point);
 	}
 

@@ -104,7 +104,6 @@ namespace Autodesk.Revit.DB
 
 	public enum BuiltInParameter
 	{
-		INVALID = -1,
 		ALL_MODEL_TYPE_DESCRIPTION = -1010103,
 		ALL_MODEL_MANUFACTURER = -1002002,
 		ALL_MODEL_MODEL = -1002003,
@@ -127,7 +126,7 @@ namespace Autodesk.Revit.DB
 		ROOM_PHASE = -1006909,
 	}
 
-	public enum StorageType { None = 0, Integer = 1, Double = 2, String = 3, ElementId = 4 }
+	public enum StorageType { Integer = 1, Double = 2, String = 3, ElementId = 4 }
 
 	/// <summary>The unit types of the pre-2022 unit API.</summary>
 	public enum UnitType

@@ -45,14 +45,14 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 	public class SchemaBuilder
 	{
 		internal readonly Guid Guid;
-		internal string Name, Doc, Vendor;
+		internal string Name, Vendor;
 		internal AccessLevel Read = AccessLevel.Public, Write = AccessLevel.Public;
 		internal readonly List<FieldBuilder> Fields = new List<FieldBuilder>();
 
 		public SchemaBuilder(Guid guid) { Guid = guid; }
 
 		public SchemaBuilder SetSchemaName(string name) { Name = name; return this; }
-		public SchemaBuilder SetDocumentation(string documentation) { Doc = documentation; return this; }
+		public SchemaBuilder SetDocumentation(string documentation) => this;
 		public SchemaBuilder SetVendorId(string vendorId) { Vendor = vendorId; return this; }
 		public SchemaBuilder SetReadAccessLevel(AccessLevel level) { Read = level; return this; }
 		public SchemaBuilder SetWriteAccessLevel(AccessLevel level) { Write = level; return this; }
@@ -81,9 +81,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 	{
 		internal readonly string Name;
 		internal readonly Type Type;
-		internal string Documentation;
 		internal FieldBuilder(string name, Type type) { Name = name; Type = type; }
-		public FieldBuilder SetDocumentation(string documentation) { Documentation = documentation; return this; }
+		public FieldBuilder SetDocumentation(string documentation) => this;
 	}
 
 	public class Field
@@ -94,9 +93,9 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 			FieldName = name;
 			ValueType = valueType;
 		}
-		public Schema Schema { get; }
-		public string FieldName { get; }
-		public Type ValueType { get; }
+		internal Schema Schema { get; }
+		internal string FieldName { get; }
+		internal Type ValueType { get; }
 	}
 
 	public class Entity
@@ -104,11 +103,11 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 		private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
 		/// <summary>An invalid entity, as GetEntity returns when nothing is attached.</summary>
-		public Entity() { }
+		internal Entity() { }
 
 		public Entity(Schema schema) { Schema = schema ?? throw new ArgumentNullException(nameof(schema)); }
 
-		public Schema Schema { get; }
+		internal Schema Schema { get; }
 
 		public bool IsValid() => Schema != null;
 

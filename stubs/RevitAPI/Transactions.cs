@@ -48,7 +48,7 @@ namespace Autodesk.Revit.DB
 			return _status;
 		}
 
-		public TransactionStatus RollBack()
+		internal TransactionStatus RollBack()
 		{
 			CheckStarted();
 			while(_doc.OpenSubTransactions.Count > 0) _doc.OpenSubTransactions.Pop().Abandon();
@@ -99,7 +99,7 @@ namespace Autodesk.Revit.DB
 			return _status;
 		}
 
-		public TransactionStatus RollBack()
+		internal TransactionStatus RollBack()
 		{
 			CheckInnermost();
 			_doc.OpenSubTransactions.Pop();
@@ -131,10 +131,7 @@ namespace Autodesk.Revit.DB
 		public TransactionGroup(Document document, string name)
 		{
 			_doc = document ?? throw new ArgumentNullException(nameof(document));
-			Name = name;
 		}
-
-		internal string Name { get; }
 
 		public TransactionStatus Start()
 		{
@@ -180,12 +177,7 @@ namespace Autodesk.Revit.DB
 
 	public class FailureHandlingOptions
 	{
-		internal IFailuresPreprocessor Preprocessor { get; private set; }
-		public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor)
-		{
-			Preprocessor = preprocessor;
-			return this;
-		}
+		public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) => this;
 	}
 
 	public interface IFailuresPreprocessor

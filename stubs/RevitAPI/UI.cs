@@ -1,6 +1,6 @@
 // Stand-in for the Revit API, not the real thing: the UI side. Nothing opens a window: a
-// TaskDialog returns TaskDialog.NextResult (Close unless the caller set it), the ribbon is a list
-// of tabs, panels and buttons, and PreviewControl is an empty WPF control.
+// TaskDialog returns Close, the ribbon is a list of panels and buttons on the Add-Ins tab, and
+// PreviewControl is an empty WPF control.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,20 +39,11 @@ namespace Autodesk.Revit.UI
 
 	public class UIDocument
 	{
-		private static readonly Dictionary<Document, Selection.Selection> Selections = new Dictionary<Document, Selection.Selection>();
-
-		public UIDocument(Document document) { Document = document; }
+		internal UIDocument(Document document) { Document = document; }
 		public Document Document { get; }
 
-		/// <summary>One selection per document, kept across UIDocument objects.</summary>
-		public Selection.Selection Selection
-		{
-			get
-			{
-				if(!Selections.TryGetValue(Document, out Selection.Selection s)) Selections[Document] = s = new Selection.Selection();
-				return s;
-			}
-		}
+		/// <summary>Nothing is drawn, so the selection keeps nothing.</summary>
+		public Selection.Selection Selection { get; } = new Selection.Selection();
 
 		/// <summary>Nothing is drawn, so there is nothing to zoom to.</summary>
 		public void ShowElements(ICollection<ElementId> elementIds) { }
@@ -71,15 +62,11 @@ namespace Autodesk.Revit.UI
 
 	public enum TaskDialogCommandLinkId { CommandLink1 = 1001, CommandLink2 = 1002, CommandLink3 = 1003, CommandLink4 = 1004 }
 
-	/// <summary>No window: Show returns NextResult, which callers may set beforehand (Close by default).</summary>
+	/// <summary>No window: Show returns Close.</summary>
 	public class TaskDialog
 	{
-		/// <summary>What every Show returns until changed.</summary>
-		public static TaskDialogResult NextResult { get; set; } = TaskDialogResult.Close;
 		/// <summary>The last dialog shown, for a caller to read.</summary>
 		public static TaskDialog LastShown { get; private set; }
-
-		private readonly Dictionary<TaskDialogCommandLinkId, string> _links = new Dictionary<TaskDialogCommandLinkId, string>();
 
 		public TaskDialog(string title) { }
 
@@ -92,42 +79,35 @@ namespace Autodesk.Revit.UI
 		public TaskDialogCommonButtons CommonButtons { get; set; }
 		public TaskDialogResult DefaultButton { get; set; }
 
-		public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent) => _links[id] = mainContent;
-		public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent, string supportingContent) => _links[id] = mainContent;
+		public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent) { }
+		public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent, string supportingContent) { }
 
 		public TaskDialogResult Show()
 		{
 			LastShown = this;
-			return NextResult;
+			return TaskDialogResult.Close;
 		}
 
 		public static TaskDialogResult Show(string title, string mainInstruction) => new TaskDialog(title) { MainInstruction = mainInstruction }.Show();
-
-		public static TaskDialogResult Show(string title, string mainInstruction, TaskDialogCommonButtons buttons) =>
-			new TaskDialog(title) { MainInstruction = mainInstruction, CommonButtons = buttons }.Show();
 	}
 
 	/// <summary>An empty WPF control standing for the view preview.</summary>
-	public class PreviewControl : System.Windows.Controls.Grid, IDisposable
+	public class PreviewControl : System.Windows.Controls.Grid
 	{
 		public PreviewControl(Document document, ElementId viewId)
 		{
 		}
-		public void Dispose() { }
 	}
 
 	public class UIControlledApplication
 	{
-		private readonly List<string> _tabs = new List<string>();
 		private readonly List<RibbonPanel> _panels = new List<RibbonPanel>();
 
-		public RibbonPanel CreateRibbonPanel(string panelName) => CreateRibbonPanel("Add-Ins", panelName);
-
-		public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
+		/// <summary>Adds a panel on the Add-Ins tab.</summary>
+		public RibbonPanel CreateRibbonPanel(string panelName)
 		{
-			if(tabName != "Add-Ins" && !_tabs.Contains(tabName)) throw new ArgumentException("The tab does not exist.", nameof(tabName));
-			if(_panels.Any(p => p.Tab == tabName && p.Name == panelName)) throw new ArgumentException("A panel with this name already exists.", nameof(panelName));
-			var panel = new RibbonPanel(tabName, panelName);
+			if(_panels.Any(p => p.Name == panelName)) throw new ArgumentException("A panel with this name already exists.", nameof(panelName));
+			var panel = new RibbonPanel("Add-Ins", panelName);
 			_panels.Add(panel);
 			return panel;
 		}
@@ -140,7 +120,7 @@ namespace Autodesk.Revit.UI
 		private readonly List<RibbonItem> _items = new List<RibbonItem>();
 		internal RibbonPanel(string tab, string name) { Tab = tab; Name = name; }
 		internal string Tab { get; }
-		public string Name { get; }
+		internal string Name { get; }
 
 		public RibbonItem AddItem(RibbonItemData itemData)
 		{
@@ -156,13 +136,13 @@ namespace Autodesk.Revit.UI
 	public class RibbonItemData
 	{
 		protected RibbonItemData(string name) { Name = name; }
-		public string Name { get; }
+		internal string Name { get; }
 	}
 
 	public class ButtonData : RibbonItemData
 	{
 		protected ButtonData(string name, string text) : base(name) { Text = text; }
-		public string Text { get; set; }
+		internal string Text { get; }
 	}
 
 	public class PushButtonData : ButtonData
@@ -172,8 +152,8 @@ namespace Autodesk.Revit.UI
 			AssemblyName = assemblyName;
 			ClassName = className;
 		}
-		public string AssemblyName { get; set; }
-		public string ClassName { get; set; }
+		internal string AssemblyName { get; }
+		internal string ClassName { get; }
 	}
 
 	public class RibbonItem
@@ -183,7 +163,7 @@ namespace Autodesk.Revit.UI
 			Name = data.Name;
 		}
 		public string Name { get; }
-		public string ItemText { get; set; }
+		public string ItemText { get; internal set; }
 	}
 
 	public class RibbonButton : RibbonItem
@@ -201,8 +181,8 @@ namespace Autodesk.Revit.UI
 			AssemblyName = data.AssemblyName;
 			ClassName = data.ClassName;
 		}
-		public string AssemblyName { get; set; }
-		public string ClassName { get; set; }
+		public string AssemblyName { get; }
+		public string ClassName { get; }
 	}
 }
 
@@ -210,7 +190,6 @@ namespace Autodesk.Revit.UI.Selection
 {
 	public class Selection
 	{
-		private List<ElementId> _ids = new List<ElementId>();
-		public void SetElementIds(ICollection<ElementId> elementIds) => _ids = elementIds.ToList();
+		public void SetElementIds(ICollection<ElementId> elementIds) { }
 	}
 }

@@ -30,20 +30,18 @@ namespace Autodesk.Revit.DB
 	public class FormatOptions
 	{
 		public FormatOptions(DisplayUnitType displayUnits) : this(displayUnits, UnitSymbolType.UST_NONE) { }
-		public FormatOptions(DisplayUnitType displayUnits, UnitSymbolType unitSymbol)
+		internal FormatOptions(DisplayUnitType displayUnits, UnitSymbolType unitSymbol)
 		{
 			DisplayUnits = displayUnits;
 			UnitSymbol = unitSymbol;
 		}
 
-		public DisplayUnitType DisplayUnits { get; set; }
-		public UnitSymbolType UnitSymbol { get; set; }
+		public DisplayUnitType DisplayUnits { get; }
+		public UnitSymbolType UnitSymbol { get; }
 
-		public bool CanHaveUnitSymbol() => CanHaveUnitSymbol(DisplayUnits);
-
-		public static bool CanHaveUnitSymbol(DisplayUnitType displayUnits)
+		public bool CanHaveUnitSymbol()
 		{
-			switch(displayUnits) {
+			switch(DisplayUnits) {
 				case DisplayUnitType.DUT_FEET_FRACTIONAL_INCHES:
 				case DisplayUnitType.DUT_CURRENCY:
 					return false;

@@ -54,7 +54,7 @@ namespace Autodesk.Revit.DB
 
 	public class ViewFamilyType : ElementType
 	{
-		public ViewFamily ViewFamily { get; set; }
+		public ViewFamily ViewFamily { get; }
 	}
 
 	public class ViewDisplayBackground

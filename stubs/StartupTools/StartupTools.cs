@@ -33,7 +33,7 @@ namespace DORRENO.Common.CMI.StartupTools
 			Definition = definition;
 		}
 
-		public SoftwareDefinition Definition { get; }
+		private SoftwareDefinition Definition { get; }
 
 		/// <summary>Never registered.</summary>
 		public bool HasRegistered => false;
@@ -52,7 +52,7 @@ namespace DORRENO.Common.CMI.StartupTools
 		}
 
 		/// <summary>The text the About box shows.</summary>
-		public string AboutText =>
+		private string AboutText =>
 			Definition.Title + "\nVersion " + Definition.CurrentVersion +
 			(Definition.Host == null ? string.Empty : "\n" + Definition.Host.Title + " " + Definition.Host.ReleaseVersion);
 	}
