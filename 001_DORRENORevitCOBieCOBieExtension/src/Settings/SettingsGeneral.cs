@@ -810,9 +810,9 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
         }
 
         /// <summary>
-        /// Replaces the whole parameter list with the one built from the document. Checked states
-        /// held in the previous list are not carried over, and entries no longer present are
-        /// dropped.
+        /// Replaces the whole parameter list with the one built from the document. Parameters
+        /// checked in the settings the document holds stay checked, and entries no longer present
+        /// are dropped.
         /// </summary>
         public void GetAttributes(Document doc, COBieXS docXs, ParameterMap docParameterMap)
         {
