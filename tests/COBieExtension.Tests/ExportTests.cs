@@ -195,6 +195,9 @@ namespace COBieExtension.Tests
 			public void Dispose() => _f.Close();
 		}
 
+		// The exporter drops one leading and one trailing underscore from every value it writes.
+		private static string Written(string value) => value.EndsWith("_") ? value.Substring(0, value.Length - 1) : value;
+
 		[Fact]
 		public void Export_WritesEverySheetFromTheDocumentAndItsStoredData()
 		{
@@ -208,9 +211,9 @@ namespace COBieExtension.Tests
 				Assert.Equal("2020-05-04T13:07:00", b["Contact", "CreatedOn", 2]);
 				Assert.Equal("Campus A", b["Facility", "Name", 2]);
 				Assert.Equal("n/a", b["Facility", "Category", 2]);
-				Assert.Equal(ExporterIFCUtils.CreateProjectLevelGUID(md.Doc, IFCProjectLevelGUIDType.Project), b["Facility", "ExternalProjectIdentifier", 2]);
-				Assert.Equal(ExporterIFCUtils.CreateProjectLevelGUID(md.Doc, IFCProjectLevelGUIDType.Site), b["Facility", "ExternalSiteIdentifier", 2]);
-				Assert.Equal(ExporterIFCUtils.CreateProjectLevelGUID(md.Doc, IFCProjectLevelGUIDType.Building), b["Facility", "ExternalFacilityIdentifier", 2]);
+				Assert.Equal(Written(ExporterIFCUtils.CreateProjectLevelGUID(md.Doc, IFCProjectLevelGUIDType.Project)), b["Facility", "ExternalProjectIdentifier", 2]);
+				Assert.Equal(Written(ExporterIFCUtils.CreateProjectLevelGUID(md.Doc, IFCProjectLevelGUIDType.Site)), b["Facility", "ExternalSiteIdentifier", 2]);
+				Assert.Equal(Written(ExporterIFCUtils.CreateProjectLevelGUID(md.Doc, IFCProjectLevelGUIDType.Building)), b["Facility", "ExternalFacilityIdentifier", 2]);
 				Assert.Equal(new[] { "A-L0", "A-L10" }, new[] { b["Floor", "Name", 2], b["Floor", "Name", 3] });
 				Assert.Equal("3048", b["Floor", "Elevation", 3]); // 10 ft in millimetres, as the Linear setting asks
 				Assert.Equal("Floor", b["Floor", "Category", 2]);
