@@ -310,8 +310,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
             {
                 try
                 {
-                    xsmgr.setFieldData("IDList", string.Empty, "Reset Contact Id's");
-                    result += "Successfully reset contact id's\r\n";
+                    result += xsmgr.setFieldData("IDList", string.Empty, "Reset Contact Id's") ? "Successfully reset contact id's\r\n" : "Failed to reset contact id's\r\n";
                 }
                 catch (Exception e)
                 {
@@ -319,8 +318,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
                 }
                 try
                 {
-                    xsmgr.setFieldData("COBieDataStore", string.Empty, "Reset Settings and Contacts");
-                    result += "Successfully reset settings and contacts\r\n";
+                    result += xsmgr.setFieldData("COBieDataStore", string.Empty, "Reset Settings and Contacts") ? "Successfully reset settings and contacts\r\n" : "Failed to reset settings and contacts\r\n";
                 }
                 catch (Exception e)
                 {
@@ -339,8 +337,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
                 //Zones
                 try
                 {
-                    xsmgrZones.setFieldData("Zones", string.Empty, "Reset Zones");
-                    result += "Successfully reset zones\r\n";
+                    result += xsmgrZones.setFieldData("Zones", string.Empty, "Reset Zones") ? "Successfully reset zones\r\n" : "Failed to reset zones\r\n";
                 }
                 catch (Exception e)
                 {
@@ -517,14 +514,15 @@ namespace DORRENO.Revit.COBie.COBieExtension
                     }
                     docBase.AppendChild(parentNode);
 
-                    XSMgr.setFieldData("IDList", refData, "Upgrade References");
-                    XSMgr.setFieldData("COBieDataStore", docBase.OuterXml, "Upgrade Settings and Contacts");
+                    bool upgraded = XSMgr.setFieldData("IDList", refData, "Upgrade References");
+                    upgraded &= XSMgr.setFieldData("COBieDataStore", docBase.OuterXml, "Upgrade Settings and Contacts");
                     try
                     {
                         using (Transaction t = new Transaction(myDoc, "Delete Old COBie XS"))
                         {
                             t.Start();
-                            Schema.EraseSchemaAndAllEntities(oldSchema, true);
+                            // The old data is erased only once the new storage holds it.
+                            if (upgraded) Schema.EraseSchemaAndAllEntities(oldSchema, true);
                             t.Commit();
                         }
                     }
@@ -538,17 +536,18 @@ namespace DORRENO.Revit.COBie.COBieExtension
             if (oldZoneSchema != null && XSMgrZones != null && !XSMgrZones.StartupError)
             {
                 Entity oldData = proj.GetEntity(oldZoneSchema);
+                bool zonesUpgraded = true;
                 if (oldData.IsValid())
                 {
                     string conData = oldData.Get<string>(oldZoneSchema.GetField("Zones"));
-                    XSMgrZones.setFieldData("Zones", conData, "Upgrade Zones");
+                    zonesUpgraded = XSMgrZones.setFieldData("Zones", conData, "Upgrade Zones");
                 }
                 try
                 {
                     using (Transaction t = new Transaction(myDoc, "Delete Old COBie XS"))
                     {
                         t.Start();
-                        Schema.EraseSchemaAndAllEntities(oldZoneSchema, true);
+                        if (zonesUpgraded) Schema.EraseSchemaAndAllEntities(oldZoneSchema, true);
                         t.Commit();
                     }
                 }
@@ -589,7 +588,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
                             MemoryStream ms = new MemoryStream(bytes, 4, bytes.Length - 4);
                             ms.Position = 0;
                             Object o = serializer.Deserialize(ms);
-                            StoredCOBieContacts scc = o as StoredCOBieContacts;
+                            StoredCOBieContacts scc = (StoredCOBieContacts)o;
                             hasToolkitData = true;
                             _contactVM = new ContactDialogVM();
                             Contact tempCon = new Contact("toolkit@upgrade", "toolkit@upgrade",

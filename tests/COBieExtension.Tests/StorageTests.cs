@@ -86,6 +86,18 @@ namespace COBieExtension.Tests
 			Assert.Equal(new[] { "bob:a@x.com", "carol:c@x.com" }, refs.AllReferences.Select(r => r.RevitID + ":" + r.ContactEmail));
 			Assert.Equal("a@x.com", vm.DefaultCreator);
 			Assert.Same(vm, xs.GetContactVM(pm));
+
+			// A loaded contact tells bound views of an email edit; a reload from a file that
+			// lacks one of its fields keeps that field.
+			Contact a = vm.Contacts[0];
+			var changed = new List<string>();
+			a.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+			a.Email.Value = "a2@x.com";
+			Assert.Contains(nameof(Contact.EmailText), changed);
+			var file = new XmlDocument();
+			file.LoadXml("<Contact><Email>a3@x.com</Email><Company>New Co</Company></Contact>");
+			a.CloneFromExisting(new Contact(file.DocumentElement, null));
+			Assert.Equal(new[] { "a3@x.com", "New Co", "a@x.com" }, new[] { a.EmailText, a.Company.Value, a.Creator.Value });
 		}
 
 		[Fact]
@@ -279,6 +291,16 @@ namespace COBieExtension.Tests
 				t.Commit();
 			}
 			Assert.True(XSManager.DoesDocumentHaveFieldData(doc, guid, "A"));
+
+			// The same inside another document, whose element has no entity of the registered schema yet.
+			Document other = NewDoc();
+			using (var t = new Transaction(other, "outer"))
+			{
+				t.Start();
+				Assert.True(Manager(other, guid).setFieldData("B", "2", "t"));
+				t.Commit();
+			}
+			Assert.Equal("2", Manager(other, guid).getFieldData("B"));
 
 			// A linked document cannot start any transaction: the schema stays unregistered.
 			Document linked = NewDoc();

@@ -272,6 +272,13 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
                 // contact is saved with a CreatedOn element.
                 AllFields.Add(new ContactField(ContactField.FieldType.CreatedOn, DateTime.Now.ToString()));
             }
+
+            // Lets Email edits raise EmailText notifications through FieldChange, as in the other
+            // constructor.
+            foreach (var c in AllFields)
+            {
+                c.ValueChanged += FieldChange;
+            }
         }
         #endregion
 
@@ -282,12 +289,12 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
         /// <param name="c">The Contact to clone values from</param>
         public void CloneFromExisting(Contact c)
         {
-            // Only fields this contact already has are updated. The source must contain every one
-            // of those field types, since a missing one gives a null match. The ID is not copied.
+            // Only fields this contact already has are updated. A field type the source lacks
+            // keeps its value. The ID is not copied.
             foreach (var ownField in AllFields)
             {
                 var cField = c.AllFields.FirstOrDefault(x => x.DataType == ownField.DataType);
-                ownField.Value = cField.Value;
+                if (cField != null) ownField.Value = cField.Value;
             }
         }
         /// <summary>

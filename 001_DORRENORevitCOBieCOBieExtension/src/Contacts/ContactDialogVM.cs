@@ -161,9 +161,8 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
 
         /// <summary>
         /// Parse and construction errors are returned rather than thrown. A null or empty input is
-        /// treated as nothing to import and returns null. Because the Contact sequence is lazy,
-        /// constructor failures are raised inside the private import, and in Replace mode the list
-        /// may already be cleared when that happens.
+        /// treated as nothing to import and returns null. Every contact is built before the import
+        /// starts, so a construction failure leaves the list as it was.
         /// </summary>
         public Exception ImportContacts(string contactsXML, ImportMode mode)
         {
@@ -176,7 +175,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
             {
                 xDoc.LoadXml(contactsXML);
                 var cNodes = xDoc.GetElementsByTagName("Contact");
-                ImportContacts(cNodes.Cast<XmlNode>().Select(x => new Contact(x, SharedData.myXS.GetRefMgr(SharedData.ParamMap))), mode);
+                ImportContacts(cNodes.Cast<XmlNode>().Select(x => new Contact(x, SharedData.myXS.GetRefMgr(SharedData.ParamMap))).ToList(), mode);
 
             }
             catch (Exception ex)

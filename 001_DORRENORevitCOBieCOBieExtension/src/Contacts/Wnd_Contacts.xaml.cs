@@ -203,9 +203,8 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
                 myVM.EditMode = true;
             }
 
-            // The removed contact's email is used here as the lookup key, although GetReference
-            // matches on RevitID.
-            ContactReference removal = SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetReference(current.EmailText);
+            // References are keyed by Revit user, so the removed contact's is found by its email.
+            ContactReference removal = SharedData.myXS.GetRefMgr(SharedData.ParamMap).AllReferences.FirstOrDefault(x => x.ContactEmail == current.EmailText);
             if (removal != null)
             {
                 SharedData.myXS.GetRefMgr(SharedData.ParamMap).AllReferences.Remove(removal);

@@ -54,7 +54,9 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
                         }    
                     }
                     // Selection is set before zooming so the same ids are highlighted and framed;
-                    // if a type has no placed instances, the list can end up empty.
+                    // if a type has no placed instances, the list is empty and there is nothing
+                    // to show.
+                    if (elementIds.Count == 0) return;
                     _revitDoc.Selection.SetElementIds(elementIds);
                     _revitDoc.ShowElements(elementIds);
                 }

@@ -152,6 +152,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 						templatePath = System.IO.Path.Combine(templatePath, "COBie.Extension.Template.UK.xlsx");
 						break;
 					case TaskDialogResult.CommandLink3:
+						dProgress.Close();
 						return Result.Cancelled;
 				}
 			}
@@ -181,6 +182,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 			xlConnector.FileWrapper fw = GetFileWrapper(window.myVM.FilePath, out dI);
 			if (fw == null)
 			{
+				if (dI != null) dI.Dispose();
 				dProgress.Close();
 				message += "Failed to open Excel file, new data could not be filled in.";
 				return Result.Failed;
@@ -194,6 +196,8 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 				SharedData.Log.AddLine("File Wrapper load error: " + cacheHeaders.UIText + " : " + cacheHeaders.eType, modCode);
 				if (cacheHeaders.Ex != null) SharedData.Log.AddLine(cacheHeaders.Ex.ToString());
 
+				fw.Close();
+				if (dI != null) dI.Dispose();
 				dProgress.Close();
 				message = "Failed to open Excel file, new data could not be filled in.";
 				return Result.Failed;
@@ -218,8 +222,10 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 
 			List<ValidationResult> cobieValidation = new List<ValidationResult>();
 
-			// Clear the sheet export cache.
+			// Clear the sheet export cache. An existing workbook that is appended to already holds
+			// exported rows in every sheet.
 			sheetsWithExportedData.Clear();
+			if (writeMode == WriteModes.Append) sheetsWithExportedData.AddRange((Sheets[])Enum.GetValues(typeof(Sheets)));
 
 			foreach (Document exportDocument in exportingDocuments)
 			{
@@ -367,6 +373,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 					catch (System.IO.IsolatedStorage.IsolatedStorageException isoEx)
 					{
 						SharedData.Log.AddLine("Caught Isolated Storage Exception:\n" + isoEx, modCode);
+						message += "Export encountered an isolated storage exception:\n" + isoEx;
 						TaskDialog tdg = new TaskDialog("Error");
 						tdg.MainInstruction = "Export Encountered an Error";
 						tdg.MainContent = "Export encountered an isolated storage exception, this is likely due to a large amount of data being exported to the Excel file.  Please expand the details section and report this issue to the program creators.";
@@ -437,9 +444,9 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 			List<string> errorColumns = new List<string>();
 			uint curRow = 2;
 
-			// Even in Append mode, a sheet resumes after its last used row only if this run has
-			// already written to it. The first document to fill a sheet always starts at row 2,
-			// the first row under the header.
+			// In Append mode a sheet resumes after its last used row once it holds exported data:
+			// from this run, or from before when an existing workbook is appended to. Otherwise
+			// the first document to fill a sheet starts at row 2, the first row under the header.
 			if (mode == WriteModes.Append && sheetsWithExportedData.Contains(Sheets.Contacts))
 			{
 				curRow = fw.GetLastUsedCell(sht, "A") + 1;
@@ -521,7 +528,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 			ProjectInfo pi = revDoc.ProjectInformation;
 
 			// Facility always writes a single row. In Append mode that row goes after the last
-			// used row only if Facility was already filled in this run.
+			// used row only if Facility already holds exported data.
 			SetCellValueParamWithValidation(ref validation, fw, docXS, docParameterMap, sht, "Name", curRow, pi, "COBie.Facility.Name", ref errorParams, ref errorColumns);
 			SetCellValue(fw, sht, "CreatedBy", curRow, SharedData.GetExportParameterValue(pi, "COBie.CreatedBy", docParameterMap, docXS, ref errorParams), ref errorColumns);
 			SetCellValue(fw, sht, "CreatedOn", curRow, SharedData.GetExportParameterValue(pi, "COBie.CreatedOn", docParameterMap, docXS, ref errorParams), ref errorColumns);
@@ -1227,7 +1234,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 				}
 
 				// The save check runs once per zone after all of that zone's rows.
-				if (quantity == SaveQuantity)
+				if (quantity >= SaveQuantity)
 				{
 					quantity = 0;
 					fw.SaveSheet(sht);

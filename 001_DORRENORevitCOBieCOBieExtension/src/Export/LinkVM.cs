@@ -69,6 +69,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 				}
 				_hasCobie = value;
 				OnPropertyChanged(nameof(HasCobieData));
+				OnPropertyChanged(nameof(Tooltip));
 			}
 		}
 

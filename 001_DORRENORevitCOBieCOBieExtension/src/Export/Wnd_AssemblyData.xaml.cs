@@ -16,9 +16,10 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 		{
 			InitializeComponent();
 			// This reads the readable properties of the Assembly object itself, sorted by name.
-			// The values are captured once, when the window is built.
+			// The values are captured once, when the window is built. A property the assembly
+			// cannot give (a dynamic assembly has no location) shows the reason instead.
 			Properties = a.GetType().GetProperties().Where(x => x.CanRead).OrderBy(x => x.Name)
-				.ToDictionary(x => x.Name, x => x.GetValue(a, null));
+				.ToDictionary(x => x.Name, x => { try { return x.GetValue(a, null); } catch (TargetInvocationException ex) { return ex.InnerException.Message; } });
 			DataContext = Properties;
 		}
 

@@ -122,7 +122,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show("Failed to save settings:\n\n" + ex.Message + "\n\n" + ex.Message, "Save Failed", MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show("Failed to save settings:\n\n" + ex.Message + "\n\n" + ex.StackTrace, "Save Failed", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;
                 }
             }

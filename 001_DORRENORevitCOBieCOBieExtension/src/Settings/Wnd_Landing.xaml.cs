@@ -188,8 +188,8 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
         }
         private void btn_Export_Click(object sender, RoutedEventArgs e)
         {
-            // Needs SharedData.myXS to be loaded already, for example by an earlier Contacts or
-            // Settings action.
+            // SharedData.myXS holds this document's data: SetupCommand loads it before the window
+            // opens.
             SharedData.ExportData(SharedData.myXS.GetContactVM(SharedData.ParamMap), SharedData.myXS.GetSettingVM(SharedData.ParamMap).SettingMgr, SharedData.ParamMap);
         }
     }

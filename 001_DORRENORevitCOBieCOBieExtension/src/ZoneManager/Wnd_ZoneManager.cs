@@ -65,7 +65,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
 
             if (myVM.ShowPreview)
             {
-                Transaction t1 = new Transaction(doc);
+                using Transaction t1 = new Transaction(doc);
                 t1.SetName("Temp Mods");
                 t1.Start();
 
@@ -139,10 +139,16 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                 FloorType idRT = new FilteredElementCollector(doc).OfClass(typeof(FloorType)).Cast<FloorType>()
                     .Where(x => x.Category.Id.IntegerValue == (int)BuiltInCategory.OST_Floors && FloorHasCompoundStructure(x)).FirstOrDefault();
                 
+                // GetCompoundStructure returns a copy, so the layers are deleted on one copy that
+                // is then set back, leaving layer 0 alone so the slab thickness is the height set.
                 if (idRT != null)
                     if (idRT.GetCompoundStructure().LayerCount > 1)
-                        for (int i = 1; i < idRT.GetCompoundStructure().LayerCount; i++)
-                            idRT.GetCompoundStructure().DeleteLayer(i);
+                    {
+                        CompoundStructure single = idRT.GetCompoundStructure();
+                        while (single.LayerCount > 1)
+                            single.DeleteLayer(1);
+                        idRT.SetCompoundStructure(single);
+                    }
 
                 // The material is looked up by this fixed name, so repeated openings reuse one
                 // material instead of creating a new one each time.

@@ -181,17 +181,27 @@ namespace DORRENO.Revit.Common.XSMgr
 
                 if (!entity.IsValid())
                 {
-                
-                    // There is no SubTransaction fallback here; if this throws, the outer catch
-                    // returns false.
-                    using (Transaction trans = new Transaction(RevitDoc, "Set Extensible Storage"))
+                    // As in getFieldData, a SubTransaction inside the caller's open transaction
+                    // attaches the entity when a transaction cannot start.
+                    try
                     {
-                        trans.Start();
-                        attachEntity();
-                        trans.Commit();
+                        using (Transaction trans = new Transaction(RevitDoc, "Set Extensible Storage"))
+                        {
+                            trans.Start();
+                            attachEntity();
+                            trans.Commit();
+                        }
                     }
-                        
-                
+                    catch
+                    {
+                        using (SubTransaction subtrans = new SubTransaction(RevitDoc))
+                        {
+                            subtrans.Start();
+                            attachEntity();
+                            subtrans.Commit();
+                        }
+                    }
+
                     entity = revitDoc.GetEntity(_schema);
                 }
 
