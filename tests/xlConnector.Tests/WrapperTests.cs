@@ -148,6 +148,25 @@ namespace xlConnector.Tests
 			f.Close();
 		}
 
+		// An element whose writing fails in storage, as a part too large to buffer does.
+		class StorageFailure : DocumentFormat.OpenXml.OpenXmlLeafElement
+		{
+			public override void WriteTo(System.Xml.XmlWriter w) { throw new System.IO.IsolatedStorage.IsolatedStorageException(); }
+			public override DocumentFormat.OpenXml.OpenXmlElement CloneNode(bool deep) { return this; }
+		}
+
+		[Fact]
+		public void SaveReportsAStorageFailure()
+		{
+			var f = new xlFile(MakeWorkbook(), true);
+			xlSheet s = f.Sheets[0];
+			Assert.Null(s.Save());
+			s.mySheet.AppendChild(new StorageFailure());
+			Assert.IsType<System.IO.IsolatedStorage.IsolatedStorageException>(s.Save().Ex);
+			s.mySheet.LastChild.Remove();
+			f.Close();
+		}
+
 		[Fact]
 		public void GetCellValueAsDateReadsOnlyUntypedNumbers()
 		{

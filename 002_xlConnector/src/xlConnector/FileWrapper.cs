@@ -104,8 +104,8 @@ namespace xlConnector
 			// If we still don't have the sheet, then the sheet does not exist
 			if (foundSheet == null)
 			{
-				// Methods that return xlError report a missing sheet as an error, while SaveSheet
-				// just does nothing.
+				// The other methods that return xlError report a missing sheet as an error, while
+				// SaveSheet just does nothing and returns null.
 				return new xlError(xlError.erType.Unknown, "Sheet '" + sheetName + "' does not exist.");
 			}
 			else
@@ -127,14 +127,15 @@ namespace xlConnector
 
 		// ////////////////// CLEANUP ////////////////
 		// Save the sheet
-		public void SaveSheet(string sheetName)
+		public xlError SaveSheet(string sheetName)
 		{
 			xlSheet foundSheet = FindSheet(sheetName);
 			// If we still don't have the sheet, then the sheet does not exist
 			if (foundSheet != null)
 			{
-				foundSheet.Save();
+				return foundSheet.Save();
 			}
+			return null;
 		}
 
 		// ///////////////// FIND DATA ////////////////

@@ -207,19 +207,18 @@ namespace xlConnector
             }
         }
 
-        public void Save()
+        public xlError Save()
         {
             try
             {
                 mySheet.Save();
                 myFile.StringTable.Save();
-
+                return null;
             }
             catch (IsolatedStorageException ex)
             {
-                // Only storage failures are swallowed here. They are kept so that the next failed
-                // SetCellValue can report them.
-                _storageException = ex;
+                // Only storage failures are caught here. They are returned as an xlError.
+                return new xlError(xlError.erType.Unknown, "Failed to save sheet '" + SheetName + "'.", ex);
             }
         }
 
