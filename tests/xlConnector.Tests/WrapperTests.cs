@@ -118,6 +118,9 @@ namespace xlConnector.Tests
 			Assert.Equal(4u, w.GetLastUsedCell("S", "A"));
 			Assert.Equal(3u, w.GetLastUsedCell("S", "B"));
 			Assert.Equal(1u, w.GetLastUsedCell("S", "C"));
+			Assert.Null(w.SetCellValue("S", "A", 9, "z", false));
+			Assert.Null(w.SetCellValue("S", "A", 6, "x", false));
+			Assert.Equal(9u, w.GetLastUsedCell("S", "A"));
 			w.Close();
 		}
 

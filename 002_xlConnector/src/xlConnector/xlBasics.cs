@@ -458,8 +458,8 @@ namespace xlConnector
                 {
                     // If the row does not exist, create it.
                     row = new Row() { RowIndex = rowIndex };
-                    // A new row is appended at the end of SheetData rather than in sorted order.
-                    sheetData.Append(row);
+                    // The new row goes before the first row with a higher index, so rows stay in order.
+                    sheetData.InsertBefore(row, sheetData.Elements<Row>().FirstOrDefault(r => r.RowIndex > rowIndex));
                 }
 
 
