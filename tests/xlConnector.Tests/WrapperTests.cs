@@ -146,8 +146,11 @@ namespace xlConnector.Tests
 			Assert.NotNull(s.CacheColumnStyles(2));
 			s.SetCellValue("A", 1, "Name", false);
 			s.SetCellValue("B", 1, "Date", false);
+			s.SetCellValue("A", 3, "x", false);
 			Assert.Null(s.CacheColumnStyles(2));
 			Assert.Equal(new[] { "A2", "B2" }, s.GetRow(2).Elements<Cell>().Select(c => c.CellReference.Value));
+			Assert.Null(s.CacheColumnStyles(5));
+			Assert.Equal(new uint[] { 1, 2, 3 }, s.GetRow(1).Parent.Elements<Row>().Select(r => r.RowIndex.Value));
 			f.Close();
 		}
 

@@ -302,17 +302,18 @@ namespace xlConnector
         {
             try
             {
-                Row r = GetRow(styleRow);
+                // When the style row is missing, an existing row 2 is used instead.
+                Row r = GetRow(styleRow) ?? GetRow(2);
                 if (r == null)
                 {
-                    // When the style row is missing, row 2 is built from the header row's
-                    // references, but the new row takes no style of its own. It is always created
-                    // as row 2, whatever styleRow was passed.
+                    // Without either, row 2 is built from the header row's references and put
+                    // before any higher row, but the new row takes no style of its own. It is
+                    // always created as row 2, whatever styleRow was passed.
                     Row HeaderRow = GetRow(1);
                     if (HeaderRow == null)
                         return new xlError(xlError.erType.Unknown, "The row '" + styleRow + "' does not exist", null);
                     r = new DocumentFormat.OpenXml.Spreadsheet.Row { RowIndex = 2 };
-                    mySD.Append(r);
+                    mySD.InsertBefore(r, mySD.Elements<Row>().FirstOrDefault(x => x.RowIndex > 2));
                     foreach (Cell c in HeaderRow.Elements<Cell>())
                     {
                         Cell newCell;
