@@ -52,13 +52,16 @@ namespace xlConnector.Tests
 		static Cell CellAt(xlSheet s, string col, int row) { return s.GetCell(col, s.GetRow(row)); }
 
 		[Fact]
-		public void CreatedWorkbookKeepsNamedAndAddedSheetsWhenReopened()
+		public void CreatedWorkbookKeepsNamedAndAddedSheetsWhenReopenedAndSkipsAChartSheet()
 		{
 			string path = NewPath();
 			var f = new xlFile(path, "Data");
 			Assert.Equal("Data", f.Sheets[0].SheetName);
 			Assert.Same(f.AddNewSheet("Extra"), f.GetSheet("Extra"));
 			Assert.Equal("Sheet3", f.AddNewSheet().SheetName);
+			var chart = f.Document.WorkbookPart.AddNewPart<DocumentFormat.OpenXml.Packaging.ChartsheetPart>();
+			chart.Chartsheet = new Chartsheet();
+			f.Document.WorkbookPart.Workbook.Sheets.Append(new Sheet { Id = f.Document.WorkbookPart.GetIdOfPart(chart), SheetId = 4, Name = "Chart" });
 			f.Close();
 
 			var g = new xlFile(path, true);

@@ -126,9 +126,10 @@ namespace xlConnector
 				IEnumerable<Sheet> sheets = Document.WorkbookPart.Workbook.Descendants<Sheet>();
 				foreach (var s in sheets)
 				{
-					// Every sheet relationship must point to a worksheet part. A chartsheet or
-					// other part type fails this cast and ends up as an Unknown load error.
-					var wsp = (WorksheetPart)Document.WorkbookPart.GetPartById(s.Id);
+					// Only worksheet parts hold cells. A chartsheet or other part type is skipped.
+					var wsp = Document.WorkbookPart.GetPartById(s.Id) as WorksheetPart;
+					if (wsp == null)
+						continue;
 					string sheetName = "";
 					// The name is read from the raw "name" attribute, and an empty string is used
 					// if the sheet has none.
