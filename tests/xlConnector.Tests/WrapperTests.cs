@@ -165,9 +165,13 @@ namespace xlConnector.Tests
 		}
 
 		[Fact]
-		public void SaveReportsAStorageFailure()
+		public void SaveWorksWithoutSharedStringsAndReportsAStorageFailure()
 		{
-			var f = new xlFile(MakeWorkbook(), true);
+			string path = MakeWorkbook();
+			var f = new xlFile(path, true);
+			f.Document.WorkbookPart.DeletePart(f.Document.WorkbookPart.SharedStringTablePart);
+			f.Close();
+			f = new xlFile(path, true);
 			xlSheet s = f.Sheets[0];
 			Assert.Null(s.Save());
 			s.mySheet.AppendChild(new StorageFailure());

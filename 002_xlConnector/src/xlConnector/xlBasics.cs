@@ -212,7 +212,7 @@ namespace xlConnector
             try
             {
                 mySheet.Save();
-                myFile.StringTable.Save();
+                myFile.StringTable?.Save();
                 return null;
             }
             catch (IsolatedStorageException ex)
