@@ -197,7 +197,7 @@ namespace xlConnector.Tests
 		}
 
 		[Fact]
-		public void GetCellDataForRowMapsNonEmptyValuesToColumns()
+		public void RowValuesMapToTheirColumnsAndInlineTextIsRead()
 		{
 			var f = new xlFile(MakeWorkbook(), false);
 			xlSheet s = f.Sheets[0];
@@ -206,6 +206,8 @@ namespace xlConnector.Tests
 			Assert.Equal("B", row1["Date"]);
 			Assert.Empty(s.GetCellDataForRow(2));
 			Assert.Null(s.GetCellDataForRow(9));
+			s.GetRow(4).Append(new Cell { CellReference = "D4", DataType = CellValues.InlineString, InlineString = new InlineString(new Text("in")) });
+			Assert.Equal("in", s.GetCellValue("D", 4));
 			f.Close();
 		}
 

@@ -84,7 +84,7 @@ namespace xlConnector
                         else
                             return myFile.StringTable.ElementAt(i).InnerText;
                     case CellValues.InlineString:
-                        return c.CellValue.InnerText;
+                        return c.InlineString.InnerText;
                     default:
                         return null;
                 }
