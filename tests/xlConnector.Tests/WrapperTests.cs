@@ -197,7 +197,7 @@ namespace xlConnector.Tests
 		}
 
 		[Fact]
-		public void RowValuesMapToTheirColumnsAndInlineTextIsRead()
+		public void RowValuesMapToTheirFirstColumnAndInlineTextIsRead()
 		{
 			var f = new xlFile(MakeWorkbook(), false);
 			xlSheet s = f.Sheets[0];
@@ -206,6 +206,8 @@ namespace xlConnector.Tests
 			Assert.Equal("B", row1["Date"]);
 			Assert.Empty(s.GetCellDataForRow(2));
 			Assert.Null(s.GetCellDataForRow(9));
+			s.SetCellValue("C", 3, "7", false);
+			Assert.Equal("A", s.GetCellDataForRow(3)["7"]);
 			s.GetRow(4).Append(new Cell { CellReference = "D4", DataType = CellValues.InlineString, InlineString = new InlineString(new Text("in")) });
 			Assert.Equal("in", s.GetCellValue("D", 4));
 			f.Close();

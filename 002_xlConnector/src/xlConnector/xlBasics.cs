@@ -352,12 +352,12 @@ namespace xlConnector
                 return null;
             Dictionary<string, string> values = new Dictionary<string, string>();
             string cellValue;
-            // Keys are cell values and the values are column letters. Two cells with the same text
-            // in one row make Add throw.
+            // Keys are cell values and the values are column letters. When two cells in one row
+            // hold the same text, the first one's column is kept.
             foreach (Cell c in r.Elements<Cell>().Where(x => x.CellValue != null))
             {
                 cellValue = GetCellValue(c);
-                if (!string.IsNullOrEmpty(cellValue))
+                if (!string.IsNullOrEmpty(cellValue) && !values.ContainsKey(cellValue))
                     values.Add(GetCellValue(c), getColumn(c.CellReference.Value));
             }
             return values;
