@@ -153,7 +153,8 @@ namespace xlConnector
 			catch (Exception x)
 			{
 				// Both catch blocks set LoadError instead of throwing, and Sheets may hold only
-				// the sheets read before the failure.
+				// the sheets read before the failure. A document already opened is closed here.
+				Document?.Dispose();
 				LoadError = new xlError(xlError.erType.Unknown, "Failed to load Excel file.", x);
 			}
 		}
