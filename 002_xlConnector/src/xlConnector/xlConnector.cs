@@ -202,9 +202,10 @@ namespace xlConnector
 				// Name the sheet that we are creating
 				if (name == "")
 				{
-					// A default name such as "Sheet4" can collide with an existing sheet name,
-					// because this code never checks for one.
-					name = "Sheet" + sheetId;
+					// The default name counts up from the new ID, e.g. "Sheet4", until no sheet
+					// has it (sheet names are unique whatever their case).
+					for (uint n = sheetId; name == "" || sheets.Elements<Sheet>().Any(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase)); n++)
+						name = "Sheet" + n;
 				}
 
 				// Append a new worksheet and associate it with the workbook
