@@ -52,13 +52,16 @@ namespace xlConnector.Tests
 		static Cell CellAt(xlSheet s, string col, int row) { return s.GetCell(col, s.GetRow(row)); }
 
 		[Fact]
-		public void CreatedWorkbookKeepsNamedAndAddedSheetsWhenReopened()
+		public void CreatedWorkbookKeepsNamedAndAddedSheetsWhenReopenedAndSkipsAChartSheet()
 		{
 			string path = NewPath();
 			var f = new xlFile(path, "Data");
 			Assert.Equal("Data", f.Sheets[0].SheetName);
 			Assert.Same(f.AddNewSheet("Extra"), f.GetSheet("Extra"));
 			Assert.Equal("Sheet3", f.AddNewSheet().SheetName);
+			var chart = f.Document.WorkbookPart.AddNewPart<DocumentFormat.OpenXml.Packaging.ChartsheetPart>();
+			chart.Chartsheet = new Chartsheet();
+			f.Document.WorkbookPart.Workbook.Sheets.Append(new Sheet { Id = f.Document.WorkbookPart.GetIdOfPart(chart), SheetId = 4, Name = "Chart" });
 			f.Close();
 
 			var g = new xlFile(path, true);
@@ -118,6 +121,9 @@ namespace xlConnector.Tests
 			Assert.Equal(4u, w.GetLastUsedCell("S", "A"));
 			Assert.Equal(3u, w.GetLastUsedCell("S", "B"));
 			Assert.Equal(1u, w.GetLastUsedCell("S", "C"));
+			Assert.Null(w.SetCellValue("S", "A", 9, "z", false));
+			Assert.Null(w.SetCellValue("S", "A", 6, "x", false));
+			Assert.Equal(9u, w.GetLastUsedCell("S", "A"));
 			w.Close();
 		}
 
@@ -143,8 +149,34 @@ namespace xlConnector.Tests
 			Assert.NotNull(s.CacheColumnStyles(2));
 			s.SetCellValue("A", 1, "Name", false);
 			s.SetCellValue("B", 1, "Date", false);
+			s.SetCellValue("A", 3, "x", false);
 			Assert.Null(s.CacheColumnStyles(2));
 			Assert.Equal(new[] { "A2", "B2" }, s.GetRow(2).Elements<Cell>().Select(c => c.CellReference.Value));
+			Assert.Null(s.CacheColumnStyles(5));
+			Assert.Equal(new uint[] { 1, 2, 3 }, s.GetRow(1).Parent.Elements<Row>().Select(r => r.RowIndex.Value));
+			f.Close();
+		}
+
+		// An element whose writing fails in storage, as a part too large to buffer does.
+		class StorageFailure : DocumentFormat.OpenXml.OpenXmlLeafElement
+		{
+			public override void WriteTo(System.Xml.XmlWriter w) { throw new System.IO.IsolatedStorage.IsolatedStorageException(); }
+			public override DocumentFormat.OpenXml.OpenXmlElement CloneNode(bool deep) { return this; }
+		}
+
+		[Fact]
+		public void SaveWorksWithoutSharedStringsAndReportsAStorageFailure()
+		{
+			string path = MakeWorkbook();
+			var f = new xlFile(path, true);
+			f.Document.WorkbookPart.DeletePart(f.Document.WorkbookPart.SharedStringTablePart);
+			f.Close();
+			f = new xlFile(path, true);
+			xlSheet s = f.Sheets[0];
+			Assert.Null(s.Save());
+			s.mySheet.AppendChild(new StorageFailure());
+			Assert.IsType<System.IO.IsolatedStorage.IsolatedStorageException>(s.Save().Ex);
+			s.mySheet.LastChild.Remove();
 			f.Close();
 		}
 
@@ -165,7 +197,7 @@ namespace xlConnector.Tests
 		}
 
 		[Fact]
-		public void GetCellDataForRowMapsNonEmptyValuesToColumns()
+		public void RowValuesMapToTheirFirstColumnAndInlineTextIsRead()
 		{
 			var f = new xlFile(MakeWorkbook(), false);
 			xlSheet s = f.Sheets[0];
@@ -174,6 +206,10 @@ namespace xlConnector.Tests
 			Assert.Equal("B", row1["Date"]);
 			Assert.Empty(s.GetCellDataForRow(2));
 			Assert.Null(s.GetCellDataForRow(9));
+			s.SetCellValue("C", 3, "7", false);
+			Assert.Equal("A", s.GetCellDataForRow(3)["7"]);
+			s.GetRow(4).Append(new Cell { CellReference = "D4", DataType = CellValues.InlineString, InlineString = new InlineString(new Text("in")) });
+			Assert.Equal("in", s.GetCellValue("D", 4));
 			f.Close();
 		}
 

@@ -84,7 +84,7 @@ namespace xlConnector
                         else
                             return myFile.StringTable.ElementAt(i).InnerText;
                     case CellValues.InlineString:
-                        return c.CellValue.InnerText;
+                        return c.InlineString.InnerText;
                     default:
                         return null;
                 }
@@ -207,19 +207,18 @@ namespace xlConnector
             }
         }
 
-        public void Save()
+        public xlError Save()
         {
             try
             {
                 mySheet.Save();
-                myFile.StringTable.Save();
-
+                myFile.StringTable?.Save();
+                return null;
             }
             catch (IsolatedStorageException ex)
             {
-                // Only storage failures are swallowed here. They are kept so that the next failed
-                // SetCellValue can report them.
-                _storageException = ex;
+                // Only storage failures are caught here. They are returned as an xlError.
+                return new xlError(xlError.erType.Unknown, "Failed to save sheet '" + SheetName + "'.", ex);
             }
         }
 
@@ -303,17 +302,18 @@ namespace xlConnector
         {
             try
             {
-                Row r = GetRow(styleRow);
+                // When the style row is missing, an existing row 2 is used instead.
+                Row r = GetRow(styleRow) ?? GetRow(2);
                 if (r == null)
                 {
-                    // When the style row is missing, row 2 is built from the header row's
-                    // references, but the new row takes no style of its own. It is always created
-                    // as row 2, whatever styleRow was passed.
+                    // Without either, row 2 is built from the header row's references and put
+                    // before any higher row, but the new row takes no style of its own. It is
+                    // always created as row 2, whatever styleRow was passed.
                     Row HeaderRow = GetRow(1);
                     if (HeaderRow == null)
                         return new xlError(xlError.erType.Unknown, "The row '" + styleRow + "' does not exist", null);
                     r = new DocumentFormat.OpenXml.Spreadsheet.Row { RowIndex = 2 };
-                    mySD.Append(r);
+                    mySD.InsertBefore(r, mySD.Elements<Row>().FirstOrDefault(x => x.RowIndex > 2));
                     foreach (Cell c in HeaderRow.Elements<Cell>())
                     {
                         Cell newCell;
@@ -352,12 +352,12 @@ namespace xlConnector
                 return null;
             Dictionary<string, string> values = new Dictionary<string, string>();
             string cellValue;
-            // Keys are cell values and the values are column letters. Two cells with the same text
-            // in one row make Add throw.
+            // Keys are cell values and the values are column letters. When two cells in one row
+            // hold the same text, the first one's column is kept.
             foreach (Cell c in r.Elements<Cell>().Where(x => x.CellValue != null))
             {
                 cellValue = GetCellValue(c);
-                if (!string.IsNullOrEmpty(cellValue))
+                if (!string.IsNullOrEmpty(cellValue) && !values.ContainsKey(cellValue))
                     values.Add(GetCellValue(c), getColumn(c.CellReference.Value));
             }
             return values;
@@ -459,8 +459,8 @@ namespace xlConnector
                 {
                     // If the row does not exist, create it.
                     row = new Row() { RowIndex = rowIndex };
-                    // A new row is appended at the end of SheetData rather than in sorted order.
-                    sheetData.Append(row);
+                    // The new row goes before the first row with a higher index, so rows stay in order.
+                    sheetData.InsertBefore(row, sheetData.Elements<Row>().FirstOrDefault(r => r.RowIndex > rowIndex));
                 }
 
 

@@ -126,9 +126,10 @@ namespace xlConnector
 				IEnumerable<Sheet> sheets = Document.WorkbookPart.Workbook.Descendants<Sheet>();
 				foreach (var s in sheets)
 				{
-					// Every sheet relationship must point to a worksheet part. A chartsheet or
-					// other part type fails this cast and ends up as an Unknown load error.
-					var wsp = (WorksheetPart)Document.WorkbookPart.GetPartById(s.Id);
+					// Only worksheet parts hold cells. A chartsheet or other part type is skipped.
+					var wsp = Document.WorkbookPart.GetPartById(s.Id) as WorksheetPart;
+					if (wsp == null)
+						continue;
 					string sheetName = "";
 					// The name is read from the raw "name" attribute, and an empty string is used
 					// if the sheet has none.
@@ -152,7 +153,8 @@ namespace xlConnector
 			catch (Exception x)
 			{
 				// Both catch blocks set LoadError instead of throwing, and Sheets may hold only
-				// the sheets read before the failure.
+				// the sheets read before the failure. A document already opened is closed here.
+				Document?.Dispose();
 				LoadError = new xlError(xlError.erType.Unknown, "Failed to load Excel file.", x);
 			}
 		}
@@ -200,9 +202,10 @@ namespace xlConnector
 				// Name the sheet that we are creating
 				if (name == "")
 				{
-					// A default name such as "Sheet4" can collide with an existing sheet name,
-					// because this code never checks for one.
-					name = "Sheet" + sheetId;
+					// The default name counts up from the new ID, e.g. "Sheet4", until no sheet
+					// has it (sheet names are unique whatever their case).
+					for (uint n = sheetId; name == "" || sheets.Elements<Sheet>().Any(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase)); n++)
+						name = "Sheet" + n;
 				}
 
 				// Append a new worksheet and associate it with the workbook
