@@ -173,9 +173,9 @@ namespace xlConnector.Tests
 			f.Close();
 			f = new xlFile(path, true);
 			xlSheet s = f.Sheets[0];
-			Assert.Null(s.Save());
+			s.Save();
 			s.mySheet.AppendChild(new StorageFailure());
-			Assert.IsType<System.IO.IsolatedStorage.IsolatedStorageException>(s.Save().Ex);
+			Assert.Throws<System.IO.IsolatedStorage.IsolatedStorageException>(() => s.Save());
 			s.mySheet.LastChild.Remove();
 			f.Close();
 		}

@@ -104,8 +104,8 @@ namespace xlConnector
 			// If we still don't have the sheet, then the sheet does not exist
 			if (foundSheet == null)
 			{
-				// The other methods that return xlError report a missing sheet as an error, while
-				// SaveSheet just does nothing and returns null.
+				// Methods that return xlError report a missing sheet as an error, while SaveSheet
+				// just does nothing.
 				return new xlError(xlError.erType.Unknown, "Sheet '" + sheetName + "' does not exist.");
 			}
 			else
@@ -127,15 +127,14 @@ namespace xlConnector
 
 		// ////////////////// CLEANUP ////////////////
 		// Save the sheet
-		public xlError SaveSheet(string sheetName)
+		public void SaveSheet(string sheetName)
 		{
 			xlSheet foundSheet = FindSheet(sheetName);
 			// If we still don't have the sheet, then the sheet does not exist
 			if (foundSheet != null)
 			{
-				return foundSheet.Save();
+				foundSheet.Save();
 			}
-			return null;
 		}
 
 		// ///////////////// FIND DATA ////////////////

@@ -207,18 +207,20 @@ namespace xlConnector
             }
         }
 
-        public xlError Save()
+        public void Save()
         {
             try
             {
                 mySheet.Save();
                 myFile.StringTable?.Save();
-                return null;
+
             }
             catch (IsolatedStorageException ex)
             {
-                // Only storage failures are caught here. They are returned as an xlError.
-                return new xlError(xlError.erType.Unknown, "Failed to save sheet '" + SheetName + "'.", ex);
+                // A storage failure is kept, so that the next failed SetCellValue can report it,
+                // and passed on to the caller, whose save did not happen.
+                _storageException = ex;
+                throw;
             }
         }
 
