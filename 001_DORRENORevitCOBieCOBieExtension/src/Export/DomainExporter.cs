@@ -87,7 +87,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 			{
 				// Only links that already carry the COBie data store are pre-checked in the
 				// dialog.
-				bool dsChk = DORRENO.Revit.Common.XSMgr.XSManager.DoesDocumentHaveFieldData(cdoc, "6f6a9a2a-414a-4973-9307-96b37b79878d", "COBieDataStore");
+				bool dsChk = DORRENO.Revit.Common.XSMgr.XSManager.DoesDocumentHaveFieldData(cdoc, SharedData.XSID, SharedData.XSDataName);
 				window.myVM.Links.Add(new LinkVM() { FilePath = cdoc.PathName, HasCobieData = dsChk, IsChecked = dsChk });
 			}
 
@@ -483,7 +483,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 				{
 					DateTime dt = (DateTime)con.CreationTime.ValueAsDate;
 					// The sortable format without a time zone, e.g. 2010-05-04T13:07:00.
-					SetCellValue(fw, sht, con.CreationTime.COBieColumn, curRow, dt.ToString("yyyy-MM-ddTHH:mm:ss"), ref errorColumns);
+					SetCellValue(fw, sht, con.CreationTime.COBieColumn, curRow, dt.ToString(SharedData.DateTimeFormat), ref errorColumns);
 				}
 				SetCellValue(fw, sht, "ExtSystem", curRow, this._revitInfo, ref errorColumns);
 				SetCellValue(fw, sht, "ExtObject", curRow, "IfcPersonAndOrganization", ref errorColumns);
