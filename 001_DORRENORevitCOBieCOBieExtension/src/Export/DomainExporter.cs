@@ -112,7 +112,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 			// Each enabled sheet of each document, plus the final "Finalizing" step per document,
 			// advances the bar by this amount. Example: with TotalSheets = 8 and two links
 			// checked, 100 / (8 * 3) ≈ 4.17 per step.
-			double incrimentAmount = (100d / ((double)window.myVM.TotalSheets * (window.myVM.Links.Count(x => x.IsChecked) + 1))); // Number of documents, plus the base file
+			double incrementAmount = (100d / ((double)window.myVM.TotalSheets * (window.myVM.Links.Count(x => x.IsChecked) + 1))); // Number of documents, plus the base file
 			double currentAmount = 0;
 			string templatePath = System.IO.Path.GetDirectoryName(typeof(DomainExporter).Assembly.Location);
 			
@@ -259,7 +259,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 					{
 						if (window.myVM.ExportContact)
 						{
-							currentAmount += incrimentAmount;
+							currentAmount += incrementAmount;
 							dProgress.UpdateProgress(currentAmount, docName + " - Filling Contacts Worksheet");
 							SharedData.Log.AddLine("Exporting Contacts", modCode);
 
@@ -275,7 +275,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 
 						if (window.myVM.ExportFacility)
 						{
-							currentAmount += incrimentAmount;
+							currentAmount += incrementAmount;
 							dProgress.UpdateProgress(currentAmount, docName + " - Filling Facility Worksheet");
 							SharedData.Log.AddLine("Exporting Facility", modCode);
 
@@ -289,7 +289,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 
 						if (window.myVM.ExportFloor)
 						{
-							currentAmount += incrimentAmount;
+							currentAmount += incrementAmount;
 							dProgress.UpdateProgress(currentAmount, docName + " - Filling Floor Worksheet");
 							SharedData.Log.AddLine("Exporting Floor", modCode);
 							Exception floorException = ExportFloor(fw, exportDocument, "Floor", docParameterMap, docXS, window.myVM.ExportAttribute, window.myVM.ExportCoordinate, writeMode, ref cobieValidation);
@@ -302,7 +302,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 
 						if (window.myVM.ExportSpace)
 						{
-							currentAmount += incrimentAmount;
+							currentAmount += incrementAmount;
 							dProgress.UpdateProgress(currentAmount, docName + " - Filling Space Worksheet");
 							SharedData.Log.AddLine("Exporting Space", modCode);
 							Exception spaceException = ExportSpace(fw, exportDocument, "Space", docParameterMap, docXS, window.myVM.ExportAttribute, window.myVM.ExportCoordinate, writeMode, ref cobieValidation);
@@ -315,7 +315,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 
 						if (window.myVM.ExportZone)
 						{
-							currentAmount += incrimentAmount;
+							currentAmount += incrementAmount;
 							dProgress.UpdateProgress(currentAmount, docName + " - Filling Zone Worksheet");
 							SharedData.Log.AddLine("Exporting Zone", modCode);
 
@@ -329,7 +329,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 
 						if (window.myVM.ExportSystem)
 						{
-							currentAmount += incrimentAmount;
+							currentAmount += incrementAmount;
 							dProgress.UpdateProgress(currentAmount, docName + " - Filling System Worksheet");
 							SharedData.Log.AddLine("Exporting System", modCode);
 							Exception systemException = ExportSystem(fw, exportDocument, "System", docParameterMap, docXS, window.myVM.ExportAttribute, writeMode, ref cobieValidation);
@@ -342,7 +342,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 
 						if (window.myVM.ExportType)
 						{
-							currentAmount += incrimentAmount;
+							currentAmount += incrementAmount;
 							dProgress.UpdateProgress(currentAmount, docName + " - Filling Type Worksheet");
 							SharedData.Log.AddLine("Exporting Type", modCode);
 							Exception typeException = ExportType(fw, exportDocument, "Type", docXS, docParameterMap, window.myVM.ExportAttribute, writeMode, ref cobieValidation);
@@ -356,18 +356,18 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 
 						if (window.myVM.ExportComponent)
 						{
-							currentAmount += incrimentAmount;
+							currentAmount += incrementAmount;
 							dProgress.UpdateProgress(currentAmount, docName + " - Filling Component Worksheet");
 							SharedData.Log.AddLine("Exporting Component", modCode);
-							Exception typeException = ExportComponent(fw, exportDocument, "Component", docParameterMap, docXS, window.myVM.ExportAttribute, window.myVM.ExportCoordinate, writeMode, ref cobieValidation);
-							if (typeException != null)
+							Exception componentException = ExportComponent(fw, exportDocument, "Component", docParameterMap, docXS, window.myVM.ExportAttribute, window.myVM.ExportCoordinate, writeMode, ref cobieValidation);
+							if (componentException != null)
 							{
-								message += "Error in component sheet for model '" + docName + "', export may not have completed properly: " + typeException + "\n\n";
-								SharedData.Log.AddLine(typeException.ToString(), modCode);
+								message += "Error in component sheet for model '" + docName + "', export may not have completed properly: " + componentException + "\n\n";
+								SharedData.Log.AddLine(componentException.ToString(), modCode);
 							}
 						}
 
-						currentAmount += incrimentAmount;
+						currentAmount += incrementAmount;
 						dProgress.UpdateProgress(currentAmount, docName + " - Finalizing");
 					}
 					catch (System.IO.IsolatedStorage.IsolatedStorageException isoEx)
