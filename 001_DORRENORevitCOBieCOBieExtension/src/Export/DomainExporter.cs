@@ -1424,16 +1424,15 @@ namespace DORRENO.Revit.COBie.COBieExtension.Export
 			switch (e)
 			{
 				#region Floor Specialized
-				case Level floor:
+				case Level eFloor:
 
-					Level eFloor = floor;
 					FilteredElementCollector fl = new FilteredElementCollector(e.Document);
 					ElementLevelFilter elemLevelFilter = new ElementLevelFilter(eFloor.Id);
-					IEnumerable<Element> cats = fl.WhereElementIsNotElementType().WherePasses(elemLevelFilter);
+					IEnumerable<Element> levelElements = fl.WhereElementIsNotElementType().WherePasses(elemLevelFilter);
 
 					double? xMin = null, yMin = null, zMin = null, xMax = null, yMax = null, zMax = null;
 
-					foreach (Element c in cats)
+					foreach (Element c in levelElements)
 					{
 						try
 						{
