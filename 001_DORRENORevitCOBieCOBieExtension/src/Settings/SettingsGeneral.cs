@@ -32,13 +32,13 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
         private NamingConfiguration _nameSpaces = new NamingConfiguration(Enums.NamingTypes.Spaces);
         private Enums.ListOptions _optZones;
         private NamingConfiguration _nameType = new NamingConfiguration(Enums.NamingTypes.Types);
-        private Enums.PriorityOptions _p1 = Enums.PriorityOptions.OmniClass;
-        private Enums.PriorityOptions _p2;
-        private Enums.PriorityOptions _p3 = Enums.PriorityOptions.Keynote;
+        private Enums.PriorityOptions _firstPriority = Enums.PriorityOptions.OmniClass;
+        private Enums.PriorityOptions _secondPriority;
+        private Enums.PriorityOptions _thirdPriority = Enums.PriorityOptions.Keynote;
         /// <summary>
         /// Fixed at NA; no setter writes this field.
         /// </summary>
-        private Enums.PriorityOptions _p4 = Enums.PriorityOptions.NA;
+        private Enums.PriorityOptions _fourthPriority = Enums.PriorityOptions.NA;
         private bool _typePropDesc;
         private NamingConfiguration _nameComponent = new NamingConfiguration(Enums.NamingTypes.Components);
         private NamingConfiguration _nameSystem = new NamingConfiguration(Enums.NamingTypes.Systems);
@@ -303,40 +303,40 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
         }
         public Enums.PriorityOptions FirstPriority
         {
-            get { return _p1; }
+            get { return _firstPriority; }
             set
             {
-                if (_p1 == value) return;
-                bool p2 = false;
-                bool p3 = false;
+                if (_firstPriority == value) return;
+                bool secondSwapped = false;
+                bool thirdSwapped = false;
                 // When the new first choice is already held by the second or third slot, that slot
                 // takes the old first value, so the three slots stay distinct. Both checks read
-                // _p1 before it is overwritten; moving the assignment above them would copy the
+                // _firstPriority before it is overwritten; moving the assignment above them would copy the
                 // new value into both slots. Example: with first OmniClass and third Keynote,
                 // setting first to Keynote leaves first Keynote and third OmniClass.
-                if (_p2 == value) { _p2 = _p1; p2 = true; }
-                if (_p3 == value) { _p3 = _p1; p3 = true; }
-                _p1 = value;
+                if (_secondPriority == value) { _secondPriority = _firstPriority; secondSwapped = true; }
+                if (_thirdPriority == value) { _thirdPriority = _firstPriority; thirdSwapped = true; }
+                _firstPriority = value;
                 _dirty = true;
                 OnPropertyChanged("FirstPriority");
-                if (p2) OnPropertyChanged("SecondPriority");
-                if (p3) OnPropertyChanged("ThirdPriority");
+                if (secondSwapped) OnPropertyChanged("SecondPriority");
+                if (thirdSwapped) OnPropertyChanged("ThirdPriority");
                 OnPropertyChanged("SecondPriorityOptions");
                 OnPropertyChanged("ThirdPriorityOptions");
             }
         }
         public Enums.PriorityOptions SecondPriority
         {
-            get { return _p2; }
+            get { return _secondPriority; }
             set
             {
-                if (_p2 == value) return;
+                if (_secondPriority == value) return;
                 // Same swap as in FirstPriority, one level down: if the third slot already holds
                 // the new second choice, it takes the old second value. The first slot is never
                 // touched here, so SecondPriorityOptions is what keeps the first choice out of
                 // this setter.
-                if (_p3 == value) { _p3 = _p2; OnPropertyChanged("ThirdPriority"); }
-                _p2 = value;
+                if (_thirdPriority == value) { _thirdPriority = _secondPriority; OnPropertyChanged("ThirdPriority"); }
+                _secondPriority = value;
                 _dirty = true;
                 OnPropertyChanged("SecondPriority");
                 OnPropertyChanged("ThirdPriorityOptions");
@@ -344,13 +344,13 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
         }
         public Enums.PriorityOptions ThirdPriority
         {
-            get { return _p3; }
+            get { return _thirdPriority; }
             set
             {
                 // No swap happens here; distinctness from the first and second choices rests on
                 // ThirdPriorityOptions leaving those two out.
-                if (_p3 == value) return;
-                _p3 = value;
+                if (_thirdPriority == value) return;
+                _thirdPriority = value;
                 _dirty = true;
                 OnPropertyChanged("ThirdPriority");
             }
@@ -360,7 +360,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
         /// </summary>
         public Enums.PriorityOptions FourthPriority
         {
-            get { return _p4; }
+            get { return _fourthPriority; }
         }
 
         public List<string> FirstPriorityOptions
@@ -374,14 +374,14 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
             // first choice; every other value is offered only if it differs from the first choice.
             // This list is built fresh on each read, which is why FirstPriority raises a change
             // for it.
-            get { return Enum.GetValues(typeof(Enums.PriorityOptions)).Cast<Enums.PriorityOptions>().Where(x => x != _p1 || x == Enums.PriorityOptions.NA).Select(x => Enums.GetDisplayValue(x)).ToList(); }
+            get { return Enum.GetValues(typeof(Enums.PriorityOptions)).Cast<Enums.PriorityOptions>().Where(x => x != _firstPriority || x == Enums.PriorityOptions.NA).Select(x => Enums.GetDisplayValue(x)).ToList(); }
         }
         public List<string> ThirdPriorityOptions
         {
             // NA is always offered; any other value is offered only when it is neither the first
             // nor the second choice. FirstPriority and SecondPriority both raise a change for this
             // list because it depends on both.
-            get { return Enum.GetValues(typeof(Enums.PriorityOptions)).Cast<Enums.PriorityOptions>().Where(x => x == Enums.PriorityOptions.NA || (x != _p1 && x != _p2)).Select(x => Enums.GetDisplayValue(x)).ToList(); }
+            get { return Enum.GetValues(typeof(Enums.PriorityOptions)).Cast<Enums.PriorityOptions>().Where(x => x == Enums.PriorityOptions.NA || (x != _firstPriority && x != _secondPriority)).Select(x => Enums.GetDisplayValue(x)).ToList(); }
         }
         public bool UseDescFromTypeProps
         {
