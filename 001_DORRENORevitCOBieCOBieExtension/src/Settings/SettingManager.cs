@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Xml;
-using RevitStructs = DORRENO.Revit.COBie.COBieExtension.Settings.Enums;
 
 namespace DORRENO.Revit.COBie.COBieExtension.Settings
 {
@@ -179,7 +178,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                                     this.General.UseRevitID = Boolean.Parse(nd.InnerText);
                                     break;
                                 case "IDType":
-                                    this.General.IDType = (RevitStructs.IDStyle)Enum.Parse(typeof(RevitStructs.IDStyle), nd.InnerText);
+                                    this.General.IDType = (Enums.IDStyle)Enum.Parse(typeof(Enums.IDStyle), nd.InnerText);
                                     break;
                                 case "DescFromTypeProps":
                                     this.General.UseDescFromTypeProps = Boolean.Parse(nd.InnerText);
@@ -236,16 +235,16 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                                     this.General.SpacesByBoundingBox = Boolean.Parse(nd.InnerText);
                                     break;
                                 case "Linear":
-                                    this.General.Linear = (RevitStructs.LinearUnit)Enum.Parse(typeof(RevitStructs.LinearUnit), nd.InnerText);
+                                    this.General.Linear = (Enums.LinearUnit)Enum.Parse(typeof(Enums.LinearUnit), nd.InnerText);
                                     break;
                                 case "Area":
-                                    this.General.Area = (RevitStructs.AreaUnit)Enum.Parse(typeof(RevitStructs.AreaUnit), nd.InnerText);
+                                    this.General.Area = (Enums.AreaUnit)Enum.Parse(typeof(Enums.AreaUnit), nd.InnerText);
                                     break;
                                 case "Volume":
-                                    this.General.Volume = (RevitStructs.VolumeUnit)Enum.Parse(typeof(RevitStructs.VolumeUnit), nd.InnerText);
+                                    this.General.Volume = (Enums.VolumeUnit)Enum.Parse(typeof(Enums.VolumeUnit), nd.InnerText);
                                     break;
                                 case "MeasureStandard":
-                                    this.General.MeasurementStandard = (RevitStructs.MeasurementStandards)Enum.Parse(typeof(RevitStructs.MeasurementStandards), nd.InnerText);
+                                    this.General.MeasurementStandard = (Enums.MeasurementStandards)Enum.Parse(typeof(Enums.MeasurementStandards), nd.InnerText);
                                     break;
                                 case "MeasureOverride":
                                     this.General.MeasurementOverride = nd.InnerText;
@@ -459,16 +458,16 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                                 switch (ndUnit.Name)
                                 {
                                     case "Linear":
-                                        this.General.Linear = (RevitStructs.LinearUnit)Enum.Parse(typeof(RevitStructs.LinearUnit), ndUnit.InnerText);
+                                        this.General.Linear = (Enums.LinearUnit)Enum.Parse(typeof(Enums.LinearUnit), ndUnit.InnerText);
                                         break;
                                     case "Area":
-                                        this.General.Area = (RevitStructs.AreaUnit)Enum.Parse(typeof(RevitStructs.AreaUnit), ndUnit.InnerText);
+                                        this.General.Area = (Enums.AreaUnit)Enum.Parse(typeof(Enums.AreaUnit), ndUnit.InnerText);
                                         break;
                                     case "Volume":
-                                        this.General.Volume = (RevitStructs.VolumeUnit)Enum.Parse(typeof(RevitStructs.VolumeUnit), ndUnit.InnerText);
+                                        this.General.Volume = (Enums.VolumeUnit)Enum.Parse(typeof(Enums.VolumeUnit), ndUnit.InnerText);
                                         break;
                                     case "MeasureStandard":
-                                        this.General.MeasurementStandard = (RevitStructs.MeasurementStandards)Enum.Parse(typeof(RevitStructs.MeasurementStandards), ndUnit.InnerText);
+                                        this.General.MeasurementStandard = (Enums.MeasurementStandards)Enum.Parse(typeof(Enums.MeasurementStandards), ndUnit.InnerText);
                                         break;
                                     case "MeasureOverride":
                                         this.General.MeasurementOverride = ndUnit.InnerText;
@@ -740,7 +739,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                         int fieldIndex = 0;
                         foreach (XmlNode ndInner in ndSetting.ChildNodes)
                         {
-                            RevitStructs.NameFields field = (RevitStructs.NameFields)Enum.Parse(typeof(RevitStructs.NameFields), ndInner.Attributes["Value"].Value);
+                            Enums.NameFields field = (Enums.NameFields)Enum.Parse(typeof(Enums.NameFields), ndInner.Attributes["Value"].Value);
                             string fieldText = ndInner.Attributes["Text"].Value;
 
                             if (retVal.Fields.Count > fieldIndex)
