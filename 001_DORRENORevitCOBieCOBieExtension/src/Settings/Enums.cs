@@ -218,7 +218,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
         /// <summary>
         /// The categories that replaced the single OST_FabricationParts category.
         /// </summary>
-        public static List<BuiltInCategory> GetAllFablicationCategories()
+        public static List<BuiltInCategory> GetAllFabricationCategories()
         {
             return new List<BuiltInCategory>
             {

@@ -312,7 +312,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                                             if (el.Attributes["BIC"].Value == "OST_FabricationParts")
                                             {
                                                 //add all the fabrication categories
-                                                bics = Settings.Enums.GetAllFablicationCategories();
+                                                bics = Settings.Enums.GetAllFabricationCategories();
                                             }
                                             else
                                             {
