@@ -289,7 +289,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                                 case "CategorySettings":
                                     foreach (XmlNode el in nd.ChildNodes)
                                     {
-                                        CategoryData.RoomOptionTypes dimOption = (CategoryData.RoomOptionTypes)Enum.Parse(typeof(CategoryData.RoomOptionTypes), el.Attributes["Value"].Value);
+                                        CategoryData.RoomOptionTypes roomOption = (CategoryData.RoomOptionTypes)Enum.Parse(typeof(CategoryData.RoomOptionTypes), el.Attributes["Value"].Value);
                                         CategoryData.RoomOptionTypes defaultOption = (CategoryData.RoomOptionTypes)Enum.Parse(typeof(CategoryData.RoomOptionTypes), el.Attributes["Default"].Value);
                                         CategoryData.RoomOptionTypes allMepOption = (CategoryData.RoomOptionTypes)Enum.Parse(typeof(CategoryData.RoomOptionTypes), el.Attributes["AllMEP"].Value);
                                         CategoryData.RoomOptionTypes mepRunOption = (CategoryData.RoomOptionTypes)Enum.Parse(typeof(CategoryData.RoomOptionTypes), el.Attributes["MEPRun"].Value);
@@ -304,7 +304,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                                                 settings = new CategoryData(nm, BuiltInCategory.INVALID, defaultOption, allMepOption, mepRunOption);
                                                 General.CategorySettings.Add(settings);
                                             }
-                                            settings.asRoom = (dimOption == CategoryData.RoomOptionTypes.Room);
+                                            settings.asRoom = (roomOption == CategoryData.RoomOptionTypes.Room);
                                         }
                                         else
                                         {
@@ -320,15 +320,15 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                                                 bics.Add(bic);
                                             }
 
-                                            foreach (BuiltInCategory bic2 in bics)
+                                            foreach (BuiltInCategory bic in bics)
                                             {
-                                                CategoryData settings = this.General.CategorySettings.FirstOrDefault(x => x.BICValue == bic2);
+                                                CategoryData settings = this.General.CategorySettings.FirstOrDefault(x => x.BICValue == bic);
                                                 if (settings == null)
                                                 {
-                                                    settings = new CategoryData(string.Empty, bic2, defaultOption, allMepOption, mepRunOption);
+                                                    settings = new CategoryData(string.Empty, bic, defaultOption, allMepOption, mepRunOption);
                                                     this.General.CategorySettings.Add(settings);
                                                 }
-                                                settings.asRoom = (dimOption == CategoryData.RoomOptionTypes.Room);
+                                                settings.asRoom = (roomOption == CategoryData.RoomOptionTypes.Room);
                                             }
                                         }
                                     }
@@ -570,7 +570,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                         case "Spaces":
                             foreach (XmlNode ndSpace in nd.ChildNodes)
                             {
-                                CategoryData.RoomOptionTypes dimOption = (CategoryData.RoomOptionTypes)Enum.Parse(typeof(CategoryData.RoomOptionTypes), ndSpace.Attributes["Value"].Value);
+                                CategoryData.RoomOptionTypes roomOption = (CategoryData.RoomOptionTypes)Enum.Parse(typeof(CategoryData.RoomOptionTypes), ndSpace.Attributes["Value"].Value);
                                 CategoryData.RoomOptionTypes defaultOption = (CategoryData.RoomOptionTypes)Enum.Parse(typeof(CategoryData.RoomOptionTypes), ndSpace.Attributes["Default"].Value);
                                 CategoryData.RoomOptionTypes allMepOption = (CategoryData.RoomOptionTypes)Enum.Parse(typeof(CategoryData.RoomOptionTypes), ndSpace.Attributes["AllMEP"].Value);
                                 CategoryData.RoomOptionTypes mepRunOption = (CategoryData.RoomOptionTypes)Enum.Parse(typeof(CategoryData.RoomOptionTypes), ndSpace.Attributes["MEPRun"].Value);
@@ -597,7 +597,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                                         General.CategorySettings.Add(settings);
                                     }
                                 }
-                                settings.asRoom = (dimOption == CategoryData.RoomOptionTypes.Room);
+                                settings.asRoom = (roomOption == CategoryData.RoomOptionTypes.Room);
                             }
                             break;
                         case "Attributes":
