@@ -10,7 +10,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
     [DebuggerDisplay("{CatName} : {Cat}")]
     public class CategoryParameterData : NotifyBase
     {
-        private bool _exp;
+        private bool _isExpanded;
 
         public ObservableCollection<ParamList> ParamLists { get; set; }
 
@@ -22,12 +22,12 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
         {
             get
             {
-                return _exp;
+                return _isExpanded;
             }
             set
             {
-                if (_exp == value) return;
-                _exp = value;
+                if (_isExpanded == value) return;
+                _isExpanded = value;
                 OnPropertyChanged(nameof(IsExpanded));
             }
         }

@@ -18,7 +18,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
             Type
         }
 
-        private bool _exp;
+        private bool _isExpanded;
 
         public ParameterTypes ParamType { get; }
 
@@ -26,11 +26,11 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
 
         public bool IsExpanded
         {
-            get { return _exp; }
+            get { return _isExpanded; }
             set
             {
-                if (_exp == value) return;
-                _exp = value;
+                if (_isExpanded == value) return;
+                _isExpanded = value;
                 OnPropertyChanged(nameof(IsExpanded));
             }
         }
@@ -79,7 +79,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
 
         private ParamList(ParamList cloneBase) : this(cloneBase.ParamType)
         {
-            _exp = cloneBase._exp;
+            _isExpanded = cloneBase._isExpanded;
             foreach (var p in cloneBase.Params)
             {
                 Params.Add(p.Clone());

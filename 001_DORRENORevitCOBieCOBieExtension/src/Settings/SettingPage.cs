@@ -10,7 +10,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
     public class SettingPage : NotifyBase
     {
         #region fields
-        private bool _select;
+        private bool _isSelected;
         private readonly FrameworkElement _content;
         #endregion
 
@@ -23,14 +23,14 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
 
         public bool isSelected
         {
-            get { return _select; }
+            get { return _isSelected; }
             set
             {
                 // The event is raised only on a real change, so setting the same value again does
                 // not notify bindings.
-                if (_select != value)
+                if (_isSelected != value)
                 {
-                    _select = value;
+                    _isSelected = value;
                     OnPropertyChanged("isSelected");
                 }
             }
