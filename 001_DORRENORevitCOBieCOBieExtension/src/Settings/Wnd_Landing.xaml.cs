@@ -138,10 +138,10 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
         {
             // Each open starts from a new Custom map marked clean, so IsDirty afterwards shows
             // only edits made in this dialog.
-            ParameterMap symbolMap = new ParameterMap(_doc, SharedData.myXS);
-            symbolMap.System = ParameterMap.ParameterSystems.Custom;
-            symbolMap.Clean();
-            Wnd_Mappings win = new Wnd_Mappings(symbolMap, _doc);
+            ParameterMap paramMap = new ParameterMap(_doc, SharedData.myXS);
+            paramMap.System = ParameterMap.ParameterSystems.Custom;
+            paramMap.Clean();
+            Wnd_Mappings win = new Wnd_Mappings(paramMap, _doc);
             if (win.ShowDialog() != true)
                 return;
             // If it's dirty then save off a new set
