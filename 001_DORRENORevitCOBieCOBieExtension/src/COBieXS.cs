@@ -82,7 +82,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
             if (_wizard == null && !XSMgr.StartupError)
             {
                 _wizard = new WizardVM();
-                string wizData = XSMgr.getFieldData("COBieDataStore", true);
+                string wizData = XSMgr.getFieldData(SharedData.XSDataName, true);
                 _wizard.Initialize(RevDoc, wizData, this, docParameterMap);
             }
             return _wizard;
@@ -172,11 +172,11 @@ namespace DORRENO.Revit.COBie.COBieExtension
 
             #region Storage Managers
 
-            bool needsUpdate = (Schema.Lookup(new Guid("6f6a9a2a-414a-4973-9307-96b37b79878d")) == null);
-            XSMgr = new XSManager(myDoc, "6f6a9a2a-414a-4973-9307-96b37b79878d", "", "COBie_XS", 
-                "Extensible storage data related to COBie extension.", SharedData.GetFields());
-            XSMgrZones = new XSManager(myDoc, "e0fc673a-2f54-4f88-b168-186716faaff4", "", "COBie_XS_Zones",
-                "Extensible storage data related to COBie extension Zones.", SharedData.GetFieldsZones());
+            bool needsUpdate = (Schema.Lookup(new Guid(SharedData.XSID)) == null);
+            XSMgr = new XSManager(myDoc, SharedData.XSID, SharedData.XSVendor, SharedData.XSName, 
+                SharedData.XSDesc, SharedData.GetFields());
+            XSMgrZones = new XSManager(myDoc, SharedData.XSIDZones, SharedData.XSVendor, SharedData.XSNameZones,
+                SharedData.XSDescZones, SharedData.GetFieldsZones());
             if(needsUpdate)
             {
                 UpgradeOld(myDoc);
@@ -232,7 +232,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
                     return new Exception("Failed to start extensible storage; zone manager may not function properly.");
                 }
             }
-            string zones = XSMgrZones.getFieldData("Zones", !revDoc.IsLinked);
+            string zones = XSMgrZones.getFieldData(SharedData.XSZoneName, !revDoc.IsLinked);
             if (!string.IsNullOrEmpty(zones))
             {
                 XmlDocument doc = new XmlDocument();
@@ -276,7 +276,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
             {
                 return new Exception("Failed to start extensible storage; zone manager may not function properly.");
             }
-            if (XSMgrZones.setFieldData("Zones", vm.TempSaveData.OuterXml, "Save Zones"))
+            if (XSMgrZones.setFieldData(SharedData.XSZoneName, vm.TempSaveData.OuterXml, "Save Zones"))
             {
                 return null;
             }
@@ -300,8 +300,8 @@ namespace DORRENO.Revit.COBie.COBieExtension
             }
             string result = string.Empty;
             //ContactId set
-            XSManager xsmgr = new XSManager(myDoc, "6f6a9a2a-414a-4973-9307-96b37b79878d", "", "COBie_XS",
-                "Extensible storage data related to COBie extension.", SharedData.GetFields());
+            XSManager xsmgr = new XSManager(myDoc, SharedData.XSID, SharedData.XSVendor, SharedData.XSName,
+                SharedData.XSDesc, SharedData.GetFields());
             if (xsmgr.StartupError)
             {
                 result += "Error starting main XS Manager, could not clear data\r\n";
@@ -310,7 +310,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
             {
                 try
                 {
-                    result += xsmgr.setFieldData("IDList", string.Empty, "Reset Contact Id's") ? "Successfully reset contact id's\r\n" : "Failed to reset contact id's\r\n";
+                    result += xsmgr.setFieldData(SharedData.XSContactIDsName, string.Empty, "Reset Contact Id's") ? "Successfully reset contact id's\r\n" : "Failed to reset contact id's\r\n";
                 }
                 catch (Exception e)
                 {
@@ -318,7 +318,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
                 }
                 try
                 {
-                    result += xsmgr.setFieldData("COBieDataStore", string.Empty, "Reset Settings and Contacts") ? "Successfully reset settings and contacts\r\n" : "Failed to reset settings and contacts\r\n";
+                    result += xsmgr.setFieldData(SharedData.XSDataName, string.Empty, "Reset Settings and Contacts") ? "Successfully reset settings and contacts\r\n" : "Failed to reset settings and contacts\r\n";
                 }
                 catch (Exception e)
                 {
@@ -326,8 +326,8 @@ namespace DORRENO.Revit.COBie.COBieExtension
                 }
             }
 
-            XSManager xsmgrZones = new XSManager(myDoc, "e0fc673a-2f54-4f88-b168-186716faaff4", "", "COBie_XS_Zones",
-                "Extensible storage data related to COBie extension Zones.", SharedData.GetFieldsZones());
+            XSManager xsmgrZones = new XSManager(myDoc, SharedData.XSIDZones, SharedData.XSVendor, SharedData.XSNameZones,
+                SharedData.XSDescZones, SharedData.GetFieldsZones());
             if (xsmgrZones.StartupError)
             {
                 result += "Error starting zones manager, could not clear data\r\n";
@@ -337,7 +337,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
                 //Zones
                 try
                 {
-                    result += xsmgrZones.setFieldData("Zones", string.Empty, "Reset Zones") ? "Successfully reset zones\r\n" : "Failed to reset zones\r\n";
+                    result += xsmgrZones.setFieldData(SharedData.XSZoneName, string.Empty, "Reset Zones") ? "Successfully reset zones\r\n" : "Failed to reset zones\r\n";
                 }
                 catch (Exception e)
                 {
@@ -354,8 +354,8 @@ namespace DORRENO.Revit.COBie.COBieExtension
                 return "Project Information is null, No COBie data exists";
             }
             string result = string.Empty;
-            XSManager xsmgr = new XSManager(myDoc, "6f6a9a2a-414a-4973-9307-96b37b79878d", "", "COBie_XS",
-                "Extensible storage data related to COBie extension.", SharedData.GetFields());
+            XSManager xsmgr = new XSManager(myDoc, SharedData.XSID, SharedData.XSVendor, SharedData.XSName,
+                SharedData.XSDesc, SharedData.GetFields());
             if (xsmgr.StartupError)
             {
                 result += "Error starting main XS Manager, could not get data\r\n";
@@ -364,7 +364,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
             {
                 try
                 {
-                    string cobieData = xsmgr.getFieldData("COBieDataStore", true);
+                    string cobieData = xsmgr.getFieldData(SharedData.XSDataName, true);
                     if (!string.IsNullOrEmpty(cobieData))
                     {
                         try
@@ -394,8 +394,8 @@ namespace DORRENO.Revit.COBie.COBieExtension
             }
             string result = string.Empty;
             //ContactId set
-            XSManager xsmgr = new XSManager(myDoc, "6f6a9a2a-414a-4973-9307-96b37b79878d", "", "COBie_XS",
-                "Extensible storage data related to COBie extension.", SharedData.GetFields());
+            XSManager xsmgr = new XSManager(myDoc, SharedData.XSID, SharedData.XSVendor, SharedData.XSName,
+                SharedData.XSDesc, SharedData.GetFields());
             if (xsmgr.StartupError)
             {
                 result += "Error starting main XS Manager, could not get data\r\n";
@@ -404,7 +404,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
             {
                 try
                 {
-                    string refData = xsmgr.getFieldData("IDList", true);
+                    string refData = xsmgr.getFieldData(SharedData.XSContactIDsName, true);
                     if (!string.IsNullOrEmpty(refData))
                     {
                         try
@@ -433,8 +433,8 @@ namespace DORRENO.Revit.COBie.COBieExtension
                 return "Project Information is null, No COBie data exists";
             }
             string result = string.Empty;
-            XSManager xsmgrZones = new XSManager(myDoc, "e0fc673a-2f54-4f88-b168-186716faaff4", "", "COBie_XS_Zones",
-                "Extensible storage data related to COBie extension Zones.", SharedData.GetFieldsZones());
+            XSManager xsmgrZones = new XSManager(myDoc, SharedData.XSIDZones, SharedData.XSVendor, SharedData.XSNameZones,
+                SharedData.XSDescZones, SharedData.GetFieldsZones());
             if (xsmgrZones.StartupError)
             {
                 result += "Error starting Zones XS Manager, could not get data\r\n";
@@ -444,7 +444,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
                 //Zones
                 try
                 {
-                    string rawData = xsmgrZones.getFieldData("Zones", true);
+                    string rawData = xsmgrZones.getFieldData(SharedData.XSZoneName, true);
                     if (!string.IsNullOrEmpty(rawData))
                     {
                         try
@@ -514,8 +514,8 @@ namespace DORRENO.Revit.COBie.COBieExtension
                     }
                     docBase.AppendChild(parentNode);
 
-                    bool upgraded = XSMgr.setFieldData("IDList", refData, "Upgrade References");
-                    upgraded &= XSMgr.setFieldData("COBieDataStore", docBase.OuterXml, "Upgrade Settings and Contacts");
+                    bool upgraded = XSMgr.setFieldData(SharedData.XSContactIDsName, refData, "Upgrade References");
+                    upgraded &= XSMgr.setFieldData(SharedData.XSDataName, docBase.OuterXml, "Upgrade Settings and Contacts");
                     try
                     {
                         using (Transaction t = new Transaction(myDoc, "Delete Old COBie XS"))
@@ -540,7 +540,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
                 if (oldData.IsValid())
                 {
                     string conData = oldData.Get<string>(oldZoneSchema.GetField("Zones"));
-                    zonesUpgraded = XSMgrZones.setFieldData("Zones", conData, "Upgrade Zones");
+                    zonesUpgraded = XSMgrZones.setFieldData(SharedData.XSZoneName, conData, "Upgrade Zones");
                 }
                 try
                 {
@@ -563,7 +563,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
             bool hasToolkitData = false;
             #region Reference Id's
 
-            string refData = XSMgr.getFieldData("IDList", true);
+            string refData = XSMgr.getFieldData(SharedData.XSContactIDsName, true);
             _refMgr = new ReferenceManager(refData, RevDoc.Application.Username);
 
             #endregion
@@ -637,7 +637,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
             {
                 #region Contacts and Settings
 
-                string wizData = XSMgr.getFieldData("COBieDataStore", true);
+                string wizData = XSMgr.getFieldData(SharedData.XSDataName, true);
                 _contactVM = new ContactDialogVM(wizData, _refMgr);
 
 
