@@ -488,11 +488,11 @@ namespace DORRENO.Revit.COBie.COBieExtension
                     XmlAttribute vers = docBase.CreateAttribute("Version");
                     vers.Value = "2.0";
                     parentNode.Attributes.Append(vers);
-                    XmlDocument temp = new XmlDocument();
+                    XmlDocument contactsDoc = new XmlDocument();
                     try
                     {
-                        temp.LoadXml(conData);
-                        XmlNode node = temp.GetElementsByTagName("ContactList")[0];
+                        contactsDoc.LoadXml(conData);
+                        XmlNode node = contactsDoc.GetElementsByTagName("ContactList")[0];
                         XmlNode impNode = docBase.ImportNode(node, true);
                         parentNode.AppendChild(impNode);
                     }
@@ -500,11 +500,11 @@ namespace DORRENO.Revit.COBie.COBieExtension
                     {
                         //do nothing
                     }
-                    XmlDocument temp2 = new XmlDocument();
+                    XmlDocument settingsDoc = new XmlDocument();
                     try
                     {
-                        temp2.LoadXml(setData);
-                        XmlNode node = temp2.GetElementsByTagName("COBieSettings")[0];
+                        settingsDoc.LoadXml(setData);
+                        XmlNode node = settingsDoc.GetElementsByTagName("COBieSettings")[0];
                         XmlNode impNode = docBase.ImportNode(node, true);
                         parentNode.AppendChild(impNode);
                     }
@@ -539,8 +539,8 @@ namespace DORRENO.Revit.COBie.COBieExtension
                 bool zonesUpgraded = true;
                 if (oldData.IsValid())
                 {
-                    string conData = oldData.Get<string>(oldZoneSchema.GetField("Zones"));
-                    zonesUpgraded = XSMgrZones.setFieldData(SharedData.XSZoneName, conData, "Upgrade Zones");
+                    string zoneData = oldData.Get<string>(oldZoneSchema.GetField("Zones"));
+                    zonesUpgraded = XSMgrZones.setFieldData(SharedData.XSZoneName, zoneData, "Upgrade Zones");
                 }
                 try
                 {
@@ -587,8 +587,7 @@ namespace DORRENO.Revit.COBie.COBieExtension
                             int length = BitConverter.ToInt32(bytes, 0);
                             MemoryStream ms = new MemoryStream(bytes, 4, bytes.Length - 4);
                             ms.Position = 0;
-                            Object o = serializer.Deserialize(ms);
-                            StoredCOBieContacts scc = (StoredCOBieContacts)o;
+                            StoredCOBieContacts scc = (StoredCOBieContacts)serializer.Deserialize(ms);
                             hasToolkitData = true;
                             _contactVM = new ContactDialogVM();
                             Contact tempCon = new Contact("toolkit@upgrade", "toolkit@upgrade",
