@@ -109,18 +109,18 @@ namespace DORRENO.Revit.Common.XSMgr
             }
             // This family-or-project choice is repeated in four places and must stay identical, or
             // reads will not find what was written.
-            Element revitDoc = null;
+            Element storageElement = null;
             //The entity is placed on the owner family or on the project information element.
             if (RevitDoc.IsFamilyDocument)
             {
-                revitDoc = RevitDoc.OwnerFamily;
+                storageElement = RevitDoc.OwnerFamily;
             }
             else
             {
-                revitDoc = RevitDoc.ProjectInformation;
+                storageElement = RevitDoc.ProjectInformation;
             }
             // When nothing is attached, GetEntity returns an invalid entity rather than null.
-            Entity entity = revitDoc.GetEntity(_schema);
+            Entity entity = storageElement.GetEntity(_schema);
             if (!entity.IsValid())
             {
                 // Pass false to read without modifying the document; every field then reads as
@@ -152,7 +152,7 @@ namespace DORRENO.Revit.Common.XSMgr
 
                 // Fetch the entity again, because the one attached is only on the element, not in
                 // the local variable.
-                entity = revitDoc.GetEntity(_schema);
+                entity = storageElement.GetEntity(_schema);
             }
             // fieldName must be one of the keys the schema was built with.
             return entity.Get<string>(_schema.GetField(fieldName));
@@ -167,16 +167,16 @@ namespace DORRENO.Revit.Common.XSMgr
             }
             try
             {
-                Element revitDoc = null;
+                Element storageElement = null;
                 if (RevitDoc.IsFamilyDocument)
                 {
-                    revitDoc = RevitDoc.OwnerFamily;
+                    storageElement = RevitDoc.OwnerFamily;
                 }
                 else
                 {
-                    revitDoc = RevitDoc.ProjectInformation;
+                    storageElement = RevitDoc.ProjectInformation;
                 }
-                Entity entity = revitDoc.GetEntity(_schema);
+                Entity entity = storageElement.GetEntity(_schema);
 
 
                 if (!entity.IsValid())
@@ -202,7 +202,7 @@ namespace DORRENO.Revit.Common.XSMgr
                         }
                     }
 
-                    entity = revitDoc.GetEntity(_schema);
+                    entity = storageElement.GetEntity(_schema);
                 }
 
                 Field fld = _schema.GetField(fieldName);
@@ -214,7 +214,7 @@ namespace DORRENO.Revit.Common.XSMgr
                         {
                             trans.Start();
                             entity.Set<string>(fld, fieldValue);
-                            revitDoc.SetEntity(entity);
+                            storageElement.SetEntity(entity);
                             trans.Commit();
                         }
                     }
@@ -224,7 +224,7 @@ namespace DORRENO.Revit.Common.XSMgr
                         {
                             subtrans.Start();
                             entity.Set<string>(fld, fieldValue);
-                            revitDoc.SetEntity(entity);
+                            storageElement.SetEntity(entity);
                             subtrans.Commit();
                         }
 
@@ -248,16 +248,16 @@ namespace DORRENO.Revit.Common.XSMgr
             Schema schema = Schema.Lookup(new Guid(schemaId));
             if (schema != null)
             {
-                Element revitDoc = null;
+                Element storageElement = null;
                 if (doc.IsFamilyDocument)
                 {
-                    revitDoc = doc.OwnerFamily;
+                    storageElement = doc.OwnerFamily;
                 }
                 else
                 {
-                    revitDoc = doc.ProjectInformation;
+                    storageElement = doc.ProjectInformation;
                 }
-                Entity entity = revitDoc.GetEntity(schema);
+                Entity entity = storageElement.GetEntity(schema);
                 if (entity.IsValid())
                 {
                     return string.IsNullOrEmpty(entity.Get<string>(schema.GetField(fieldName))) ? false : true;
@@ -319,18 +319,18 @@ namespace DORRENO.Revit.Common.XSMgr
                 entity.Set<string>(fld,string.Empty);
             }
             // Attach the schema (empty) entity to the owner family or the project information element
-            Element revitDoc = null;
+            Element storageElement = null;
             if (RevitDoc.IsFamilyDocument)
             {
-                revitDoc = RevitDoc.OwnerFamily;
+                storageElement = RevitDoc.OwnerFamily;
             }
             else
             {
-                revitDoc = RevitDoc.ProjectInformation;
+                storageElement = RevitDoc.ProjectInformation;
             }
             // This replaces any entity of this schema already on the element, leaving every field
             // empty.
-            revitDoc.SetEntity(entity);
+            storageElement.SetEntity(entity);
         }
     }
 }
