@@ -1140,20 +1140,19 @@ namespace DORRENO.Revit.COBie.COBieExtension {
 				case NameFields.ElementId:
 					return e.Id.IntegerValue.ToString();
 				case NameFields.Family:
-					var nonType = e;
-					if(nonType != null) {
-						var famSym = nonType as FamilySymbol;
+					if(e != null) {
+						var famSym = e as FamilySymbol;
 						if(famSym != null) {
 							return famSym.Family.Name;
 						}
-						var fInst = nonType as FamilyInstance;
+						var fInst = e as FamilyInstance;
 						if(fInst != null) {
 							return fInst.Symbol.Family.Name;
 						}
-						if(nonType is Family) {
+						if(e is Family) {
 							return e.Name;
 						}
-						var famType = nonType as ElementType;
+						var famType = e as ElementType;
 						if(famType != null) {
 							if(!string.IsNullOrEmpty(famType.FamilyName)) {
 								return famType.FamilyName;
@@ -1230,13 +1229,12 @@ namespace DORRENO.Revit.COBie.COBieExtension {
 					}
 					return e.Name;
 				case NameFields.Type:
-					var noType = e;
-					if(noType != null) {
-						if(noType is FamilySymbol || noType is ElementType) {
+					if(e != null) {
+						if(e is FamilySymbol || e is ElementType) {
 							return e.Name;
 						}
-						if(noType is FamilyInstance) {
-							return ((FamilyInstance)noType).Symbol.Name;
+						if(e is FamilyInstance) {
+							return ((FamilyInstance)e).Symbol.Name;
 						}
 					}
 					var tp = e.Document.GetElement(e.GetTypeId());
@@ -1251,17 +1249,16 @@ namespace DORRENO.Revit.COBie.COBieExtension {
 					}
 					return prm.AsString();
 				case NameFields.TypeMark:
-					var tMarkInst = e;
-					if(tMarkInst != null) {
-						if(tMarkInst is FamilySymbol || tMarkInst is ElementType) {
+					if(e != null) {
+						if(e is FamilySymbol || e is ElementType) {
 							Parameter tm = e.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_MARK);
 							if(tm == null) {
 								return string.Empty;
 							}
 							return tm.AsString();
 						}
-						if(tMarkInst is FamilyInstance) {
-							return ((FamilyInstance)tMarkInst).Symbol.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_MARK).AsString();
+						if(e is FamilyInstance) {
+							return ((FamilyInstance)e).Symbol.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_MARK).AsString();
 						}
 					}
 					Parameter tileParam = e.Document.GetElement(e.GetTypeId())
