@@ -91,13 +91,13 @@ namespace DORRENO.Revit.COBie.COBieExtension {
 
 		public static string GetElementDisplayName(Element e, Document d)
 		{
-			var enhancedType = e as FamilySymbol;
-			if(enhancedType != null) {
-				if(enhancedType.Family != null) {
-					return enhancedType.Family.Name + " : " + enhancedType.Name;
+			var symbol = e as FamilySymbol;
+			if(symbol != null) {
+				if(symbol.Family != null) {
+					return symbol.Family.Name + " : " + symbol.Name;
 				}
 				else {
-					return enhancedType.Name;
+					return symbol.Name;
 				}
 			}
 			var wt = e as WallType;
@@ -111,17 +111,17 @@ namespace DORRENO.Revit.COBie.COBieExtension {
 			if(e.GetTypeId().IntegerValue == ElementId.InvalidElementId.IntegerValue) {
 				return e.Name;
 			}
-			var tipeId = d.GetElement(e.GetTypeId());
-			var fst = tipeId as FamilySymbol;
+			var typeEl = d.GetElement(e.GetTypeId());
+			var fst = typeEl as FamilySymbol;
 			if(fst != null) {
 				return fst.Family.Name + " : " + fst.Name;
 			}
-			var ftt = tipeId as FabricationPartType;
+			var ftt = typeEl as FabricationPartType;
 			if(ftt != null) {
 				return ftt.FamilyName + " : " + ftt.Name;
 			}
 
-			return tipeId.Name + " : " + e.Name;
+			return typeEl.Name + " : " + e.Name;
 		}
 
 		public static string ExpandByCapitals(string orString)
@@ -302,8 +302,8 @@ namespace DORRENO.Revit.COBie.COBieExtension {
 
 		public static string GetExportSystemCategory(Element e, COBieXS docXS, ParameterMap docParameterMap)
 		{
-			Parameter uF = null;
-			Parameter cF = null;
+			Parameter codeParam = null;
+			Parameter descParam = null;
 
 			SystemCategoryOptions opt = docXS.GetSettingVM(docParameterMap).SettingMgr.General.SystemCategoryOption;
 
@@ -312,11 +312,11 @@ namespace DORRENO.Revit.COBie.COBieExtension {
 			// reading the instance.
 			if(opt.ToString().StartsWith("CM")) {
 				if(!(e is ElementType)) {
-					var tlinst = e.Document.GetElement(e.GetTypeId());
-					if(tlinst == null) {
+					var typeEl = e.Document.GetElement(e.GetTypeId());
+					if(typeEl == null) {
 						return string.Empty;
 					}
-					e = tlinst;
+					e = typeEl;
 				}
 			}
 			opt = docXS.GetSettingVM(docParameterMap).SettingMgr.General.SystemCategoryOption;
@@ -325,29 +325,29 @@ namespace DORRENO.Revit.COBie.COBieExtension {
 				case SystemCategoryOptions.LeaveBlank:
 					return string.Empty;
 				case SystemCategoryOptions.CMUniFormat:
-					uF = e.LookupParameter("Classification.UniFormat.II.Number");
-					cF = e.LookupParameter("Classification.UniFormat.II.Description");
+					codeParam = e.LookupParameter("Classification.UniFormat.II.Number");
+					descParam = e.LookupParameter("Classification.UniFormat.II.Description");
 					break;
 				case SystemCategoryOptions.CMUniclassSs:
-					uF = e.LookupParameter("Classification.Uniclass.Ss.Number");
-					cF = e.LookupParameter("Classification.Uniclass.Ss.Description");
+					codeParam = e.LookupParameter("Classification.Uniclass.Ss.Number");
+					descParam = e.LookupParameter("Classification.Uniclass.Ss.Description");
 					break;
 				case SystemCategoryOptions.CMOmniClass21:
-					uF = e.LookupParameter("Classification.OmniClass.21.Number");
-					cF = e.LookupParameter("Classification.OmniClass.21.Description");
+					codeParam = e.LookupParameter("Classification.OmniClass.21.Number");
+					descParam = e.LookupParameter("Classification.OmniClass.21.Description");
 					break;
 			}
 
 			// The result is returned only when both the number and the description parameters
 			// exist. If only one is empty, the " : " separator stays, and Trim removes just the
 			// outer space, giving for example "D30 :".
-			if(uF != null && cF != null) {
+			if(codeParam != null && descParam != null) {
 				try {
-					var uFString = uF.AsString();
-					var cFString = cF.AsString();
-					return string.IsNullOrEmpty(uFString) && string.IsNullOrEmpty(cFString)
+					var code = codeParam.AsString();
+					var desc = descParam.AsString();
+					return string.IsNullOrEmpty(code) && string.IsNullOrEmpty(desc)
 						       ? string.Empty
-						       : (uFString + " : " + cFString).Trim();
+						       : (code + " : " + desc).Trim();
 				}
 				catch { }
 			}
@@ -1007,10 +1007,10 @@ namespace DORRENO.Revit.COBie.COBieExtension {
 			}
 			try {
 				string contents = File.ReadAllText(openFileDialog.FileName);
-				var stuff = new XmlDocument();
-				stuff.LoadXml(contents);
+				var xmlDoc = new XmlDocument();
+				xmlDoc.LoadXml(contents);
 				var iVm = new ImportVM();
-				if(stuff.GetElementsByTagName("Contact").Count == 0) {
+				if(xmlDoc.GetElementsByTagName("Contact").Count == 0) {
 					iVm.HasContacts = false;
 					iVm.ImportContacts = false;
 				}
@@ -1018,7 +1018,7 @@ namespace DORRENO.Revit.COBie.COBieExtension {
 					iVm.HasContacts = true;
 					iVm.ImportContacts = defaultContactsSelected;
 				}
-				if(stuff.GetElementsByTagName("COBieSettings").Count == 0) {
+				if(xmlDoc.GetElementsByTagName("COBieSettings").Count == 0) {
 					iVm.HasSettings = false;
 					iVm.ImportSettings = false;
 				}
@@ -1026,7 +1026,7 @@ namespace DORRENO.Revit.COBie.COBieExtension {
 					iVm.HasSettings = true;
 					iVm.ImportSettings = defaultSettingsSelected;
 				}
-				if(stuff.GetElementsByTagName("ParameterMap").Count == 0) {
+				if(xmlDoc.GetElementsByTagName("ParameterMap").Count == 0) {
 					iVm.HasParameterMap = false;
 					iVm.ImportMapping = false;
 				}
@@ -1162,15 +1162,15 @@ namespace DORRENO.Revit.COBie.COBieExtension {
 							}
 						}
 					}
-					var tipe = e.Document.GetElement(e.GetTypeId()) as ElementType;
-					if(tipe == null) {
+					var elType = e.Document.GetElement(e.GetTypeId()) as ElementType;
+					if(elType == null) {
 						return string.Empty;
 					}
-					if(!string.IsNullOrEmpty(tipe.FamilyName)) {
-						return tipe.FamilyName;
+					if(!string.IsNullOrEmpty(elType.FamilyName)) {
+						return elType.FamilyName;
 					}
 					else {
-						return tipe.Category?.Name;
+						return elType.Category?.Name;
 					}
 				case NameFields.GUID:
 					return e.UniqueId;
@@ -1197,16 +1197,16 @@ namespace DORRENO.Revit.COBie.COBieExtension {
 					if(!(e is Room) && !(e is Space)) {
 						return string.Empty;
 					}
-					var rName = (SpatialElement)e;
-					if(string.IsNullOrEmpty(rName.Name)) {
+					var spatialEl = (SpatialElement)e;
+					if(string.IsNullOrEmpty(spatialEl.Name)) {
 						return string.Empty;
 					}
-					if(!string.IsNullOrEmpty(rName.Number)) {
+					if(!string.IsNullOrEmpty(spatialEl.Number)) {
 						// The room number is removed from the name text, so a name of "Office 101"
 						// with number "101" gives "Office".
-						return rName.Name.Replace(rName.Number, string.Empty).Trim();
+						return spatialEl.Name.Replace(spatialEl.Number, string.Empty).Trim();
 					}
-					return rName.Name;
+					return spatialEl.Name;
 				case NameFields.Number:
 					if(!(e is Room) && !(e is Space)) {
 						return string.Empty;
@@ -1261,10 +1261,10 @@ namespace DORRENO.Revit.COBie.COBieExtension {
 							return ((FamilyInstance)e).Symbol.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_MARK).AsString();
 						}
 					}
-					Parameter tileParam = e.Document.GetElement(e.GetTypeId())
+					Parameter typeMarkParam = e.Document.GetElement(e.GetTypeId())
 					                        ?.get_Parameter(BuiltInParameter.ALL_MODEL_TYPE_MARK);
-					if(tileParam != null) {
-						return tileParam.AsString();
+					if(typeMarkParam != null) {
+						return typeMarkParam.AsString();
 					}
 					return string.Empty;
 				case NameFields.Custom:
