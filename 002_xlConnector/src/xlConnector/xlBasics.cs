@@ -174,9 +174,9 @@ namespace xlConnector
 
 
                     // Insert the text into the SharedStringTablePart.
-                    int st = InsertSharedStringItem(value, myFile.StringTable.SharedStringTablePart, SaveNow);
+                    int stringIndex = InsertSharedStringItem(value, myFile.StringTable.SharedStringTablePart, SaveNow);
                     // Set the value of cell
-                    c.CellValue = new CellValue(st.ToString());
+                    c.CellValue = new CellValue(stringIndex.ToString());
                     c.DataType =
                         new DocumentFormat.OpenXml.EnumValue<CellValues>(CellValues.SharedString);
                 }
@@ -512,16 +512,16 @@ namespace xlConnector
         /// </summary>
         public static int getRow(string cellRef)
         {
-            String sColumn = string.Empty;
+            String rowDigits = string.Empty;
             for (int ii = 0; ii < cellRef.Length; ii++)
             {
                 if (char.IsNumber(cellRef, (cellRef.Length - 1 - ii)))
                 {
-                    sColumn = sColumn.Insert(0, cellRef[cellRef.Length - 1 - ii].ToString());
+                    rowDigits = rowDigits.Insert(0, cellRef[cellRef.Length - 1 - ii].ToString());
                 }
                 else
                 {
-                    return int.Parse(sColumn);
+                    return int.Parse(rowDigits);
                 }
             }
             return -1;

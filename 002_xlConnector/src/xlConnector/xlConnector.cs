@@ -133,10 +133,10 @@ namespace xlConnector
 					string sheetName = "";
 					// The name is read from the raw "name" attribute, and an empty string is used
 					// if the sheet has none.
-					foreach (OpenXmlAttribute oss in s.GetAttributes())
+					foreach (OpenXmlAttribute attribute in s.GetAttributes())
 					{
-						if (oss.LocalName == "name")
-							sheetName = oss.Value;
+						if (attribute.LocalName == "name")
+							sheetName = attribute.Value;
 					}
 					Sheets.Add(new xlSheet(this, wsp.Worksheet, sheetName));
 				}
