@@ -107,8 +107,7 @@ namespace xlConnector
                     // numbers, so 45000.5 becomes noon on the matching day. Text that does not
                     // parse, or a number outside the OA range, returns null.
                     double d = double.Parse(c.InnerText, System.Globalization.CultureInfo.InvariantCulture);
-                    DateTime DT = DateTime.FromOADate(d);
-                    return DT;
+                    return DateTime.FromOADate(d);
                 }
                 catch
                 {
@@ -230,10 +229,8 @@ namespace xlConnector
             {
                 // The uint is converted to int by way of its text, so a value above int.MaxValue
                 // throws and ends up as an xlError.
-                int i1 = int.Parse(sourceRow.ToString());
-                Cell sc = GetCell(sourceColumn, i1);
-                int i2 = int.Parse(targetRow.ToString());
-                Cell tc = GetCell(targetColumn, i2);
+                Cell sc = GetCell(sourceColumn, int.Parse(sourceRow.ToString()));
+                Cell tc = GetCell(targetColumn, int.Parse(targetRow.ToString()));
 
                 // If either cell does not exist, GetCell returns null and the null dereference is
                 // reported through the catch.
@@ -250,10 +247,8 @@ namespace xlConnector
         {
             try
             {
-                int i1 = int.Parse(sourceRow.ToString());
-                Row sc = GetRow(i1);
-                int i2 = int.Parse(targetRow.ToString());
-                Row tc = GetRow(i2);
+                Row sc = GetRow(int.Parse(sourceRow.ToString()));
+                Row tc = GetRow(int.Parse(targetRow.ToString()));
 
                 tc.StyleIndex = sc.StyleIndex;
                 return null;
@@ -318,11 +313,9 @@ namespace xlConnector
                     mySD.InsertBefore(r, mySD.Elements<Row>().FirstOrDefault(x => x.RowIndex > 2));
                     foreach (Cell c in HeaderRow.Elements<Cell>())
                     {
-                        Cell newCell;
                         // Replace changes every '1' in the reference, so a column such as "A1" in
                         // row 1 works, but a reference like "B11" would also change its digits.
-                        newCell = new Cell() { CellReference = c.CellReference.Value.Replace("1", "2") };
-                        r.Append(newCell);
+                        r.Append(new Cell() { CellReference = c.CellReference.Value.Replace("1", "2") });
                     }
 
                 }
@@ -375,10 +368,9 @@ namespace xlConnector
             if (this.mySD.Elements<Row>().Count() == 0)
                 return 1;
 
-            uint LastRow;
             // This scans downward from the RowIndex of the last Row element, which is the highest
             // row only if rows are stored in order.
-            LastRow = (uint)this.mySD.Elements<Row>().LastOrDefault<Row>().RowIndex;
+            uint LastRow = this.mySD.Elements<Row>().LastOrDefault().RowIndex;
 
             while (true)
             {
