@@ -234,8 +234,8 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
 
             // The email check only requires at least one character on each side of an "@", so
             // "a@b" passes.
-            Regex en = new Regex(".+@.+");
-            if (!en.IsMatch(EditingContact.Email.Value))
+            Regex emailPattern = new Regex(".+@.+");
+            if (!emailPattern.IsMatch(EditingContact.Email.Value))
             {
                 MessageBox.Show("The email you have entered is not valid, please enter a valid email address before proceeding.", "Invalid Email", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 return false;
@@ -243,8 +243,8 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
 
             // A match on ID means an existing contact is being edited. Only when no ID matches is
             // the email checked for a conflict with another contact.
-            Contact newCont = Contacts.FirstOrDefault(x => x.ID.ToString() == EditingContact.ID.ToString());
-            if (newCont == null)
+            Contact existingCont = Contacts.FirstOrDefault(x => x.ID.ToString() == EditingContact.ID.ToString());
+            if (existingCont == null)
             {
                 Contact emailMatch = Contacts.FirstOrDefault(x => x.Email.Value == EditingContact.Email.Value);
                 if (emailMatch != null)
@@ -305,9 +305,9 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
             }
             else
             {
-                newCont.CloneFromExisting(EditingContact);
-                newSelection = newCont;
-                newCont.Dirty = false;
+                existingCont.CloneFromExisting(EditingContact);
+                newSelection = existingCont;
+                existingCont.Dirty = false;
             }
 
             isDirty = true;
@@ -395,14 +395,14 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
                         break;
 
                     case ImportMode.AddOverwrite:
-                        Contact ex = Contacts.FirstOrDefault(x => x.Email.Value == c.Email.Value);
-                        if (ex == null)
+                        Contact existing = Contacts.FirstOrDefault(x => x.Email.Value == c.Email.Value);
+                        if (existing == null)
                         {
                             Contacts.Add(c);
                             c.SetupRefMgrSubscription(SharedData.myXS.GetRefMgr(SharedData.ParamMap));
                         }
                         else
-                            ex.CloneFromExisting(c);
+                            existing.CloneFromExisting(c);
 
                         break;
                 }

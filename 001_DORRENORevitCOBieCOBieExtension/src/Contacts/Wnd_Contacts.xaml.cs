@@ -330,10 +330,10 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
                     break;
                 case "detach":
                     // Only the first reference for this user is removed; any others stay.
-                    ContactReference xmlmatch = SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetReference(SharedData.myXS.GetRefMgr(SharedData.ParamMap).RevitUserName);
-                    if (xmlmatch != null)
+                    ContactReference userRef = SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetReference(SharedData.myXS.GetRefMgr(SharedData.ParamMap).RevitUserName);
+                    if (userRef != null)
                     {
-                        SharedData.myXS.GetRefMgr(SharedData.ParamMap).AllReferences.Remove(xmlmatch);
+                        SharedData.myXS.GetRefMgr(SharedData.ParamMap).AllReferences.Remove(userRef);
                         SharedData.myXS.XSMgr.setFieldData("IDList", SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetXml().OuterXml, "Store Contact References");
                     }
                     break;
