@@ -198,7 +198,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
                 lb_Contacts.SelectedItem = null;
                 // With the list now empty, a placeholder contact opens in edit mode so a new one
                 // can be entered at once.
-                myVM.EditingContact = new Contact("<This Contact>", string.Empty, string.Empty, string.Empty, DateTime.Now, string.Empty, string.Empty, string.Empty,
+                myVM.EditingContact = new Contact(ContactDialogVM.selfCreating, string.Empty, string.Empty, string.Empty, DateTime.Now, string.Empty, string.Empty, string.Empty,
                     string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty);
                 myVM.EditMode = true;
             }
