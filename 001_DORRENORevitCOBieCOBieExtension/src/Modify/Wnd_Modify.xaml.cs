@@ -262,7 +262,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
                 // dialog leaves no open transaction.
                 t.Start();
 
-                var csvErrors = new List<String>();
+                var setErrors = new List<String>();
                 var paramErrors = new List<String>();
 
                 foreach (FieldData fd in fields) {
@@ -278,30 +278,30 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
                             switch (fd.FieldName) {
                                 case "CreatedBy":
                                     foreach (Element elem in GetElements(fd, Heirarchy.Instance, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.CreatedBy")) {
-                                        SetElemParam(elem, fd, "COBie.CreatedBy", dlg.myVM.SelectedContactEmail, ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.CreatedBy", dlg.myVM.SelectedContactEmail, ref paramErrors, ref setErrors);
                                     }
                                     foreach (Element elem in GetElements(fd, Heirarchy.Type, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup)) {
-                                        SetElemParam(elem, fd, "COBie.Type.CreatedBy", dlg.myVM.SelectedContactEmail, ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.Type.CreatedBy", dlg.myVM.SelectedContactEmail, ref paramErrors, ref setErrors);
                                     }
                                     break;
                                 case "CreatedOn":
                                     foreach (Element elem in GetElements(fd, Heirarchy.Instance, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.CreatedOn")) {
                                         // The timestamp uses a sortable local-time format with a
                                         // literal T between the date and the time, to the second.
-                                        SetElemParam(elem, fd, "COBie.CreatedOn", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"), ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.CreatedOn", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"), ref paramErrors, ref setErrors);
                                     }
                                     foreach (Element elem in GetElements(fd, Heirarchy.Type, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup)) {
-                                        SetElemParam(elem, fd, "COBie.Type.CreatedOn", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"), ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.Type.CreatedOn", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"), ref paramErrors, ref setErrors);
                                     }
                                     break;
                                 case "ExtIdentifier":
                                     foreach (Element elem in GetElements(fd, Heirarchy.Instance, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.ExternalIdentifier")) {
                                         // Depending on the dialog choice, the identifier is either
                                         // the numeric element id or the element's UniqueId string.
-                                        SetElemParam(elem, fd, "COBie.ExternalIdentifier", dlg.myVM.UseElementID ? elem.Id.IntegerValue.ToString() : elem.UniqueId, ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.ExternalIdentifier", dlg.myVM.UseElementID ? elem.Id.IntegerValue.ToString() : elem.UniqueId, ref paramErrors, ref setErrors);
                                     }
                                     foreach (Element elem in GetElements(fd, Heirarchy.Type, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.Type.ExternalIdentifier")) {
-                                        SetElemParam(elem, fd, "COBie.Type.ExternalIdentifier", dlg.myVM.UseElementID ? elem.Id.IntegerValue.ToString() : elem.UniqueId, ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.Type.ExternalIdentifier", dlg.myVM.UseElementID ? elem.Id.IntegerValue.ToString() : elem.UniqueId, ref paramErrors, ref setErrors);
                                     }
                                     break;
                             }
@@ -311,10 +311,10 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
                                 case "Name":
                                     // Facility values live on the single project information
                                     // element, so no element collection is needed.
-                                    SetElemParam(_revDoc.ProjectInformation, fd, "COBie.Facility.Name", _revDoc.ProjectInformation.BuildingName, ref paramErrors, ref csvErrors);
+                                    SetElemParam(_revDoc.ProjectInformation, fd, "COBie.Facility.Name", _revDoc.ProjectInformation.BuildingName, ref paramErrors, ref setErrors);
                                     break;
                                 case "ProjectName":
-                                    SetElemParam(_revDoc.ProjectInformation, fd, "COBie.Facility.ProjectName", _revDoc.ProjectInformation.Name, ref paramErrors, ref csvErrors);
+                                    SetElemParam(_revDoc.ProjectInformation, fd, "COBie.Facility.ProjectName", _revDoc.ProjectInformation.Name, ref paramErrors, ref setErrors);
                                     break;
                             }
                             break;
@@ -324,12 +324,12 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
                                     // Only Level elements receive the elevation, and it is written
                                     // as the raw double from the API.
                                     foreach (Level lvl in GetElements(fd, Heirarchy.Instance, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.Floor.Elevation").OfType<Level>()) {
-                                        SetElemParam(lvl, fd, "COBie.Floor.Elevation", lvl.Elevation, ref paramErrors, ref csvErrors);
+                                        SetElemParam(lvl, fd, "COBie.Floor.Elevation", lvl.Elevation, ref paramErrors, ref setErrors);
                                     }
                                     break;
                                 case "Name":
                                     foreach (Element elem in GetElements(fd, Heirarchy.Instance, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.Floor.Name")) {
-                                        SetElemParam(elem, fd, "COBie.Floor.Name", elem.Name, ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.Floor.Name", elem.Name, ref paramErrors, ref setErrors);
                                     }
                                     break;
                             }
@@ -338,19 +338,19 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
                             switch (fd.FieldName) {
                                 case "Name":
                                     foreach (Element elem in GetElements(fd, Heirarchy.Instance, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.Space.Name")) {
-                                        SetElemParam(elem, fd, "COBie.Space.Name", SharedData.GetExportName(elem, SharedData.myXS, SharedData.ParamMap), ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.Space.Name", SharedData.GetExportName(elem, SharedData.myXS, SharedData.ParamMap), ref paramErrors, ref setErrors);
                                     }
                                     break;
                                 case "GrossArea":
                                     foreach (SpatialElement elem in GetElements(fd, Heirarchy.Instance, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.Space.GrossArea").OfType<SpatialElement>()) {
                                         // Gross and net area are both taken from the same Area
                                         // property.
-                                        SetElemParam(elem, fd, "COBie.Space.GrossArea", elem.Area, ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.Space.GrossArea", elem.Area, ref paramErrors, ref setErrors);
                                     }
                                     break;
                                 case "NetArea":
                                     foreach (SpatialElement elem in GetElements(fd, Heirarchy.Instance, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.Space.NetArea").OfType<SpatialElement>()) {
-                                        SetElemParam(elem, fd, "COBie.Space.NetArea", elem.Area, ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.Space.NetArea", elem.Area, ref paramErrors, ref setErrors);
                                     }
                                     break;
                             }
@@ -359,34 +359,34 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
                             switch (fd.FieldName) {
                                 case "Name":
                                     foreach (Element elem in GetElements(fd, Heirarchy.Type, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.Type.Name")) {
-                                        SetElemParam(elem, fd, "COBie.Type.Name", SharedData.GetExportName(elem, SharedData.myXS, SharedData.ParamMap), ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.Type.Name", SharedData.GetExportName(elem, SharedData.myXS, SharedData.ParamMap), ref paramErrors, ref setErrors);
                                     }
                                     break;
                                 case "Category":
                                     foreach (Element elem in GetElements(fd, Heirarchy.Type, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.Type.Cateogry")) {
-                                        SetElemParam(elem, fd, "COBie.Type.Category", SharedData.GetExportCategory(elem, SharedData.myXS, SharedData.ParamMap), ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.Type.Category", SharedData.GetExportCategory(elem, SharedData.myXS, SharedData.ParamMap), ref paramErrors, ref setErrors);
                                     }
                                     break;
                                 case "Description":
                                     foreach (Element elem in GetElements(fd, Heirarchy.Type, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.Type.Description")) {
-                                        SetElemParam(elem, fd, "COBie.Type.Description", SharedData.GetExportDescription(elem, SharedData.myXS, SharedData.ParamMap), ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.Type.Description", SharedData.GetExportDescription(elem, SharedData.myXS, SharedData.ParamMap), ref paramErrors, ref setErrors);
                                     }
                                     break;
                                 case "Manufacturer":
                                     foreach (Element elem in GetElements(fd, Heirarchy.Type, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.Type.Manufacturer")) {
                                         // A null manufacturer or model string ends up as an empty
                                         // value through SetElemParam.
-                                        SetElemParam(elem, fd, "COBie.Type.Manufacturer", elem.get_Parameter(BuiltInParameter.ALL_MODEL_MANUFACTURER).AsString(), ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.Type.Manufacturer", elem.get_Parameter(BuiltInParameter.ALL_MODEL_MANUFACTURER).AsString(), ref paramErrors, ref setErrors);
                                     }
                                     break;
                                 case "ModelNumber":
                                     foreach (Element elem in GetElements(fd, Heirarchy.Type, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.Type.ModelNumber")) {
-                                        SetElemParam(elem, fd, "COBie.Type.ModelNumber", elem.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL).AsString(), ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.Type.ModelNumber", elem.get_Parameter(BuiltInParameter.ALL_MODEL_MODEL).AsString(), ref paramErrors, ref setErrors);
                                     }
                                     break;
                                 case "ReplacementCost":
                                     foreach (Element elem in GetElements(fd, Heirarchy.Type, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.Type.ReplacementCost")) {
-                                        SetElemParam(elem, fd, "COBie.Type.ReplacementCost", elem.get_Parameter(BuiltInParameter.ALL_MODEL_COST).AsDouble(), ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.Type.ReplacementCost", elem.get_Parameter(BuiltInParameter.ALL_MODEL_COST).AsDouble(), ref paramErrors, ref setErrors);
                                     }
                                     break;
                             }
@@ -395,12 +395,12 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
                             switch (fd.FieldName) {
                                 case "Name":
                                     foreach (Element elem in GetElements(fd, Heirarchy.Instance, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.Component.Name")) {
-                                        SetElemParam(elem, fd, "COBie.Component.Name", SharedData.GetExportName(elem, SharedData.myXS, SharedData.ParamMap), ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.Component.Name", SharedData.GetExportName(elem, SharedData.myXS, SharedData.ParamMap), ref paramErrors, ref setErrors);
                                     }
                                     break;
                                 case "Space":
                                     foreach (Element elem in GetElements(fd, Heirarchy.Instance, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.Component.Space")) {
-                                        SetElemParam(elem, fd, "COBie.Component.Space", SharedData.GetSpaceName(elem, SharedData.myXS, SharedData.ParamMap), ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.Component.Space", SharedData.GetSpaceName(elem, SharedData.myXS, SharedData.ParamMap), ref paramErrors, ref setErrors);
                                     }
                                     break;
                             }
@@ -409,7 +409,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
                             switch (fd.FieldName) {
                                 case "Name":
                                     foreach (Element elem in GetElements(fd, Heirarchy.Instance, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.System.Name")) {
-                                        SetElemParam(elem, fd, "COBie.System.Name", SharedData.GetExportName(elem, SharedData.myXS, SharedData.ParamMap), ref paramErrors, ref csvErrors);
+                                        SetElemParam(elem, fd, "COBie.System.Name", SharedData.GetExportName(elem, SharedData.myXS, SharedData.ParamMap), ref paramErrors, ref setErrors);
                                     }
                                     break;
                                 case "Category":
@@ -417,7 +417,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
                                     // skipped entirely and existing values stay.
                                     if (SharedData.myXS.GetSettingVM(SharedData.ParamMap).SettingMgr.General.SystemCategoryOption != SystemCategoryOptions.LeaveBlank) {
                                         foreach (Element elem in GetElements(fd, Heirarchy.Instance, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.System.Category")) {
-                                            SetElemParam(elem, fd, "COBie.System.Category", SharedData.GetExportSystemCategory(elem, SharedData.myXS, SharedData.ParamMap), ref paramErrors, ref csvErrors);
+                                            SetElemParam(elem, fd, "COBie.System.Category", SharedData.GetExportSystemCategory(elem, SharedData.myXS, SharedData.ParamMap), ref paramErrors, ref setErrors);
                                         }
                                     }
                                     break;
@@ -448,11 +448,11 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
                     errMsg.ShowDialog();
                 }
 
-                if (csvErrors.Count > 0) {
+                if (setErrors.Count > 0) {
                     var errMsg = new Dlg_ErrorList("The parameters listed below could not be properly set on " +
                         "the associated objects.");
 
-                    foreach (string item in csvErrors) {
+                    foreach (string item in setErrors) {
                         errMsg.Items.Add(item);
                     }
 
@@ -466,10 +466,10 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
             if (SharedData.myXS.GetRefMgr(SharedData.ParamMap) == null) {
                 return;
             }
-            ContactReference custRef = SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetReference(_revDoc.Application.Username);
+            ContactReference userRef = SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetReference(_revDoc.Application.Username);
             // The zone manager opens only when the current Revit user has a reference whose email
             // matches an existing contact.
-            if (custRef == null || SharedData.myXS.GetContactVM(SharedData.ParamMap).Contacts.Where(x => x.EmailText == custRef.ContactEmail).FirstOrDefault() == null) {
+            if (userRef == null || SharedData.myXS.GetContactVM(SharedData.ParamMap).Contacts.Where(x => x.EmailText == userRef.ContactEmail).FirstOrDefault() == null) {
                 System.Windows.MessageBox.Show("You have not created a contact for the current user.  Before creating zones the current user must have a contact " +
                     "defined.  You can define a contact in the 'Setup' dialog.", 
                     "No Contact", 
@@ -610,9 +610,9 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
 
             ParameterMapping rootParam = SharedData.ParamMap.Mappings.FirstOrDefault(x => x.RootParameterName == rootParamName);
             if (rootParam == null) {
-                string csvErr = "There is no mapping for the parameter '" + rootParamName + "'";
-                if (!catErrors.Contains(csvErr)) {
-                    catErrors.Add(csvErr);
+                string mappingErr = "There is no mapping for the parameter '" + rootParamName + "'";
+                if (!catErrors.Contains(mappingErr)) {
+                    catErrors.Add(mappingErr);
                     return;
                 }
             }
@@ -621,10 +621,10 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
                 // A value can only be written when the root parameter maps to exactly one real
                 // parameter. Zero or several mappings are reported once and skipped.
                 if (singParams.Count != 1) {
-                    string csvErr = "The parameter '" + rootParamName + "' is mapped to " + singParams.Count + " parameters.  Values can only be " +
+                    string mappingErr = "The parameter '" + rootParamName + "' is mapped to " + singParams.Count + " parameters.  Values can only be " +
                         "set through the modify dialog for parameters mapped to one and only one other parameter.";
-                    if (!catErrors.Contains(csvErr)) {
-                        catErrors.Add(csvErr);
+                    if (!catErrors.Contains(mappingErr)) {
+                        catErrors.Add(mappingErr);
                         return;
                     }
                 }
@@ -706,9 +706,9 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
         }
 
         private bool IsParamBlank(Element e, string paramName) {
-            Parameter csvParam = e.LookupParameter(paramName);
+            Parameter param = e.LookupParameter(paramName);
             // A missing parameter counts as blank, as does a null or empty string.
-            return string.IsNullOrEmpty(csvParam == null ? string.Empty : csvParam.AsString());
+            return string.IsNullOrEmpty(param == null ? string.Empty : param.AsString());
         }
     }
 }
