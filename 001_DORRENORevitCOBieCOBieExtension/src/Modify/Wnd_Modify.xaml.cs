@@ -103,7 +103,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
 
                             // Curtain wall panels whose type is a WallType are skipped without
                             // being reported as missing.
-                            if ((int)cat.BIC == (int)BuiltInCategory.OST_CurtainWallPanels && elemType is WallType) {
+                            if (cat.BIC == BuiltInCategory.OST_CurtainWallPanels && elemType is WallType) {
                                 continue;
                             }
                             else if (!instNotFound.Contains(cat.CategoryName)) {
@@ -549,21 +549,21 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
                 case Heirarchy.Both:
                     foreach (BuiltInCategory b in bics) {
                         using (var fec = new FilteredElementCollector(_revDoc)) {
-                            rtnList.AddRange(new FilteredElementCollector(_revDoc).OfCategory(b).ToElements());
+                            rtnList.AddRange(fec.OfCategory(b).ToElements());
                         }
                     }
                     break;
                 case Heirarchy.Instance:
                     foreach (BuiltInCategory b in bics) {
                         using (var fec = new FilteredElementCollector(_revDoc)) {
-                            rtnList.AddRange(new FilteredElementCollector(_revDoc).OfCategory(b).WhereElementIsNotElementType().ToElements());
+                            rtnList.AddRange(fec.OfCategory(b).WhereElementIsNotElementType().ToElements());
                         }
                     }
                     break;
                 case Heirarchy.Type:
                     foreach (BuiltInCategory b in bics) {
                         using (var fec = new FilteredElementCollector(_revDoc)) {
-                            rtnList.AddRange(new FilteredElementCollector(_revDoc).OfCategory(b).WhereElementIsElementType().ToElements());
+                            rtnList.AddRange(fec.OfCategory(b).WhereElementIsElementType().ToElements());
                         }
                     }
                     break;
