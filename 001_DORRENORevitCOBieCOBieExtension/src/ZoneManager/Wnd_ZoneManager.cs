@@ -61,7 +61,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
             }
 
             //list of categories to set halftone on when the preview is being calculated
-            List<BuiltInCategory> OCList = new List<BuiltInCategory> { BuiltInCategory.OST_Walls, BuiltInCategory.OST_Roofs, BuiltInCategory.OST_Doors, BuiltInCategory.OST_Windows };
+            List<BuiltInCategory> halftoneCats = new List<BuiltInCategory> { BuiltInCategory.OST_Walls, BuiltInCategory.OST_Roofs, BuiltInCategory.OST_Doors, BuiltInCategory.OST_Windows };
 
             if (myVM.ShowPreview)
             {
@@ -104,7 +104,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                     {
                         // Walls, roofs, doors and windows stay visible as halftone context, and
                         // every other category is hidden.
-                        if (OCList.Contains((BuiltInCategory)c.Id.IntegerValue))
+                        if (halftoneCats.Contains((BuiltInCategory)c.Id.IntegerValue))
                         {
                             // Some categories reject overrides or hiding. Each failure is ignored
                             // on its own, so one bad category does not stop the view setup.
@@ -136,18 +136,18 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                 myVM.PreviewView = idView;
 
                 //create a temp surface of the room
-                FloorType idRT = new FilteredElementCollector(doc).OfClass(typeof(FloorType)).Cast<FloorType>()
+                FloorType slabType = new FilteredElementCollector(doc).OfClass(typeof(FloorType)).Cast<FloorType>()
                     .Where(x => x.Category.Id.IntegerValue == (int)BuiltInCategory.OST_Floors && FloorHasCompoundStructure(x)).FirstOrDefault();
                 
                 // GetCompoundStructure returns a copy, so the layers are deleted on one copy that
                 // is then set back, leaving layer 0 alone so the slab thickness is the height set.
-                if (idRT != null)
-                    if (idRT.GetCompoundStructure().LayerCount > 1)
+                if (slabType != null)
+                    if (slabType.GetCompoundStructure().LayerCount > 1)
                     {
-                        CompoundStructure single = idRT.GetCompoundStructure();
+                        CompoundStructure single = slabType.GetCompoundStructure();
                         while (single.LayerCount > 1)
                             single.DeleteLayer(1);
-                        idRT.SetCompoundStructure(single);
+                        slabType.SetCompoundStructure(single);
                     }
 
                 // The material is looked up by this fixed name, so repeated openings reuse one
@@ -165,18 +165,18 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                 dispMat.Transparency = 60;
                 dispMat.Color = new Autodesk.Revit.DB.Color(0, 255, 0);
                 
-                CompoundStructure cs = idRT.GetCompoundStructure();
+                CompoundStructure cs = slabType.GetCompoundStructure();
                 // Layer 0 gets the display material. Every height type is duplicated from this
                 // type later, so all of them inherit it.
                 cs.SetMaterialId(0, dispMat.Id);
-                idRT.SetCompoundStructure(cs);
+                slabType.SetCompoundStructure(cs);
                 
 
                 // The dictionary is seeded with the base type under its own thickness, so rooms
                 // whose rounded height matches it reuse the base type instead of duplicating it.
                 Dictionary<double, FloorType> dHeightGroups = new Dictionary<double, FloorType>
-                { { idRT.GetCompoundStructure().GetLayerWidth(0),
-                (FloorType)idRT}};
+                { { slabType.GetCompoundStructure().GetLayerWidth(0),
+                slabType}};
 
 
                 // This commit comes first so that the view, the material and the edited floor type
@@ -224,13 +224,13 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                             else
                             {
                                 //create new type with param value
-                                FloorType newRT = (FloorType)idRT.Duplicate("height " + roofHeight);
+                                FloorType newSlabType = (FloorType)slabType.Duplicate("height " + roofHeight);
 
-                                CompoundStructure cs2 = newRT.GetCompoundStructure();
+                                CompoundStructure cs2 = newSlabType.GetCompoundStructure();
                                 cs2.SetLayerWidth(0, roofHeight);
-                                newRT.SetCompoundStructure(cs2);
+                                newSlabType.SetCompoundStructure(cs2);
 
-                                dHeightGroups.Add(roofHeight, newRT);
+                                dHeightGroups.Add(roofHeight, newSlabType);
                             }
 
                             Floor roof = doc.Create.NewFloor(outline, dHeightGroups[roofHeight], (Level)doc.GetElement(x.LevelId), false);
@@ -368,7 +368,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
         /// Marking the event handled stops the query from routing further, so this binding decides
         /// availability.
         /// </summary>
-        private void avail_Always(object senter, CanExecuteRoutedEventArgs e)
+        private void avail_Always(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = true;
             e.Handled = true;
