@@ -491,12 +491,11 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
             e.Effects = DragDropEffects.None;
             e.Handled = true;
 
-            if (!(sender is FrameworkElement src) || !(src.DataContext is ZoneData zdrop) ||
+            if (!(sender is FrameworkElement src) || !(src.DataContext is ZoneData zd) ||
                 !e.Data.GetDataPresent(typeof(List<SpaceData>)))
                     return;
 
                 //get list of dropped spaces from the datacontext
-                ZoneData zd = (ZoneData)src.DataContext;
                 List<SpaceData> dragging = (List<SpaceData>)e.Data.GetData(typeof(List<SpaceData>));
                 List<string> targetSpaces = zd.Spaces.Select(x => x.ID).ToList();
 
@@ -507,13 +506,12 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
         }
         private void Grid_Drop(object sender, DragEventArgs e)
         {
-            if (!(sender is FrameworkElement src) || !(src.DataContext is ZoneData zdrop) ||
+            if (!(sender is FrameworkElement src) || !(src.DataContext is ZoneData zd) ||
                 !e.Data.GetDataPresent(typeof(List<SpaceData>)))
                 return;
 
             //get list of dropped spaces from the datacontext
             List<SpaceData> dragging = (List<SpaceData>)e.Data.GetData(typeof(List<SpaceData>));
-            ZoneData zd = (ZoneData)src.DataContext;
             List<string> targetSpaces = zd.Spaces.Select(x => x.ID).ToList();
 
             //ignore spacedata included in the zone (only process if not)
