@@ -198,8 +198,8 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                     {
                         // Non-spatial elements are skipped, and so are zero-area rooms, which have
                         // no usable outline.
-                        if (!(doc.GetElement(room.ID) is SpatialElement x)) continue;
-                        if (x.Area <= 0) continue;
+                        if (!(doc.GetElement(room.ID) is SpatialElement spatial)) continue;
+                        if (spatial.Area <= 0) continue;
 
                         try
                         {
@@ -208,13 +208,13 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                             // Only the first boundary loop is used as the slab outline, so inner
                             // loops do not cut holes. A room with no boundary throws here, and the
                             // catch below skips that room.
-                            foreach (Curve y in x.GetBoundarySegments(new SpatialElementBoundaryOptions())[0].Select(y => y.GetCurve()))
+                            foreach (Curve y in spatial.GetBoundarySegments(new SpatialElementBoundaryOptions())[0].Select(y => y.GetCurve()))
                                 outline.Append(y);
 
                             // Rounding to one decimal groups rooms by height so that they share a
                             // slab type. For example, heights of 9.96 and 10.04 both become 10.0
                             // and use one type, which keeps the number of duplicated types down.
-                            double roofHeight = Math.Round(x.get_Parameter(BuiltInParameter.ROOM_HEIGHT).AsDouble(), 1);
+                            double roofHeight = Math.Round(spatial.get_Parameter(BuiltInParameter.ROOM_HEIGHT).AsDouble(), 1);
 
                             //first height group, apply to all other rooms with the same height
                             if (dHeightGroups.ContainsKey(roofHeight))
@@ -233,8 +233,8 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                                 dHeightGroups.Add(roofHeight, newSlabType);
                             }
 
-                            Floor roof = doc.Create.NewFloor(outline, dHeightGroups[roofHeight], (Level)doc.GetElement(x.LevelId), false);
-                            myVM.RoomRoofMap.Add(x.UniqueId, roof.Id);
+                            Floor roof = doc.Create.NewFloor(outline, dHeightGroups[roofHeight], (Level)doc.GetElement(spatial.LevelId), false);
+                            myVM.RoomRoofMap.Add(spatial.UniqueId, roof.Id);
 
                             // The offset equals the type thickness, so the slab's top sits at the
                             // room height and its body fills the space down to the level. For
