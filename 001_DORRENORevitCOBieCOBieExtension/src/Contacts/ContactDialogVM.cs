@@ -287,14 +287,14 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
                         if (conRef == null)
                         {
                             SharedData.myXS.GetRefMgr(SharedData.ParamMap).AllReferences.Add(new ContactReference(SharedData.myXS.GetRefMgr(SharedData.ParamMap).RevitUserName, DefaultCreator));
-                            SharedData.myXS.XSMgr.setFieldData("IDList", SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetXml().OuterXml, "Store Contact References");
+                            SharedData.myXS.XSMgr.setFieldData(SharedData.XSContactIDsName, SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetXml().OuterXml, "Store Contact References");
                         }
                         else
                         {
                             //Overwrite Local Email
                             SharedData.myXS.GetRefMgr(SharedData.ParamMap).AllReferences.Remove(conRef);
                             SharedData.myXS.GetRefMgr(SharedData.ParamMap).AllReferences.Add(new ContactReference(conRef.RevitID, DefaultCreator));
-                            SharedData.myXS.XSMgr.setFieldData("IDList", SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetXml().OuterXml, "Store Contact References");
+                            SharedData.myXS.XSMgr.setFieldData(SharedData.XSContactIDsName, SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetXml().OuterXml, "Store Contact References");
                         }
                         
                     }

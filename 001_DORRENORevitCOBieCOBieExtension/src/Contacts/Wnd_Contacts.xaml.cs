@@ -325,7 +325,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
                     // Each claim adds a new reference, even when this user already has one, and
                     // stores the whole list in the "IDList" field straight away.
                     SharedData.myXS.GetRefMgr(SharedData.ParamMap).AllReferences.Add(new ContactReference(SharedData.myXS.GetRefMgr(SharedData.ParamMap).RevitUserName, c.EmailText));
-                    SharedData.myXS.XSMgr.setFieldData("IDList", SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetXml().OuterXml, "Store Contact References");
+                    SharedData.myXS.XSMgr.setFieldData(SharedData.XSContactIDsName, SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetXml().OuterXml, "Store Contact References");
                     myVM.DefaultCreator = c.EmailText;
                     break;
                 case "detach":
@@ -334,7 +334,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
                     if (userRef != null)
                     {
                         SharedData.myXS.GetRefMgr(SharedData.ParamMap).AllReferences.Remove(userRef);
-                        SharedData.myXS.XSMgr.setFieldData("IDList", SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetXml().OuterXml, "Store Contact References");
+                        SharedData.myXS.XSMgr.setFieldData(SharedData.XSContactIDsName, SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetXml().OuterXml, "Store Contact References");
                     }
                     break;
                 default:

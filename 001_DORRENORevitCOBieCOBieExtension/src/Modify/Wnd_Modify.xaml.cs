@@ -288,10 +288,10 @@ namespace DORRENO.Revit.COBie.COBieExtension.Modify
                                     foreach (Element elem in GetElements(fd, Heirarchy.Instance, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup, "COBie.CreatedOn")) {
                                         // The timestamp uses a sortable local-time format with a
                                         // literal T between the date and the time, to the second.
-                                        SetElemParam(elem, fd, "COBie.CreatedOn", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"), ref paramErrors, ref setErrors);
+                                        SetElemParam(elem, fd, "COBie.CreatedOn", DateTime.Now.ToString(SharedData.DateTimeFormat), ref paramErrors, ref setErrors);
                                     }
                                     foreach (Element elem in GetElements(fd, Heirarchy.Type, dlg.myVM.COBieElementsOnly, dlg.myVM.Ungroup)) {
-                                        SetElemParam(elem, fd, "COBie.Type.CreatedOn", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"), ref paramErrors, ref setErrors);
+                                        SetElemParam(elem, fd, "COBie.Type.CreatedOn", DateTime.Now.ToString(SharedData.DateTimeFormat), ref paramErrors, ref setErrors);
                                     }
                                     break;
                                 case "ExtIdentifier":

@@ -311,7 +311,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                     zd = new ZoneData(zName, "");
                     zd.CreatedBy = myVM.CurrentUser;
                     // The timestamp uses local time in a sortable year-month-day form.
-                    zd.CreatedOn = DateTime.Now.ToString(@"yyyy-MM-ddTHH:mm:ss");
+                    zd.CreatedOn = DateTime.Now.ToString(SharedData.DateTimeFormat);
                     myVM.Zones.Add(zd);
                     break;
                 }
