@@ -198,7 +198,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
                 lb_Contacts.SelectedItem = null;
                 // With the list now empty, a placeholder contact opens in edit mode so a new one
                 // can be entered at once.
-                myVM.EditingContact = new Contact("<This Contact>", string.Empty, string.Empty, string.Empty, DateTime.Now, string.Empty, string.Empty, string.Empty,
+                myVM.EditingContact = new Contact(ContactDialogVM.selfCreating, string.Empty, string.Empty, string.Empty, DateTime.Now, string.Empty, string.Empty, string.Empty,
                     string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty);
                 myVM.EditMode = true;
             }
@@ -325,16 +325,16 @@ namespace DORRENO.Revit.COBie.COBieExtension.Contacts
                     // Each claim adds a new reference, even when this user already has one, and
                     // stores the whole list in the "IDList" field straight away.
                     SharedData.myXS.GetRefMgr(SharedData.ParamMap).AllReferences.Add(new ContactReference(SharedData.myXS.GetRefMgr(SharedData.ParamMap).RevitUserName, c.EmailText));
-                    SharedData.myXS.XSMgr.setFieldData("IDList", SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetXml().OuterXml, "Store Contact References");
+                    SharedData.myXS.XSMgr.setFieldData(SharedData.XSContactIDsName, SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetXml().OuterXml, "Store Contact References");
                     myVM.DefaultCreator = c.EmailText;
                     break;
                 case "detach":
                     // Only the first reference for this user is removed; any others stay.
-                    ContactReference xmlmatch = SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetReference(SharedData.myXS.GetRefMgr(SharedData.ParamMap).RevitUserName);
-                    if (xmlmatch != null)
+                    ContactReference userRef = SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetReference(SharedData.myXS.GetRefMgr(SharedData.ParamMap).RevitUserName);
+                    if (userRef != null)
                     {
-                        SharedData.myXS.GetRefMgr(SharedData.ParamMap).AllReferences.Remove(xmlmatch);
-                        SharedData.myXS.XSMgr.setFieldData("IDList", SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetXml().OuterXml, "Store Contact References");
+                        SharedData.myXS.GetRefMgr(SharedData.ParamMap).AllReferences.Remove(userRef);
+                        SharedData.myXS.XSMgr.setFieldData(SharedData.XSContactIDsName, SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetXml().OuterXml, "Store Contact References");
                     }
                     break;
                 default:

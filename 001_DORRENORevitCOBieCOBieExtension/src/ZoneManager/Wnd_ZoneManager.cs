@@ -61,7 +61,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
             }
 
             //list of categories to set halftone on when the preview is being calculated
-            List<BuiltInCategory> OCList = new List<BuiltInCategory> { BuiltInCategory.OST_Walls, BuiltInCategory.OST_Roofs, BuiltInCategory.OST_Doors, BuiltInCategory.OST_Windows };
+            List<BuiltInCategory> halftoneCats = new List<BuiltInCategory> { BuiltInCategory.OST_Walls, BuiltInCategory.OST_Roofs, BuiltInCategory.OST_Doors, BuiltInCategory.OST_Windows };
 
             if (myVM.ShowPreview)
             {
@@ -104,7 +104,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                     {
                         // Walls, roofs, doors and windows stay visible as halftone context, and
                         // every other category is hidden.
-                        if (OCList.Contains((BuiltInCategory)c.Id.IntegerValue))
+                        if (halftoneCats.Contains((BuiltInCategory)c.Id.IntegerValue))
                         {
                             // Some categories reject overrides or hiding. Each failure is ignored
                             // on its own, so one bad category does not stop the view setup.
@@ -136,18 +136,18 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                 myVM.PreviewView = idView;
 
                 //create a temp surface of the room
-                FloorType idRT = new FilteredElementCollector(doc).OfClass(typeof(FloorType)).Cast<FloorType>()
+                FloorType slabType = new FilteredElementCollector(doc).OfClass(typeof(FloorType)).Cast<FloorType>()
                     .Where(x => x.Category.Id.IntegerValue == (int)BuiltInCategory.OST_Floors && FloorHasCompoundStructure(x)).FirstOrDefault();
                 
                 // GetCompoundStructure returns a copy, so the layers are deleted on one copy that
                 // is then set back, leaving layer 0 alone so the slab thickness is the height set.
-                if (idRT != null)
-                    if (idRT.GetCompoundStructure().LayerCount > 1)
+                if (slabType != null)
+                    if (slabType.GetCompoundStructure().LayerCount > 1)
                     {
-                        CompoundStructure single = idRT.GetCompoundStructure();
+                        CompoundStructure single = slabType.GetCompoundStructure();
                         while (single.LayerCount > 1)
                             single.DeleteLayer(1);
-                        idRT.SetCompoundStructure(single);
+                        slabType.SetCompoundStructure(single);
                     }
 
                 // The material is looked up by this fixed name, so repeated openings reuse one
@@ -165,18 +165,18 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                 dispMat.Transparency = 60;
                 dispMat.Color = new Autodesk.Revit.DB.Color(0, 255, 0);
                 
-                CompoundStructure cs = idRT.GetCompoundStructure();
+                CompoundStructure cs = slabType.GetCompoundStructure();
                 // Layer 0 gets the display material. Every height type is duplicated from this
                 // type later, so all of them inherit it.
                 cs.SetMaterialId(0, dispMat.Id);
-                idRT.SetCompoundStructure(cs);
+                slabType.SetCompoundStructure(cs);
                 
 
                 // The dictionary is seeded with the base type under its own thickness, so rooms
                 // whose rounded height matches it reuse the base type instead of duplicating it.
                 Dictionary<double, FloorType> dHeightGroups = new Dictionary<double, FloorType>
-                { { idRT.GetCompoundStructure().GetLayerWidth(0),
-                (FloorType)idRT}};
+                { { slabType.GetCompoundStructure().GetLayerWidth(0),
+                slabType}};
 
 
                 // This commit comes first so that the view, the material and the edited floor type
@@ -198,8 +198,8 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                     {
                         // Non-spatial elements are skipped, and so are zero-area rooms, which have
                         // no usable outline.
-                        if (!(doc.GetElement(room.ID) is SpatialElement x)) continue;
-                        if (x.Area <= 0) continue;
+                        if (!(doc.GetElement(room.ID) is SpatialElement spatial)) continue;
+                        if (spatial.Area <= 0) continue;
 
                         try
                         {
@@ -208,13 +208,13 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                             // Only the first boundary loop is used as the slab outline, so inner
                             // loops do not cut holes. A room with no boundary throws here, and the
                             // catch below skips that room.
-                            foreach (Curve y in x.GetBoundarySegments(new SpatialElementBoundaryOptions())[0].Select(y => y.GetCurve()))
+                            foreach (Curve y in spatial.GetBoundarySegments(new SpatialElementBoundaryOptions())[0].Select(y => y.GetCurve()))
                                 outline.Append(y);
 
                             // Rounding to one decimal groups rooms by height so that they share a
                             // slab type. For example, heights of 9.96 and 10.04 both become 10.0
                             // and use one type, which keeps the number of duplicated types down.
-                            double roofHeight = Math.Round(x.get_Parameter(BuiltInParameter.ROOM_HEIGHT).AsDouble(), 1);
+                            double roofHeight = Math.Round(spatial.get_Parameter(BuiltInParameter.ROOM_HEIGHT).AsDouble(), 1);
 
                             //first height group, apply to all other rooms with the same height
                             if (dHeightGroups.ContainsKey(roofHeight))
@@ -224,17 +224,17 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                             else
                             {
                                 //create new type with param value
-                                FloorType newRT = (FloorType)idRT.Duplicate("height " + roofHeight);
+                                FloorType newSlabType = (FloorType)slabType.Duplicate("height " + roofHeight);
 
-                                CompoundStructure cs2 = newRT.GetCompoundStructure();
+                                CompoundStructure cs2 = newSlabType.GetCompoundStructure();
                                 cs2.SetLayerWidth(0, roofHeight);
-                                newRT.SetCompoundStructure(cs2);
+                                newSlabType.SetCompoundStructure(cs2);
 
-                                dHeightGroups.Add(roofHeight, newRT);
+                                dHeightGroups.Add(roofHeight, newSlabType);
                             }
 
-                            Floor roof = doc.Create.NewFloor(outline, dHeightGroups[roofHeight], (Level)doc.GetElement(x.LevelId), false);
-                            myVM.RoomRoofMap.Add(x.UniqueId, roof.Id);
+                            Floor roof = doc.Create.NewFloor(outline, dHeightGroups[roofHeight], (Level)doc.GetElement(spatial.LevelId), false);
+                            myVM.RoomRoofMap.Add(spatial.UniqueId, roof.Id);
 
                             // The offset equals the type thickness, so the slab's top sits at the
                             // room height and its body fills the space down to the level. For
@@ -311,7 +311,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
                     zd = new ZoneData(zName, "");
                     zd.CreatedBy = myVM.CurrentUser;
                     // The timestamp uses local time in a sortable year-month-day form.
-                    zd.CreatedOn = DateTime.Now.ToString(@"yyyy-MM-ddTHH:mm:ss");
+                    zd.CreatedOn = DateTime.Now.ToString(SharedData.DateTimeFormat);
                     myVM.Zones.Add(zd);
                     break;
                 }
@@ -368,7 +368,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
         /// Marking the event handled stops the query from routing further, so this binding decides
         /// availability.
         /// </summary>
-        private void avail_Always(object senter, CanExecuteRoutedEventArgs e)
+        private void avail_Always(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = true;
             e.Handled = true;
@@ -491,12 +491,11 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
             e.Effects = DragDropEffects.None;
             e.Handled = true;
 
-            if (!(sender is FrameworkElement src) || !(src.DataContext is ZoneData zdrop) ||
+            if (!(sender is FrameworkElement src) || !(src.DataContext is ZoneData zd) ||
                 !e.Data.GetDataPresent(typeof(List<SpaceData>)))
                     return;
 
                 //get list of dropped spaces from the datacontext
-                ZoneData zd = (ZoneData)src.DataContext;
                 List<SpaceData> dragging = (List<SpaceData>)e.Data.GetData(typeof(List<SpaceData>));
                 List<string> targetSpaces = zd.Spaces.Select(x => x.ID).ToList();
 
@@ -507,13 +506,12 @@ namespace DORRENO.Revit.COBie.COBieExtension.ZoneManager
         }
         private void Grid_Drop(object sender, DragEventArgs e)
         {
-            if (!(sender is FrameworkElement src) || !(src.DataContext is ZoneData zdrop) ||
+            if (!(sender is FrameworkElement src) || !(src.DataContext is ZoneData zd) ||
                 !e.Data.GetDataPresent(typeof(List<SpaceData>)))
                 return;
 
             //get list of dropped spaces from the datacontext
             List<SpaceData> dragging = (List<SpaceData>)e.Data.GetData(typeof(List<SpaceData>));
-            ZoneData zd = (ZoneData)src.DataContext;
             List<string> targetSpaces = zd.Spaces.Select(x => x.ID).ToList();
 
             //ignore spacedata included in the zone (only process if not)
