@@ -176,7 +176,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                 myRef.ContactEmail = win.myVM.DefaultCreator;
             }
             // Save result to extensible storage
-            SharedData.myXS.XSMgr.setFieldData("IDList", SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetXml().OuterXml, "Store Contact References");
+            SharedData.myXS.XSMgr.setFieldData(SharedData.XSContactIDsName, SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetXml().OuterXml, "Store Contact References");
         }
 
         private void exec_Import(object sender, ExecutedRoutedEventArgs e)
@@ -269,7 +269,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                         break;
                     case MessageBoxResult.No:
                         // Build a new clean set of attributes...
-                        myVM.SettingMgr.SetFromXml((SharedData.myXS.XSMgr != null && !SharedData.myXS.XSMgr.StartupError) ? SharedData.myXS.XSMgr.getFieldData("COBieDataStore", true) : string.Empty);
+                        myVM.SettingMgr.SetFromXml((SharedData.myXS.XSMgr != null && !SharedData.myXS.XSMgr.StartupError) ? SharedData.myXS.XSMgr.getFieldData(SharedData.XSDataName, true) : string.Empty);
                         myVM.SelectPage(Shared.SharedData.Pages.General); // Go back to the first page (current page will be invalid)
                         break;
                     case MessageBoxResult.Cancel:

@@ -80,7 +80,7 @@ namespace DORRENO.Revit.COBie.COBieExtension.Settings
                 myRef.ContactEmail = win.myVM.DefaultCreator;
             }
             // Save result to extensible storage
-            SharedData.myXS.XSMgr.setFieldData("IDList", SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetXml().OuterXml, "Store Contact References");
+            SharedData.myXS.XSMgr.setFieldData(SharedData.XSContactIDsName, SharedData.myXS.GetRefMgr(SharedData.ParamMap).GetXml().OuterXml, "Store Contact References");
         }
 
         private void btn_DefaultSettings_Click(object sender, RoutedEventArgs e)
